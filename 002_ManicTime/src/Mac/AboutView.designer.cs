@@ -1,0 +1,11 @@
+using Foundation;
+
+namespace ManicTime.Mac
+{
+	partial class AboutView
+	{
+		void ReleaseDesignerOutlets ()
+		{
+		}
+	}
+}

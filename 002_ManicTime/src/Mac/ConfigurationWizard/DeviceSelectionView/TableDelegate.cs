@@ -1,0 +1,62 @@
+using AppKit;
+using Foundation;
+
+namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
+{
+    /// <summary>
+    /// Holds the row items and builds one text cell per column, matched by column identifier.
+    /// </summary>
+    internal class TableDelegate : NSTableViewDelegate
+    {
+        private readonly TableViewItem[] _values;
+        private const string identifer = "myCellIdentifier";
+        
+        public TableViewItem this[nint index]
+        {
+            get
+            {
+                // SelectedRow is -1 when nothing is selected, which maps to a null item instead of
+                // an index error.
+                if (index < 0)
+                    return null;
+
+                return _values[index];
+            }
+        }
+
+        public int Count => _values.Length;
+
+        public TableDelegate(TableViewItem[] values)
+        {
+            _values = values;
+        }
+
+        public override NSView GetViewForItem(NSTableView tableView, NSTableColumn tableColumn, nint row)
+        {
+            // Cells already made are reused by identifier; a new one is created only when none is
+            // free.
+            NSTextField c = (NSTextField)tableView.MakeView(identifer, this);
+            if (c == null)
+            {
+                c = new NSTextField
+                    {
+                        Identifier = identifer,
+                        Bordered = false,
+                        Selectable = true,
+                        DrawsBackground = false,
+                        Editable = false
+                    };
+            }
+
+            // The identifiers must match the column ids set in TableSetup, or the cell is left
+            // with its old text.
+            if (tableColumn.Identifier == "device")
+                c.StringValue = this[(int)row].DeviceDisplay;
+            else if (tableColumn.Identifier == "lastUpdated")
+                c.StringValue = this[(int)row].LastUpdateDisplay;
+
+            c.Cell.Wraps = false;
+            return c;
+        }
+    }
+}

@@ -1,0 +1,47 @@
+using AppKit;
+using Oblatix.ManicTime.Shared.Helpers;
+using Foundation;
+
+namespace ManicTime.Mac;
+
+/// <summary>
+/// Supplies the recent-tag rows of the tag window, one TagWithNoteView item per recent tag. Every
+/// item handed out is kept so it can be disposed together with this source.
+/// </summary>
+public class RecentTagsDataSource : NSCollectionViewDataSource
+{
+  private RecentTagViewModel[] _recentTags;
+  private List<TagWithNoteViewController> _items = new List<TagWithNoteViewController>();
+  public RecentTagViewModel[] RecentTags => _recentTags;
+  public RecentTagsDataSource(RecentTagViewModel[] recentTags)
+  {
+    _recentTags = recentTags;
+  }
+  public override NSCollectionViewItem GetItem(NSCollectionView collectionView, NSIndexPath indexPath)
+  {
+    var viewObject = collectionView.MakeItem("TagWithNoteView", indexPath) as TagWithNoteViewController;
+    var recentTag = _recentTags[indexPath.Item];
+    viewObject.Initialize(recentTag);
+    // Items are appended on every call, so a reused or reloaded item can appear in the list more
+    // than once.
+    _items.Add(viewObject);
+    return viewObject;
+  }
+  protected override void Dispose(bool disposing)
+  {
+    base.Dispose(disposing);
+    foreach (var item in _items)
+    {
+      item.Dispose();
+    }
+  }
+
+  /// <summary>
+  /// One item per recent tag; the section argument is ignored, so the view is treated as
+  /// single-section.
+  /// </summary>
+  public override nint GetNumberofItems(NSCollectionView collectionView, nint section)
+  {
+    return _recentTags.Length;
+  }
+}

@@ -1,0 +1,157 @@
+using System.Diagnostics;
+using System.Timers;
+using Finkit.ManicTime.Shared;
+using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using Newtonsoft.Json;
+using WebSocketSharp;
+using WebSocketSharp.Server;
+
+// ReSharper disable InvertIf
+
+namespace Plugins.Socket;
+
+[PublicAPI]
+public class DocumentSocketServer
+{
+    public static Dictionary<string, string> _mapProcessNames = new()
+    {
+        {"YandexBrowser", "YandexBrowser"},
+        {"YandexBrowser_PWA", "YandexBrowser"},
+        {"YandexBrowser_portable", "YandexBrowser"},
+        {"yandex_browser_portable", "YandexBrowser"}
+    };
+
+    /// <summary>
+    /// Кэш информации о документах в окнах, ключом в кэше является идентификатор процесса
+    /// </summary>
+    public static LruCache<int?, BrowserMessage> DocumentCacheById { get; private set; }
+
+    /// <summary>
+    /// Кэш информации о документах в окнах, ключом в кэше является имя процесса
+    /// </summary>
+    public static LruCache<string, BrowserMessage> DocumentCacheByProcessName { get; private set; }
+
+    private int _portNumber;
+    private WebSocketServer? _server;
+
+    public DocumentSocketServer()
+    {
+        var cacheLifetime = TimeSpan.FromMinutes(2);
+        DocumentCacheById = new LruCache<int?, BrowserMessage>(null, cacheLifetime, null, null, null, false);
+        DocumentCacheByProcessName = new LruCache<string, BrowserMessage>(null, cacheLifetime, null, null, null, false);
+        
+        _portNumber = 23745;
+
+        var timer = new System.Timers.Timer(250);
+        timer.AutoReset = true;
+        timer.Elapsed += (_, _) => Start();
+        timer.Start();
+        Start();
+    }
+
+    public static DocumentInfo? GetDocument(string? processName, int? processId)
+    {
+        var e = GetMessage(processName, processId);
+
+        return e is null ? null : ProcessSocketMessage(e);
+    }
+
+    private static DocumentInfo? ProcessSocketMessage(BrowserMessage e)
+    {
+        if (e.DocumentType == null)
+            return ProcessSocketMessageOld(e);
+
+        var documentType = e.DocumentType;
+        var document = e.Document ?? GetDocument(e.Url, documentType);
+        if (document == null)
+            return null;
+
+        var documentGroup = e.DocumentGroup ?? GetDocumentGroup(document, documentType);
+        return new DocumentInfo
+        {
+            DocumentGroup = documentGroup,
+            Document = document,
+            DocumentType = documentType,
+            DocumentName = e.DocumentName,
+        };
+    }
+
+    private static DocumentInfo? ProcessSocketMessageOld(BrowserMessage e)
+    {
+        var document = e;
+        var title = e.Title;
+        document.DocumentName = title;
+        e.DocumentType = "Legacy";
+        return ProcessSocketMessage(e);
+    }
+
+    public static bool IsPrivate(string? processName, int? processId)
+    {
+        var document = GetMessage(processName, processId);
+
+        if (document is not null)
+        {
+            var info = document.IsPrivate;
+            if (info.HasValue)
+                return info.Value;
+
+            return false;
+        }
+
+        return false;
+    }
+
+    private static BrowserMessage? GetMessage(string? processName, int? processId)
+    {
+        var message = DocumentCacheById.GetValueOrDefault(processId);
+        if (message is not null)
+            return message;
+
+        var mapProcessNames = _mapProcessNames.GetValueOrDefault(processName ?? "");
+        if (mapProcessNames is not null)
+            return DocumentCacheByProcessName.GetValueOrDefault(mapProcessNames);
+
+        return DocumentCacheByProcessName.GetValueOrDefault(processName ?? "");
+    }
+
+    static string? GetDocument(string? e, string? documentType)
+    {
+        if (documentType != "About:blank")
+            return e;
+
+        if (Uri.TryCreate(e, UriKind.Absolute, out var url))
+            return url.ToString();
+
+        return null;
+    }
+
+    static string? GetDocumentGroup(string e, string? documentType)
+    {
+        if (documentType == "About:black")
+        {
+            if (Uri.TryCreate(e, UriKind.Absolute, out var url))
+                return url.Host;
+            return null;
+        }
+
+        if (documentType == "About:%")
+            return Uri.UnescapeDataString(e);
+
+        return e;
+    }
+
+    private void Start()
+    {
+        if (_server is not null)
+            return;
+
+        var webSocketServer = new WebSocketServer("ws://127.0.0.1:" + _portNumber);
+        webSocketServer.Log.Output = delegate(LogData data, string? _)
+        {
+            Debug.WriteLine(JsonConvert.SerializeObject(data.ToString()));
+        };
+        webSocketServer.AddWebSocketService<DocumentExtension>("/");
+        _server = webSocketServer;
+        _server.Start();
+    }
+}

@@ -1,0 +1,17 @@
+using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using Finkit.ManicTime.Shared.Plugins;
+using System.Diagnostics.CodeAnalysis;
+
+namespace Plugins.Socket
+{
+    [Plugin]
+    [PublicAPI]
+    public class PluginRegistrator
+    {
+        public PluginRegistrator(IServiceRegistry serviceRegistry)
+        {
+            serviceRegistry.RegisterInstance<IDocumentRetreiver>(new SocketDocumentRetreiver());
+            serviceRegistry.RegisterInstance<IApplicationStatusProvider>(new SocketStatusProvider());
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+
+namespace Plugins.Socket;
+using static DocumentSocketServer;
+
+[PublicAPI]
+public class SocketDocumentRetreiver : IDocumentRetreiver
+{
+    private DocumentSocketServer documentSocketServer;
+
+    public SocketDocumentRetreiver()
+    {
+        documentSocketServer = new DocumentSocketServer();
+    }
+
+    public DocumentInfo? GetDocument(ApplicationInfo application)
+        => DocumentSocketServer.GetDocument(application.ProcessName, application.ProcessId);
+}
