@@ -6,6 +6,7 @@ using AppKit;
 using CoreGraphics;
 using Foundation;
 using ManicTime.Client.ConfigurationWizard.Configuration;
+using ConfigurationState = ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
 using ManicTime.Client.Licensing;
 using ManicTime.Client.Licensing.Cloud;
 using ManicTime.Mac.ConfigurationWizard;

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using AppKit;
 using Foundation;
 using ManicTime.Client.ConfigurationWizard.Configuration;
+using ConfigurationState = ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
 using ManicTime.Client.Licensing;
 using ManicTime.Client.Licensing.LicenseWindowPublishing;
 

@@ -16,6 +16,7 @@ using Oblatix.ManicTime.Shared.Http;
 using ManicTime.Client.Licensing.LicenseWindowPublishing;
 using ManicTime.Client.ServerClientSettings;
 using ManicTime.Client.ConfigurationWizard.Configuration;
+using ConfigurationState = ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
 using ManicTime.Client.ServerCommunication;
 
 namespace ManicTime.Mac.ServerClientSettings

@@ -1,0 +1,43 @@
+using ManicTime.Client.ConfigurationWizard.ConfigurationSourceView;
+using ManicTime.Client.ConfigurationWizard.DeviceSelectionView;
+using ManicTime.Client.ConfigurationWizard.FinishConfigurationView;
+using ManicTime.Client.ConfigurationWizard.LocalLicenseView;
+using ManicTime.Client.ConfigurationWizard.PublishSettingsView;
+using ManicTime.Client.ConfigurationWizard.ServerCredentialsView;
+
+namespace ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState
+{
+    /// <summary>Which pages the wizard shows.</summary>
+    public enum ConfigurationMode
+    {
+        Full,
+        Selector,
+        License,
+        Server,
+        ServerContactingPoint
+    }
+
+    public enum ConfigurationOpenReason
+    {
+        General,
+        ByUser,
+        User = ByUser,
+        ServerAuthenticationFailed
+    }
+
+    /// <summary>What the wizard has gathered so far, and what each page is to show.</summary>
+    public class ConfigurationState
+    {
+        public ConfigurationSourceViewPreferences ConfigurationSourceViewPreferences { get; init; }
+
+        public LocalLicenseViewPreferences LocalLicenseViewPreferences { get; init; }
+
+        public CredentialsViewPreferences CredentialsViewPreferences { get; init; }
+
+        public DeviceSelectionViewPreferences DeviceSelectionViewPreferences { get; init; }
+
+        public PublishSettingsViewPreferences PublishSettingsViewPreferences { get; init; }
+
+        public FinishViewPreferences FinishViewPreferences { get; init; }
+    }
+}

@@ -1,0 +1,24 @@
+namespace ManicTime.Client.Licensing.Cloud.Settings
+{
+    public class CloudLicense
+    {
+        public string Email { get; set; }
+    }
+
+    /// <summary>The cloud licence the settings hold, or null when the licence is not a cloud one.</summary>
+    public class CloudLicenseService
+    {
+        private readonly ILR _lr;
+
+        public CloudLicenseService(ILR lr)
+        {
+            _lr = lr;
+        }
+
+        public CloudLicense GetLicense()
+        {
+            var license = _lr.Get();
+            return license?.LicenseType == LicenseType.Cloud ? CloudLicenseWebTokenReader.Read(license.LicenseData) : null;
+        }
+    }
+}

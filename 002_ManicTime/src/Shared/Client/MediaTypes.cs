@@ -1,0 +1,7 @@
+namespace Oblatix.ManicTime.Shared.Client
+{
+    public static class MediaTypes
+    {
+        public const string ApplicationXml = "application/xml";
+    }
+}
