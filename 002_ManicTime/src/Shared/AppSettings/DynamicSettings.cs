@@ -65,7 +65,7 @@ namespace Oblatix.ManicTime.Shared.AppSettings
                 if (property.Name.StartsWith("_", StringComparison.Ordinal))
                     continue;
                 var path = prefix + property.Name;
-                if (property.Value is JObject child && child.HasValues)
+                if (property.Value is JObject child)
                 {
                     foreach (var leaf in LeafPaths(child, path + "."))
                         yield return leaf;

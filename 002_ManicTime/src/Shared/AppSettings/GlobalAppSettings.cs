@@ -149,7 +149,7 @@ namespace Oblatix.ManicTime.Shared.AppSettings
             foreach (var property in source.Properties())
             {
                 var path = prefix + property.Name;
-                if (property.Value is JObject child && child.HasValues)
+                if (property.Value is JObject child)
                 {
                     if (target[property.Name] is not JObject targetChild)
                     {
