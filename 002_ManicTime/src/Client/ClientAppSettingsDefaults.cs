@@ -1,3 +1,4 @@
+using System;
 using Oblatix.ManicTime.Shared.AppSettings;
 
 namespace ManicTime.Client
@@ -7,7 +8,28 @@ namespace ManicTime.Client
         /// <summary>The defaults of the keys the client reads; a platform's own defaults come after these.</summary>
         public static void SetClientDefaults(this GlobalAppSettings appSettings)
         {
-            appSettings.Defaults = appSettings.Defaults;
+            appSettings.Defaults = appSettings.Defaults
+                .Update("general.allowEditSettings", true)
+                .Update("general.dayStartShift", TimeSpan.Zero)
+                .Update("privacyAndNotifications.comingFromAwayNotification", true)
+                .Update("privacyAndNotifications.showTrayIcon", true)
+                .Update("privacyAndNotifications.suspendAwayNotificationUntil", "")
+                .Update("automaticVersionCheck.enabled", true)
+                .Update("screenshots.enabled", false)
+                .Update("tracking.awayWhenInactiveFor", 5)
+                .Update("tracking.showAwayViewAlwaysAfterUnlock", false)
+                .Update("tracking.screenshots.settings.captureMode", "SingleScreen")
+                .Update("tracking.screenshots.settings.format", "jpg")
+                .Update("tracking.screenshots.settings.quality", 50)
+                .Update("tracking.screenshots.settings.resolutionScale", 100)
+                .Update("tracking.screenshots.settings.interval", TimeSpan.FromMinutes(5))
+                .Update("tracking.screenshots.settings.doNotObserveApplicationChange", false)
+                .Update("tracking.screenshots.settings.tooltipDisplay", false)
+                .Update("tracking.screenshots.settings.processWhitelist", Array.Empty<string>())
+                .Update("tracking.screenshots.settings.processBlacklist", Array.Empty<string>())
+                .Update("export.delimiter", ",")
+                .Update("export.dateTimeFormat", "yyyy-MM-dd HH:mm:ss")
+                .Update("export.durationFormat", @"hh\:mm\:ss");
         }
     }
 }

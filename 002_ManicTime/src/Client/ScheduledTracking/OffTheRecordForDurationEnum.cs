@@ -1,0 +1,9 @@
+namespace ManicTime.Client.ScheduledTracking
+{
+    public enum OffTheRecordForDurationEnum
+    {
+        ForFifteenMinutes,
+        ForOneHour,
+        UntilTomorrow
+    }
+}

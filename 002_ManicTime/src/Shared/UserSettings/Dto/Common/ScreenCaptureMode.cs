@@ -1,0 +1,8 @@
+namespace Oblatix.ManicTime.Shared.UserSettings.Dto.Common
+{
+    public enum ScreenCaptureMode
+    {
+        SingleScreen,
+        AllScreens
+    }
+}
