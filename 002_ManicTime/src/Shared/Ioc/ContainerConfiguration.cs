@@ -47,7 +47,11 @@ namespace Oblatix.ManicTime.Shared.Ioc
         public IServiceLocator Configure()
         {
             _builder.Populate(Services);
-            _builder.RegisterGeneric(typeof(EventHub<>)).As(typeof(IObservable<>), typeof(IObserver<>)).SingleInstance();
+            // One registration per service: a generic registration with two services fails on its second use
+            // (Autofac.Extensions.DependencyInjection's middleware is added to an already built pipeline).
+            _builder.RegisterGeneric(typeof(EventHub<>)).SingleInstance();
+            _builder.RegisterGeneric((c, t) => c.Resolve(typeof(EventHub<>).MakeGenericType(t))).As(typeof(IObservable<>));
+            _builder.RegisterGeneric((c, t) => c.Resolve(typeof(EventHub<>).MakeGenericType(t))).As(typeof(IObserver<>));
             _builder.RegisterSource(new AnyConcreteTypeNotAlreadyRegisteredSource(t => !typeof(Delegate).IsAssignableFrom(t))
                 .WithRegistrationsAs(r => r.SingleInstance()));
             _builder.Register(_ => _container).As<IContainer>().ExternallyOwned();
