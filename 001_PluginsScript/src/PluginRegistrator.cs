@@ -1,5 +1,5 @@
-using Finkit.ManicTime.Shared.Plugins;
-using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
+using Oblatix.ManicTime.Shared.Plugins;
+using Oblatix.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 
 namespace Plugins.Script
@@ -15,6 +15,7 @@ namespace Plugins.Script
             // Scripts are loaded once here, when the plugin manager builds this registrator, so
             // new script files need a restart to take effect.
             serviceRegistry.RegisterInstance<IDocumentRetreiver>(new ScriptDocument(pluginContext.AssemblyDir));
+            serviceRegistry.RegisterInstance<IApplicationStatusProvider>(new ScriptStatusProvider());
         }
     }
 }

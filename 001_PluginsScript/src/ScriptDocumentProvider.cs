@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
-using Finkit.ManicTime.Shared.Helpers;
-using Finkit.ManicTime.Shared.Logging;
+using Oblatix.ManicTime.Shared.Helpers;
+using Oblatix.ManicTime.Shared.Logging;
 using Foundation;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 

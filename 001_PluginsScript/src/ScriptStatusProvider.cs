@@ -8,7 +8,7 @@ namespace Plugins.Script
         public ApplicationStatus? GetApplicationStatus(ActiveProcess process, IntPtr windowHandle)
         {
             // Processes without a script report None rather than null.
-            return ScriptDocumentProvider.IsPrivate(process.ProcessName) ? ApplicationStatus.Private : ApplicationStatus.None;
+            return ScriptDocumentProvider.IsPrivate(process.Name) ? ApplicationStatus.Private : ApplicationStatus.None;
         }
     }
 }

@@ -1,4 +1,4 @@
-using Finkit.ManicTime.Shared.Plugins;
+using Oblatix.ManicTime.Shared.Plugins;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 
 namespace Plugins.Accesibility

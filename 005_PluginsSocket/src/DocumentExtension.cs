@@ -1,4 +1,4 @@
-using Finkit.ManicTime.Shared;
+using Oblatix.ManicTime.Shared;
 using Newtonsoft.Json;
 using WebSocketSharp;
 using WebSocketSharp.Server;

@@ -1,6 +1,6 @@
 using System.Diagnostics;
 using System.Timers;
-using Finkit.ManicTime.Shared;
+using Oblatix.ManicTime.Shared;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using Newtonsoft.Json;
 using WebSocketSharp;
@@ -69,10 +69,10 @@ public class DocumentSocketServer
         var documentGroup = e.DocumentGroup ?? GetDocumentGroup(document, documentType);
         return new DocumentInfo
         {
-            DocumentGroup = documentGroup,
-            Document = document,
+            DocumentGroupName = documentGroup,
+            DocumentName = document,
             DocumentType = documentType,
-            DocumentName = e.DocumentName,
+            Title = e.DocumentName,
         };
     }
 
@@ -127,7 +127,7 @@ public class DocumentSocketServer
 
     static string? GetDocumentGroup(string e, string? documentType)
     {
-        if (documentType == "About:black")
+        if (documentType == "About:blank")
         {
             if (Uri.TryCreate(e, UriKind.Absolute, out var url))
                 return url.Host;

@@ -1,5 +1,5 @@
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
-using Finkit.ManicTime.Shared.Plugins;
+using Oblatix.ManicTime.Shared.Plugins;
 using System.Diagnostics.CodeAnalysis;
 
 namespace Plugins.Socket

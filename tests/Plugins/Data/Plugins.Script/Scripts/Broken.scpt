@@ -1,0 +1,1 @@
+tell application "Broken" to get name of front document

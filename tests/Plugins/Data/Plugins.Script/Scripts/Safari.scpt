@@ -1,0 +1,1 @@
+return {"ManicTime/WebSites", "Example", "https://www.example.org/page", true}

@@ -1,0 +1,1 @@
+return {"ManicTime/Files", "notes.txt - TextEdit", "/Users/a/notes.txt", false}
