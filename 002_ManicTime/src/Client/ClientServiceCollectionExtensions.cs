@@ -21,13 +21,8 @@ namespace ManicTime.Client
             return services.AddLogging(builder => builder.AddProvider(new ApplicationLogLoggerProvider()));
         }
 
-        /// <summary>The client's own start-up services, after the platform's.</summary>
+        /// <summary>The place of the client's own start-up services, after the platform's; none is written yet.</summary>
         public static IStartupServiceRegistry AddClientServices(this IStartupServiceRegistry startupServiceRegistry, bool synchronization, bool tagCombinations)
             => startupServiceRegistry;
-    }
-
-    /// <summary>Applies a configured server's connection (address, credentials) to the client's services.</summary>
-    public class ServerConnectionConfigurator
-    {
     }
 }

@@ -18,7 +18,7 @@ namespace ManicTime.Client.Licensing
 
     public static class LicensingStartupServiceRegistryExtensions
     {
-        /// <summary>The services that keep the licence status; they start after the server settings.</summary>
+        /// <summary>The place of the licence status services in the start, after the server settings; none is written yet.</summary>
         public static IStartupServiceRegistry AddClientLicenseServices(this IStartupServiceRegistry startupServiceRegistry)
             => startupServiceRegistry;
     }
