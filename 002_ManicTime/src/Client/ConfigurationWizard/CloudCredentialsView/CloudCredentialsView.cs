@@ -10,7 +10,7 @@ namespace ManicTime.Client.ConfigurationWizard.CloudCredentialsView
     /// <summary>What the cloud sign-in gave.</summary>
     public class CloudAuthorizationData
     {
-        public CloudAuthorizationData(string accessToken, string refreshToken, DateTimeOffset accessTokenExpiration, DateTimeOffset authenticationTime, string userName)
+        public CloudAuthorizationData(string accessToken, string refreshToken, DateTimeOffset accessTokenExpiration, DateTimeOffset? authenticationTime, string userName)
         {
             AccessToken = accessToken;
             RefreshToken = refreshToken;
@@ -25,7 +25,7 @@ namespace ManicTime.Client.ConfigurationWizard.CloudCredentialsView
 
         public DateTimeOffset AccessTokenExpiration { get; }
 
-        public DateTimeOffset AuthenticationTime { get; }
+        public DateTimeOffset? AuthenticationTime { get; }
 
         public string UserName { get; }
     }
