@@ -1,6 +1,5 @@
 using ManicTime.Client.Settings;
 using ManicTime.Client.Tracker.AwayEndedPublishing;
-using ManicTime.Mac.AwayView;
 using System;
 using System.Linq;
 using System.Threading;

@@ -7,6 +7,7 @@ using Oblatix.ManicTime.Shared.DayStartShifting;
 using Oblatix.ManicTime.Shared.Helpers;
 using Oblatix.ManicTime.Shared.Time;
 using Foundation;
+using ManicTime.Mac.Windows;
 using ManicTime.Client.Away.SuspendAwayNotification;
 using ManicTime.Client.Licensing;
 using ManicTime.Client.Settings;

@@ -4,7 +4,6 @@ using AppKit;
 using ManicTime.Client.Tracker.LocalStoreWriting;
 using Oblatix.ManicTime.Shared.AppSettings;
 using ManicTime.Client.Tracker.Mac;
-using ManicTime.Mac.Dialogs;
 using ManicTime.Client.Synchronization;
 using System.Threading;
 using System.Threading.Tasks;

@@ -80,6 +80,9 @@ namespace ManicTime.Mac.ConfigurationWizard
                   // These statuses open the wizard with no alert; any status not listed here
                   // throws.
                   case LicenseStatus.Ok:
+                  case LicenseStatus.Unlicensed:
+                  case LicenseStatus.Editable:
+                  case LicenseStatus.Undefined:
                   case LicenseStatus.NoLocalServer:
                   case LicenseStatus.ActAlreadyUsed:
                   case LicenseStatus.InvalidAct:

@@ -22,25 +22,31 @@ namespace Oblatix.ManicTime.Shared.Ioc
     /// Builds the Autofac container: the service collection, the Autofac modules of each registered assembly
     /// (public and internal, once per assembly), single modules and instances. IObservable&lt;T&gt; and
     /// IObserver&lt;T&gt; resolve to one subject per T, the event hub. A concrete type that nothing registers
-    /// resolves as one shared instance.
+    /// resolves as one shared instance, if it belongs to one of the program's registered assemblies.
     /// </summary>
     public class ContainerConfiguration : IDisposable
     {
         private readonly ContainerBuilder _builder = new ContainerBuilder();
         private readonly HashSet<Assembly> _assemblies = new HashSet<Assembly>();
+        private readonly HashSet<Assembly> _ownAssemblies = new HashSet<Assembly>();
         private IContainer _container;
 
         public IServiceCollection Services { get; } = new ServiceCollection();
 
         public void RegisterAssembly(Assembly assembly)
         {
+            _ownAssemblies.Add(assembly);
             if (!_assemblies.Add(assembly))
                 return;
             foreach (var type in assembly.GetTypes().Where(t => typeof(IModule).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null))
                 _builder.RegisterModule((IModule)Activator.CreateInstance(type, true));
         }
 
-        public void RegisterModule(IModule module) => _builder.RegisterModule(module);
+        public void RegisterModule(IModule module)
+        {
+            _ownAssemblies.Add(module.GetType().Assembly);
+            _builder.RegisterModule(module);
+        }
 
         public void RegisterInstance<T>(T instance) where T : class => _builder.RegisterInstance(instance).As<T>().ExternallyOwned();
 
@@ -52,7 +58,7 @@ namespace Oblatix.ManicTime.Shared.Ioc
             _builder.RegisterGeneric(typeof(EventHub<>)).SingleInstance();
             _builder.RegisterGeneric((c, t) => c.Resolve(typeof(EventHub<>).MakeGenericType(t))).As(typeof(IObservable<>));
             _builder.RegisterGeneric((c, t) => c.Resolve(typeof(EventHub<>).MakeGenericType(t))).As(typeof(IObserver<>));
-            _builder.RegisterSource(new AnyConcreteTypeNotAlreadyRegisteredSource(t => !typeof(Delegate).IsAssignableFrom(t))
+            _builder.RegisterSource(new AnyConcreteTypeNotAlreadyRegisteredSource(t => _ownAssemblies.Contains(t.Assembly))
                 .WithRegistrationsAs(r => r.SingleInstance()));
             _builder.Register(_ => _container).As<IContainer>().ExternallyOwned();
             _builder.RegisterType<ServiceLocator>().As<IServiceLocator>().SingleInstance();

@@ -163,7 +163,7 @@ namespace ManicTime.Client.Tracker.Mac
                 var license = _lr?.GetLicenseString() ?? "";
 
                 // The application version gets an "M" prefix before it is sent.
-                var errorReport = SharedErrorReportFactory.Create("M" + SystemInformation.SystemInfo.Current.ApplicationVersion, license, error,
+                var errorReport = SharedErrorReportFactory.Create("M" + Oblatix.ManicTime.Shared.SystemInformation.SystemInfo.Current.ApplicationVersion, license, error,
                     "", tbEmail.StringValue, ((NSTextView)tbComment.DocumentView).Value);
 
                 var httpClient = new HttpClient();

@@ -4,6 +4,7 @@ using Oblatix.ManicTime.Shared.AppSettings;
 using ManicTime.Client.Licensing;
 using ManicTime.Mac;
 using ManicTime.Mac.AssistiveView;
+using ManicTime.Mac.Windows;
 using ManicTime.Mac.SendErrorView;
 using AppKit;
 

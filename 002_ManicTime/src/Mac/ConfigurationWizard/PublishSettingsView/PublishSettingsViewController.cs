@@ -13,8 +13,6 @@ using ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationWizard;
 using ManicTime.Client.ConfigurationWizard.PublishSettingsView;
 using ManicTime.Client.Synchronization;
 using ManicTime.Client.Tracker.ConfigurationWizard.Configuration;
-using ManicTime.Mac.ConfigurationWizard.Helpers;
-using ManicTime.Mac.ConfigurationWizard.Models;
 
 namespace ManicTime.Mac.ConfigurationWizard.PublishSettingsView
 {
