@@ -1,0 +1,36 @@
+// Stand-in side of the C library libmacosstub.so (CoreFoundation, CoreGraphics and ApplicationServices
+// functions): the window server pushes its state into it through these setters.
+using System.Runtime.InteropServices;
+
+namespace CoreFoundation
+{
+    /// <summary>Pushes the window server's state into the C stand-in.</summary>
+    internal static class Native
+    {
+        internal const string Library = "libmacosstub";
+
+        [DllImport(Library, EntryPoint = "macosstub_set_frontmost")]
+        private static extern void SetFrontmost(int pid, [MarshalAs(UnmanagedType.LPUTF8Str)] string name,
+            [MarshalAs(UnmanagedType.LPUTF8Str)] string title, [MarshalAs(UnmanagedType.LPUTF8Str)] string document);
+
+        [DllImport(Library, EntryPoint = "macosstub_set_last_input")]
+        private static extern void SetLastInput(double unixSeconds);
+
+        internal static void Frontmost(int pid, string name, string title, string document) =>
+            Call(() => SetFrontmost(pid, name, title, document));
+
+        internal static void LastInput(DateTimeOffset time) => Call(() => SetLastInput(time.ToUnixTimeMilliseconds() / 1000.0));
+
+        private static void Call(Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (DllNotFoundException)
+            {
+                // Without the C stand-in nothing reads this state.
+            }
+        }
+    }
+}

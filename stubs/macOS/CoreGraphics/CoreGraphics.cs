@@ -1,0 +1,44 @@
+// Stand-in for CoreGraphics of the macOS bindings: geometry values and colours, nothing is drawn.
+namespace CoreGraphics
+{
+    public struct CGRect
+    {
+        public CGRect(double x, double y, double width, double height)
+        {
+            X = (nfloat)x;
+            Y = (nfloat)y;
+            Width = (nfloat)width;
+            Height = (nfloat)height;
+        }
+
+        public nfloat X { get; }
+
+        public nfloat Y { get; }
+
+        public nfloat Width { get; }
+
+        public nfloat Height { get; }
+    }
+
+    public struct CGSize
+    {
+        public CGSize(double width, double height)
+        {
+            Width = (nfloat)width;
+            Height = (nfloat)height;
+        }
+
+        public nfloat Width { get; }
+
+        public nfloat Height { get; }
+    }
+
+    public class CGColor
+    {
+        private readonly nfloat[] _components;
+
+        public CGColor(nfloat red, nfloat green, nfloat blue, nfloat alpha) => _components = new[] { red, green, blue, alpha };
+
+        public CGColor(CGColor source, nfloat alpha) => _components = new[] { source._components[0], source._components[1], source._components[2], alpha };
+    }
+}

@@ -1,0 +1,169 @@
+/*
+ * Stand-in for the macOS framework functions that the project P/Invokes from /System/Library/Frameworks
+ * (CoreGraphics, ApplicationServices, CoreFoundation). The stand-in assembly maps those library paths to
+ * this library; the answers come from the state that its window server pushes in through the
+ * macosstub_set_* functions (frontmost application, its window title and document, last input time).
+ */
+#include <pthread.h>
+#include <stdbool.h>
+#include <stdint.h>
+#include <stdlib.h>
+#include <string.h>
+#include <time.h>
+
+enum { KIND_STRING = 1, KIND_APPLICATION, KIND_WINDOW };
+enum { AX_SUCCESS = 0, AX_ILLEGAL_ARGUMENT = -25201, AX_API_DISABLED = -25211, AX_NO_VALUE = -25212,
+       AX_ATTRIBUTE_UNSUPPORTED = -25205 };
+
+/* One struct stands for every object handed out: CFStrings and accessibility elements. */
+typedef struct {
+    int kind;
+    int pid;
+    char *text;
+} object_t;
+
+static pthread_mutex_t state_lock = PTHREAD_MUTEX_INITIALIZER;
+static int front_pid = -1;
+static char *front_name, *front_title, *front_document;
+static double last_input;
+
+static double now(void)
+{
+    struct timespec ts;
+    clock_gettime(CLOCK_REALTIME, &ts);
+    return ts.tv_sec + ts.tv_nsec / 1e9;
+}
+
+static void replace(char **field, const char *value)
+{
+    free(*field);
+    *field = value ? strdup(value) : NULL;
+}
+
+static object_t *new_object(int kind, int pid, const char *text)
+{
+    object_t *o = calloc(1, sizeof(object_t));
+    o->kind = kind;
+    o->pid = pid;
+    o->text = text ? strdup(text) : NULL;
+    return o;
+}
+
+static bool trusted(void)
+{
+    const char *value = getenv("MACOS_STUB_TRUSTED");
+    return value && strcmp(value, "1") == 0;
+}
+
+/* Setters used by the window server. */
+
+void macosstub_set_frontmost(int pid, const char *name, const char *title, const char *document)
+{
+    pthread_mutex_lock(&state_lock);
+    front_pid = pid;
+    replace(&front_name, name);
+    replace(&front_title, title);
+    replace(&front_document, document);
+    pthread_mutex_unlock(&state_lock);
+}
+
+void macosstub_set_last_input(double unix_seconds)
+{
+    pthread_mutex_lock(&state_lock);
+    last_input = unix_seconds;
+    pthread_mutex_unlock(&state_lock);
+}
+
+/* CoreGraphics */
+
+bool CGPreflightScreenCaptureAccess(void) { return true; }
+
+bool CGRequestScreenCaptureAccess(void) { return true; }
+
+double CGEventSourceSecondsSinceLastEventType(int state_id, uint32_t event_type)
+{
+    pthread_mutex_lock(&state_lock);
+    if (last_input == 0)
+        last_input = now();
+    double seconds = now() - last_input;
+    pthread_mutex_unlock(&state_lock);
+    return seconds < 0 ? 0 : seconds;
+}
+
+/* ApplicationServices */
+
+bool AXIsProcessTrustedWithOptions(void *options) { return trusted(); }
+
+bool AXAPIEnabled(void) { return trusted(); }
+
+void *AXUIElementCreateApplication(int pid) { return new_object(KIND_APPLICATION, pid, NULL); }
+
+/* The frontmost application's element has a focused window; that window has the title and document that
+ * the window server was given. Other applications have no focused window. */
+int AXUIElementCopyAttributeValue(void *element, void *attribute, void **value)
+{
+    object_t *e = element, *a = attribute;
+    if (!trusted())
+        return AX_API_DISABLED;
+    if (!e || !a || !value || a->kind != KIND_STRING || !a->text)
+        return AX_ILLEGAL_ARGUMENT;
+    *value = NULL;
+    int result = AX_NO_VALUE;
+    pthread_mutex_lock(&state_lock);
+    if (e->kind == KIND_APPLICATION && strcmp(a->text, "AXFocusedWindow") == 0) {
+        if (e->pid == front_pid)
+            *value = new_object(KIND_WINDOW, e->pid, NULL);
+    } else if (e->kind == KIND_WINDOW && strcmp(a->text, "AXTitle") == 0) {
+        if (e->pid == front_pid && front_title)
+            *value = new_object(KIND_STRING, 0, front_title);
+    } else if (e->kind == KIND_WINDOW && strcmp(a->text, "AXDocument") == 0) {
+        if (e->pid == front_pid && front_document)
+            *value = new_object(KIND_STRING, 0, front_document);
+    } else {
+        result = AX_ATTRIBUTE_UNSUPPORTED;
+    }
+    pthread_mutex_unlock(&state_lock);
+    return *value ? AX_SUCCESS : result;
+}
+
+/* CoreFoundation: strings are held as UTF-8, whatever encoding is asked for. */
+
+void *CFStringCreateWithCString(void *allocator, const char *c_str, uint32_t encoding)
+{
+    return c_str ? new_object(KIND_STRING, 0, c_str) : NULL;
+}
+
+long CFStringGetLength(void *string)
+{
+    object_t *s = string;
+    long length = 0;
+    if (!s || s->kind != KIND_STRING)
+        return 0;
+    /* UTF-16 code units: one per character, two for characters outside the basic plane. */
+    for (const unsigned char *p = (const unsigned char *)s->text; *p; p++) {
+        if ((*p & 0xC0) != 0x80)
+            length += (*p >= 0xF0) ? 2 : 1;
+    }
+    return length;
+}
+
+bool CFStringGetCString(void *string, char *buffer, long buffer_size, uint32_t encoding)
+{
+    object_t *s = string;
+    if (!s || s->kind != KIND_STRING || !buffer)
+        return false;
+    size_t size = strlen(s->text) + 1;
+    if ((long)size > buffer_size)
+        return false;
+    memcpy(buffer, s->text, size);
+    return true;
+}
+
+void CFRelease(void *object)
+{
+    object_t *o = object;
+    if (!o)
+        return;
+    free(o->text);
+    free(o);
+}
