@@ -49,9 +49,9 @@ namespace AppKit
                     nib.View(element);
             }
 
-            foreach (var element in objects.DescendantsAndSelf().Where(e => e.Element("connections") != null))
+            foreach (var element in objects.Descendants().Where(e => e.Element("connections") != null))
             {
-                if (!nib.Objects.TryGetValue((string)element.Attribute("id") ?? "", out var source))
+                if (!nib.Elements.TryGetValue(element, out var source) && !nib.Objects.TryGetValue((string)element.Attribute("id") ?? "", out source))
                     continue;
                 foreach (var connection in element.Element("connections")!.Elements())
                     nib.Connect(nibName, source, connection);
@@ -114,12 +114,15 @@ namespace AppKit
 
             public List<NSObject> Created { get; } = new();
 
+            public Dictionary<XElement, NSObject> Elements { get; } = new();
+
             public List<NSMenu> Menus { get; } = new();
 
             public void Register(XElement element, NSObject obj)
             {
                 if ((string)element.Attribute("id") is { } id)
                     Objects[id] = obj;
+                Elements[element] = obj;
                 Created.Add(obj);
             }
 

@@ -99,7 +99,7 @@ namespace AppKit
                     Select(args[1], rest);
                     break;
                 case "close":
-                    if (_windows.LastOrDefault(w => w.Kind is "window" or "popover") is { } front)
+                    if (_windows.LastOrDefault(w => w.Kind == "window") is { } front)
                         front.PerformClose(null);
                     else
                         Print("? no window");
@@ -282,7 +282,7 @@ namespace AppKit
                 var elements = Elements(window.ContentView, false).ToList();
                 var (element, hidden) = elements.FirstOrDefault(e => e.Element.OutletName == name || name.StartsWith('#') && "#" + e.Element.UiId == name);
                 if (element == null)
-                    (element, hidden) = elements.FirstOrDefault(e => !e.Hidden && e.Element is NSButton or NSMenuItem or NSCell &&
+                    (element, hidden) = elements.FirstOrDefault(e => !e.Hidden && e.Element is NSButton and not NSPopUpButton or NSMenuItem or NSCell &&
                                                                      string.Equals(Text(e.Element), name, StringComparison.OrdinalIgnoreCase));
                 if (element == null && name.EndsWith(':'))
                     (element, hidden) = elements.FirstOrDefault(e => !e.Hidden && Selector(e.Element) == name);
@@ -308,6 +308,8 @@ namespace AppKit
         private static bool Covered(NSView view)
         {
             var frame = view.WindowFrame;
+            if (frame.Width <= 0 || frame.Height <= 0)
+                return false;
             var (x, y) = (frame.X + frame.Width / 2, frame.Y + frame.Height / 2);
             var all = view.Window?.ContentView.Tree().ToList() ?? new List<NSView>();
             var above = all.Skip(all.IndexOf(view) + view.Tree().Count())
@@ -419,6 +421,7 @@ namespace AppKit
             NSPopUpButton popUp => popUp.SelectedItem?.Title,
             NSButton button => button.Title,
             NSSecureTextField field => new string('*', field.StringValue.Length),
+            NSMatrix matrix => matrix.SelectedCell?.StringValue,
             NSDatePicker picker => picker.DateValue?.Value.ToLocalTime().ToString("yyyy-MM-dd"),
             NSControl control => control.StringValue,
             NSText text => text.Value,

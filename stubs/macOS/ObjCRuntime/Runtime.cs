@@ -1,6 +1,7 @@
 // Stand-in for the ObjCRuntime namespace of the macOS bindings: handles, selectors, the registry of
 // [Register] types that the nib loader creates, and the mapping of the framework libraries that the code
 // P/Invokes (/System/Library/Frameworks/...) to the C stand-in libmacosstub.so.
+using System.Collections.Concurrent;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
@@ -32,6 +33,7 @@ namespace ObjCRuntime
     {
         private static readonly List<Assembly> _assemblies = new();
         private static readonly HashSet<AssemblyLoadContext> _hookedContexts = new();
+        private static readonly ConcurrentDictionary<string, Type> _registeredTypes = new();
 
         /// <summary>Records the assembly, so that the nib loader finds its [Register] types.</summary>
         public static void RegisterAssembly(Assembly assembly)
@@ -49,6 +51,8 @@ namespace ObjCRuntime
         /// </summary>
         internal static Type FindRegisteredType(string name)
         {
+            if (_registeredTypes.TryGetValue(name, out var found))
+                return found;
             List<Assembly> assemblies;
             lock (_assemblies)
                 assemblies = _assemblies.ToList();
@@ -69,7 +73,7 @@ namespace ObjCRuntime
 
                 var type = types.FirstOrDefault(t => t.GetCustomAttribute<RegisterAttribute>(false)?.Name == name);
                 if (type != null)
-                    return type;
+                    return _registeredTypes[name] = type;
             }
 
             return null;
