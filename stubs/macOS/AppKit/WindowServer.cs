@@ -263,6 +263,8 @@ namespace AppKit
 
             if (path != null)
             {
+                if (path.StartsWith("~/"))
+                    path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), path[2..]);
                 path = Path.GetFullPath(path);
                 if (Directory.Exists(path))
                     path = Path.Combine(path, panel.NameFieldStringValue);

@@ -113,7 +113,7 @@ namespace AppKit
     {
         private readonly string _windowNibName;
         private NSWindow _window;
-        private bool _loading;
+        private bool _loaded;
 
         protected NSWindowController(NativeHandle handle)
         {
@@ -130,18 +130,10 @@ namespace AppKit
         {
             get
             {
-                if (_window == null && _windowNibName != null && !_loading)
+                if (_window == null && _windowNibName != null && !_loaded)
                 {
-                    _loading = true;
-                    try
-                    {
-                        NibLoader.Load(_windowNibName, this);
-                    }
-                    finally
-                    {
-                        _loading = false;
-                    }
-
+                    _loaded = true;
+                    NibLoader.Load(_windowNibName, this);
                     WindowDidLoad();
                 }
 
@@ -169,7 +161,7 @@ namespace AppKit
     public class NSViewController : NSResponder
     {
         private NSView _view;
-        private bool _loading;
+        private bool _loaded;
         private bool _willAppear;
         private bool _didAppear;
 
@@ -190,17 +182,10 @@ namespace AppKit
         {
             get
             {
-                if (_view == null && NibName != null && !_loading)
+                if (_view == null && NibName != null && !_loaded)
                 {
-                    _loading = true;
-                    try
-                    {
-                        NibLoader.Load(NibName, this);
-                    }
-                    finally
-                    {
-                        _loading = false;
-                    }
+                    _loaded = true;
+                    NibLoader.Load(NibName, this);
                 }
 
                 return _view;
