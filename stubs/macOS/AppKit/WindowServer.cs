@@ -284,8 +284,8 @@ namespace AppKit
                 var elements = Elements(window.ContentView, false).ToList();
                 var (element, hidden) = elements.FirstOrDefault(e => e.Element.OutletName == name || name.StartsWith('#') && "#" + e.Element.UiId == name);
                 if (element == null)
-                    (element, hidden) = elements.FirstOrDefault(e => !e.Hidden && e.Element is NSButton and not NSPopUpButton or NSMenuItem or NSCell &&
-                                                                     string.Equals(Text(e.Element), name, StringComparison.OrdinalIgnoreCase));
+                    (element, hidden) = elements.Where(e => e.Element is NSButton and not NSPopUpButton or NSMenuItem or NSCell &&
+                                                            string.Equals(Text(e.Element), name, StringComparison.OrdinalIgnoreCase)).OrderBy(e => e.Hidden).FirstOrDefault();
                 if (element == null && name.EndsWith(':'))
                     (element, hidden) = elements.FirstOrDefault(e => !e.Hidden && Selector(e.Element) == name);
                 if (element == null)

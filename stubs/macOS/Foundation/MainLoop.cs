@@ -18,8 +18,6 @@ namespace Foundation
         {
         }
 
-        internal static bool IsRunning => _current is { IsStopped: false };
-
         internal bool IsStopped => _stoppedEvent.IsSet;
 
         /// <summary>Installs a new loop on the calling thread, which becomes the main thread.</summary>
