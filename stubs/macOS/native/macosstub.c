@@ -3,9 +3,10 @@
  * (CoreGraphics, ApplicationServices, CoreFoundation). The stand-in assembly maps those library paths to
  * this library; the answers come from the state that its window server pushes in through the
  * macosstub_set_* functions (frontmost application, its window title and document, last input time).
+ * The functions that are C bool on macOS return an int 0 or 1 here: right both for callers that read one byte
+ * and for the default 4-byte BOOL marshalling of .NET.
  */
 #include <pthread.h>
-#include <stdbool.h>
 #include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
@@ -49,7 +50,7 @@ static object_t *new_object(int kind, int pid, const char *text)
     return o;
 }
 
-static bool trusted(void)
+static int trusted(void)
 {
     const char *value = getenv("MACOS_STUB_TRUSTED");
     return value && strcmp(value, "1") == 0;
@@ -76,9 +77,9 @@ void macosstub_set_last_input(double unix_seconds)
 
 /* CoreGraphics */
 
-bool CGPreflightScreenCaptureAccess(void) { return true; }
+int CGPreflightScreenCaptureAccess(void) { return 1; }
 
-bool CGRequestScreenCaptureAccess(void) { return true; }
+int CGRequestScreenCaptureAccess(void) { return 1; }
 
 double CGEventSourceSecondsSinceLastEventType(int state_id, uint32_t event_type)
 {
@@ -92,9 +93,9 @@ double CGEventSourceSecondsSinceLastEventType(int state_id, uint32_t event_type)
 
 /* ApplicationServices */
 
-bool AXIsProcessTrustedWithOptions(void *options) { return trusted(); }
+int AXIsProcessTrustedWithOptions(void *options) { return trusted(); }
 
-bool AXAPIEnabled(void) { return trusted(); }
+int AXAPIEnabled(void) { return trusted(); }
 
 void *AXUIElementCreateApplication(int pid) { return new_object(KIND_APPLICATION, pid, NULL); }
 
@@ -147,16 +148,16 @@ long CFStringGetLength(void *string)
     return length;
 }
 
-bool CFStringGetCString(void *string, char *buffer, long buffer_size, uint32_t encoding)
+int CFStringGetCString(void *string, char *buffer, long buffer_size, uint32_t encoding)
 {
     object_t *s = string;
     if (!s || s->kind != KIND_STRING || !buffer)
-        return false;
+        return 0;
     size_t size = strlen(s->text) + 1;
     if ((long)size > buffer_size)
-        return false;
+        return 0;
     memcpy(buffer, s->text, size);
-    return true;
+    return 1;
 }
 
 void CFRelease(void *object)
