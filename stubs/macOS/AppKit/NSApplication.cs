@@ -3,7 +3,6 @@
 // returns after Terminate; NSWorkspace prints what it would open and knows the frontmost application.
 using System.Diagnostics;
 using System.Reflection;
-using CoreFoundation;
 using Foundation;
 using ObjCRuntime;
 
@@ -109,8 +108,14 @@ namespace AppKit
 
         public static NSWorkspace SharedWorkspace { get; } = new();
 
+        private NSRunningApplication _frontmostApplication;
+
         /// <summary>Set by the window server's `activate`; before that, this application.</summary>
-        public NSRunningApplication FrontmostApplication { get; internal set; }
+        public NSRunningApplication FrontmostApplication
+        {
+            get => _frontmostApplication ?? NSRunningApplication.Current;
+            internal set => _frontmostApplication = value;
+        }
 
         public bool OpenUrl(NSUrl url) => Open(url?.ToString());
 
@@ -132,6 +137,9 @@ namespace AppKit
             ProcessIdentifier = processIdentifier;
             LocalizedName = localizedName;
         }
+
+        internal static NSRunningApplication Current =>
+            new(Environment.ProcessId, Assembly.GetEntryAssembly()?.GetName().Name ?? Process.GetCurrentProcess().ProcessName);
 
         public int ProcessIdentifier { get; }
 

@@ -2,9 +2,7 @@
 // alert, sheet and save panel as it opens and closes, and all of them on `show`) and takes the user's input
 // as lines on standard input, run on the main thread. It keeps the state that the native stand-in answers
 // from: the frontmost application and the time of the last input.
-using System.Diagnostics;
 using System.Globalization;
-using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using CoreFoundation;
@@ -40,8 +38,7 @@ namespace AppKit
             ActivateSelf();
         }
 
-        internal static void ActivateSelf() =>
-            Activate(Environment.ProcessId, Assembly.GetEntryAssembly()?.GetName().Name ?? Process.GetCurrentProcess().ProcessName, null, null);
+        internal static void ActivateSelf() => Activate(NSRunningApplication.Current.ProcessIdentifier, NSRunningApplication.Current.LocalizedName, null, null);
 
         internal static void Show(NSWindow window)
         {
