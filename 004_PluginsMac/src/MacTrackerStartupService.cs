@@ -1,19 +1,70 @@
+using System;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
+using AppKit;
+using ManicTime.Client.Tracker.EventTracking;
+using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using Oblatix.ManicTime.Shared.Logging;
 using Oblatix.ManicTime.Shared.StartupServices;
 
 namespace Plugins.Mac
 {
-    /// <summary>Starts the tracker that follows the frontmost application.</summary>
+    /// <summary>Starts the tracker that follows the frontmost application: every second it hands the tracker what the Mac shows.</summary>
     public class MacTrackerStartupService : IStartupService
     {
+        private static readonly TimeSpan PollInterval = TimeSpan.FromSeconds(1);
+        private const int CombinedSessionState = 0;
+        private const uint AnyInputEventType = uint.MaxValue;
+
+        private readonly ActivityTracker _activityTracker;
+        private CancellationTokenSource _stop;
+        private Task _polling;
+
+        public MacTrackerStartupService(ActivityTracker activityTracker)
+        {
+            _activityTracker = activityTracker;
+        }
+
+        [DllImport("/System/Library/Frameworks/CoreGraphics.framework/CoreGraphics")]
+        private static extern double CGEventSourceSecondsSinceLastEventType(int stateId, uint eventType);
+
         public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken)
         {
-            ApplicationLog.WriteInfo($"{nameof(MacTrackerStartupService)}: not implemented yet");
+            _stop = new CancellationTokenSource();
+            _polling = Task.Run(() => PollAsync(_stop.Token));
             return Task.FromResult(StartupServiceStartResult.Success);
         }
 
-        public Task StopAsync(CancellationToken cancellationToken) => Task.CompletedTask;
+        public async Task StopAsync(CancellationToken cancellationToken)
+        {
+            _stop?.Cancel();
+            try
+            {
+                await (_polling ?? Task.CompletedTask).ConfigureAwait(false);
+            }
+            catch (OperationCanceledException)
+            {
+            }
+        }
+
+        private async Task PollAsync(CancellationToken cancellationToken)
+        {
+            using var timer = new PeriodicTimer(PollInterval);
+            do
+            {
+                try
+                {
+                    var front = NSWorkspace.SharedWorkspace.FrontmostApplication;
+                    var idleTime = TimeSpan.FromSeconds(CGEventSourceSecondsSinceLastEventType(CombinedSessionState, AnyInputEventType));
+                    if (front != null)
+                        _activityTracker.Track(new ActiveProcess(front.ProcessIdentifier, front.LocalizedName), idleTime, DateTimeOffset.Now);
+                }
+                catch (Exception exception)
+                {
+                    ApplicationLog.WriteError(exception);
+                }
+            } while (await timer.WaitForNextTickAsync(cancellationToken).ConfigureAwait(false));
+        }
     }
 }

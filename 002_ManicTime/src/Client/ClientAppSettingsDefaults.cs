@@ -19,6 +19,7 @@ namespace ManicTime.Client
                 .Update("automaticVersionCheck.enabled", true)
                 .Update("screenshots.enabled", false)
                 .Update("tracking.awayWhenInactiveFor", 5)
+                .Update("plugins.cacheEnabled", true)
                 .Update("tracking.showAwayViewAlwaysAfterUnlock", false)
                 .Update("tracking.screenshots.settings.captureMode", "SingleScreen")
                 .Update("tracking.screenshots.settings.format", "jpg")

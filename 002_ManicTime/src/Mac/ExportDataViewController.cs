@@ -98,7 +98,7 @@ namespace ManicTime.Mac
 
 			if (TimelinesDropdown.SelectedItem.Title == "Applications")
 			{
-				timelineTypeName = "ManicTime/Documents";
+				timelineTypeName = "ManicTime/Applications";
 			}
 
 			if (TimelinesDropdown.SelectedItem.Title == "Documents")

@@ -1,9 +1,11 @@
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using ManicTime.Client.Tracker.LocalStoreWriting;
 using ManicTime.Client.Tracker.States.SaveOnClose;
-using Oblatix.ManicTime.Shared.Logging;
 using Oblatix.ManicTime.Shared.StartupServices;
+using Oblatix.ManicTime.Shared.Timelines;
+using Oblatix.ManicTime.Shared.Timelines.ChangeLogs.Schema;
 
 namespace ManicTime.Client.Tracker
 {
@@ -20,13 +22,22 @@ namespace ManicTime.Client.Tracker
         }
     }
 
-    /// <summary>Creates the timelines the tracker writes (applications, documents, computer usage) when they are missing.</summary>
+    /// <summary>Creates the timelines the tracker and the away window write (tags, applications, documents, computer usage) when they are missing.</summary>
     public class InitializeTrackerTimelinesStartupService : IStartupService
     {
-        public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken)
+        private readonly TimelineService _timelineService;
+
+        public InitializeTrackerTimelinesStartupService(TimelineService timelineService)
         {
-            ApplicationLog.WriteInfo($"{nameof(InitializeTrackerTimelinesStartupService)}: not implemented yet");
-            return Task.FromResult(StartupServiceStartResult.Success);
+            _timelineService = timelineService;
+        }
+
+        public async Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken)
+        {
+            var existing = (await _timelineService.GetTimelinesAsync(cancellationToken).ConfigureAwait(false)).Select(t => t.Schema.Type.Name).ToList();
+            foreach (var schema in ChangeLogSchemas.All.Where(s => !existing.Contains(s.Type.Name)))
+                await _timelineService.AddTimelineAsync(schema, cancellationToken).ConfigureAwait(false);
+            return StartupServiceStartResult.Success;
         }
 
         public Task StopAsync(CancellationToken cancellationToken) => Task.CompletedTask;

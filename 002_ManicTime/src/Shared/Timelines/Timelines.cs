@@ -26,9 +26,30 @@ namespace Oblatix.ManicTime.Shared.Timelines
         public ChangeLogSchema Schema { get; }
     }
 
+    /// <summary>The timelines of the local store.</summary>
     public class TimelineService : ITimelineService
     {
+        private readonly LocalStore _localStore;
+
+        public TimelineService(LocalStore localStore)
+        {
+            _localStore = localStore;
+        }
+
         public Task<IEnumerable<Timeline>> GetTimelinesAsync(CancellationToken cancellationToken)
-            => throw new NotImplementedException("Local store, tracking with the plug-ins, off the record, the away window, export to CSV");
+        {
+            using var connection = _localStore.Open();
+            return Task.FromResult<IEnumerable<Timeline>>(LocalStore.Query(connection, "SELECT PublishKey, SchemaName FROM Timeline ORDER BY TimelineId",
+                r => new Timeline(r.GetString(0), ChangeLogSchemas.Get(r.GetString(1)))));
+        }
+
+        /// <summary>Adds a timeline of the schema, with a new publish key.</summary>
+        public Task<Timeline> AddTimelineAsync(ChangeLogSchema schema, CancellationToken cancellationToken)
+        {
+            var timeline = new Timeline(Guid.NewGuid().ToString("N"), schema);
+            using var connection = _localStore.Open();
+            LocalStore.Execute(connection, "INSERT INTO Timeline (PublishKey, SchemaName) VALUES ($p0, $p1)", timeline.PublishKey, schema.Type.Name);
+            return Task.FromResult(timeline);
+        }
     }
 }

@@ -1,19 +1,28 @@
+using System;
 using System.Threading;
 using System.Threading.Tasks;
-using Oblatix.ManicTime.Shared.Logging;
+using ManicTime.Client.Tracker.EventTracking;
 using Oblatix.ManicTime.Shared.StartupServices;
 
 namespace ManicTime.Client.Tracker.States.SaveOnClose
 {
-    /// <summary>Saves the tracker's current state when the application closes.</summary>
+    /// <summary>Saves the tracker's current state when the application closes: the open activities end then.</summary>
     public class SaveOnCloseStartupService : IStartupService
     {
-        public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken)
+        private readonly ActivityTracker _activityTracker;
+
+        public SaveOnCloseStartupService(ActivityTracker activityTracker)
         {
-            ApplicationLog.WriteInfo($"{nameof(SaveOnCloseStartupService)}: not implemented yet");
-            return Task.FromResult(StartupServiceStartResult.Success);
+            _activityTracker = activityTracker;
         }
 
-        public Task StopAsync(CancellationToken cancellationToken) => Task.CompletedTask;
+        public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken)
+            => Task.FromResult(StartupServiceStartResult.Success);
+
+        public Task StopAsync(CancellationToken cancellationToken)
+        {
+            _activityTracker.Stop(DateTimeOffset.Now);
+            return Task.CompletedTask;
+        }
     }
 }

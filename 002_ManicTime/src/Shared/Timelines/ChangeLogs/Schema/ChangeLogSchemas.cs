@@ -18,10 +18,17 @@ namespace Oblatix.ManicTime.Shared.Timelines.ChangeLogs.Schema
 
         public static ChangeLogSchema ComputerUsage { get; } = Create("ManicTime/ComputerUsage", "Computer usage");
 
+        /// <summary>The schemas of the timelines created at first start.</summary>
+        public static ChangeLogSchema[] All => new[] { Tag, Application, Document, ComputerUsage };
+
         /// <summary>The display name of a known schema name (any casing), else null.</summary>
-        public static string GetDisplayName(string schemaName)
-            => new[] { Tag, Application, Document, ComputerUsage }
-                .FirstOrDefault(s => string.Equals(s.Type.Name, schemaName, StringComparison.OrdinalIgnoreCase))?.Type.DisplayName;
+        public static string GetDisplayName(string schemaName) => Find(schemaName)?.Type.DisplayName;
+
+        /// <summary>The known schema of that name, or one named by it alone.</summary>
+        public static ChangeLogSchema Get(string schemaName) => Find(schemaName) ?? Create(schemaName, schemaName);
+
+        private static ChangeLogSchema Find(string schemaName)
+            => All.FirstOrDefault(s => string.Equals(s.Type.Name, schemaName, StringComparison.OrdinalIgnoreCase));
 
         private static ChangeLogSchema Create(string name, string displayName)
             => new ChangeLogSchema(new ChangeLogSchemaType(name, displayName));

@@ -1,11 +1,15 @@
-using System;
-
 namespace ManicTime.Client.Tracker.ScheduledTracking.OffTheRecordControllers.ManualOffTheRecord
 {
     public class ManualOffTheRecordSchedule
     {
+        private readonly OffTheRecordStateUpdater _offTheRecordStateUpdater;
+
+        public ManualOffTheRecordSchedule(OffTheRecordStateUpdater offTheRecordStateUpdater)
+        {
+            _offTheRecordStateUpdater = offTheRecordStateUpdater;
+        }
+
         /// <summary>Toggles the state: on the record now goes off the record, and the reverse.</summary>
-        public void SetOffTheRecord(bool isCurrentOnTheRecord)
-            => throw new NotImplementedException("Local store, tracking with the plug-ins, off the record, the away window, export to CSV");
+        public void SetOffTheRecord(bool isCurrentOnTheRecord) => _offTheRecordStateUpdater.SetManual(isCurrentOnTheRecord);
     }
 }
