@@ -79,5 +79,51 @@ namespace Tests.Tracking
             var recent = await new RecentTagsReport(store.Store).GetAsync(new GetRecentTagsQuery([store.Timeline(ChangeLogSchemas.Tag).PublishKey]), default);
             Assert.Equal(("Call with Ann", true), (recent.Single().Notes, recent.Single().TagCombination.EndsWith("Billable")));
         }
+
+        [Fact(Skip = "Needs the valid trial of issue 6 (branch w6): without a licence the popup hides Export. Unskip once w6 is merged.")]
+        public void ExportWritesTheActivitiesOfTheChosenTimelineAndDates()
+        {
+            var home = Directory.CreateTempSubdirectory("home").FullName;
+            var dataDir = Path.Combine(home, "Library", "Application Support", "ManicTime");
+            Directory.CreateDirectory(dataDir);
+            // The trial that the user chose in the wizard, started now, as issue 6 records it.
+            File.WriteAllText(Path.Combine(dataDir, "UserSettings.json"), "{\"license\":{\"LicenseType\":\"Trial\"}}");
+            File.WriteAllLines(Path.Combine(dataDir, ".trial"), [DateTimeOffset.UtcNow.ToString("o"), DateTimeOffset.UtcNow.ToString("o")]);
+            using var app = new AppProcess(home);
+            var store = new TempStore(app.DataDir);
+            app.WaitFor("status item added");
+            app.Send("activate 4242 TextEdit");
+            store.WaitFor(ChangeLogSchemas.Application, a => a.Count > 1);
+            app.Send("idle 400");
+            Thread.Sleep(1500);
+            app.Send("status");
+            var at = app.WaitFor("== window \"Away\"");
+            app.Send("set cbTags work, projA");
+            app.Send("click OK");
+            app.WaitFor("closed window \"Away\"", at);
+
+            string[] Export(string timeline, DateTime from, DateTime to)
+            {
+                var path = Path.Combine(home, timeline + from.Day + ".csv");
+                app.Send("status");
+                app.Send("click menuExport");
+                var shown = app.WaitFor("== window \"Export data\"", app.Output.Length);
+                app.Send($"select TimelinesDropdown \"{timeline}\"");
+                app.Send($"set FromDate {from:yyyy-MM-dd}");
+                app.Send($"set ToDate {to:yyyy-MM-dd}");
+                app.Send("click Export");
+                app.WaitFor("save panel \"Save CSV File\"", shown);
+                app.Send("save " + path);
+                app.WaitFor("closed window \"Export data\"", shown);
+                return File.ReadAllLines(path);
+            }
+
+            var today = DateTime.Today;
+            var applications = Export("Applications", today, today);
+            Assert.Equal("Name,Start,End,Duration,Process", applications[0]);
+            Assert.Contains(applications, line => line.StartsWith("TextEdit," + today.ToString("yyyy-MM-dd")) && line.EndsWith(",TextEdit"));
+            Assert.Contains(Export("Tags", today, today), line => line.StartsWith("\"work, projA\",") && line.EndsWith(",\"work, projA\""));
+            Assert.Single(Export("Applications", today.AddDays(-2), today.AddDays(-1)));
+        }
     }
 }
