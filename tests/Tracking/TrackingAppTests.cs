@@ -96,7 +96,7 @@ namespace Tests.Tracking
             store.WaitFor(ChangeLogSchemas.Application, a => a.Count > 1);
             app.Send("idle 400");
             Thread.Sleep(1500);
-            app.Send("status");
+            app.Send("activate 4343 Finder");
             var at = app.WaitFor("== window \"Away\"");
             app.Send("set cbTags work, projA");
             app.Send("click OK");
