@@ -111,10 +111,8 @@ app.MapGet("/.well-known/jwks", () => Results.Json(oidc.Keys()));
 app.MapGet("/connect/authorize", (HttpRequest request) => oidc.Authorize(request.Query));
 app.MapPost("/connect/token", async (HttpRequest request) => oidc.Token(await request.ReadFormAsync(), Issuer(request)));
 
-// The licence service: it knows who asks (a cloud sign-in's access token), and issues no licence.
-app.MapPost("/licenses", (HttpRequest request) => oidc.UserOfAccessToken(request.Headers.Authorization) == null
-    ? Results.Unauthorized()
-    : ServerData.Error(403, "LicenseRefused", "This licence service issues no licences."));
+// The licence service: it issues no licence, to anyone.
+app.MapPost("/licenses", () => ServerData.Error(403, "LicenseRefused", "This licence service issues no licences."));
 
 Console.WriteLine($"Server stand-in on http://127.0.0.1:{port}/, data in {data.Folder}");
 app.Run();
@@ -201,7 +199,6 @@ namespace StubServer
         private readonly ServerData _data;
         private readonly RSA _key = RSA.Create(2048);
         private readonly Dictionary<string, (JsonNode User, string ClientId, string RedirectUri, string Nonce, string Challenge)> _codes = new();
-        private readonly Dictionary<string, string> _accessTokens = new();
 
         public OidcProvider(ServerData data)
         {
@@ -255,9 +252,6 @@ namespace StubServer
                 return Results.Json(new { error = "invalid_grant" }, statusCode: 400);
 
             var now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-            var accessToken = Convert.ToHexString(RandomNumberGenerator.GetBytes(32));
-            lock (_accessTokens)
-                _accessTokens[accessToken] = (string)grant.User["userName"];
             var claims = new JsonObject
             {
                 ["iss"] = issuer, ["aud"] = grant.ClientId, ["sub"] = (string)grant.User["userName"], ["iat"] = now, ["exp"] = now + 3600,
@@ -265,15 +259,9 @@ namespace StubServer
             };
             return Results.Json(new
             {
-                access_token = accessToken, token_type = "Bearer", expires_in = 3600, refresh_token = Convert.ToHexString(RandomNumberGenerator.GetBytes(32)),
+                access_token = Convert.ToHexString(RandomNumberGenerator.GetBytes(32)), token_type = "Bearer", expires_in = 3600, refresh_token = Convert.ToHexString(RandomNumberGenerator.GetBytes(32)),
                 id_token = Sign(claims)
             });
-        }
-
-        public string UserOfAccessToken(string authorization)
-        {
-            lock (_accessTokens)
-                return authorization?.StartsWith("Bearer ") == true && _accessTokens.TryGetValue(authorization[7..], out var user) ? user : null;
         }
 
         private string Sign(JsonObject claims)

@@ -1,4 +1,5 @@
 using ManicTime.Client.Logging;
+using ManicTime.Client.Synchronization.ServerClient;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Oblatix.ManicTime.Shared.AppSettings;
@@ -21,8 +22,11 @@ namespace ManicTime.Client
             return services.AddLogging(builder => builder.AddProvider(new ApplicationLogLoggerProvider()));
         }
 
-        /// <summary>The place of the client's own start-up services, after the platform's; none is written yet.</summary>
+        /// <summary>
+        /// The client's own start-up services, after the platform's: the synchronization with the server. The tag
+        /// combination lists' services are the platform's to add.
+        /// </summary>
         public static IStartupServiceRegistry AddClientServices(this IStartupServiceRegistry startupServiceRegistry, bool synchronization, bool tagCombinations)
-            => startupServiceRegistry;
+            => synchronization ? startupServiceRegistry.Add<ServerSynchronizationScheduler>() : startupServiceRegistry;
     }
 }

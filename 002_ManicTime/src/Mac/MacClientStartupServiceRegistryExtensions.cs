@@ -42,6 +42,7 @@ namespace ManicTime.Mac
               .Add<ProxyStartupService>()
               .Add<InitializeServerClientSettingsStartupService>()
               .Add<InitializeServerClientSettingsEtagCacheAndServiceStartupService>()
+              .Add<EnsureTagTimelineRegistrationStartupService>()
               .AddClientLicenseServices()
               .AddInitializeTrackerTimelineServices()
               .AddSettingsUpgradeServices()

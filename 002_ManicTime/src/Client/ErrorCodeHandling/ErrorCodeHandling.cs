@@ -1,6 +1,14 @@
 using System;
+using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
 using ManicTime.Client.Licensing;
 using Oblatix.ManicTime.Shared;
+using Oblatix.ManicTime.Shared.Http;
+using Oblatix.ManicTime.Shared.Logging;
+using Oblatix.ManicTime.Shared.PublicServer;
 using Oblatix.ManicTime.Shared.SystemInformation;
 
 namespace ManicTime.Client.ErrorCodeHandling
@@ -71,10 +79,40 @@ namespace ManicTime.Client.ErrorCodeHandling
         public string HelpUrl { get; }
     }
 
-    /// <summary>The help resources of the error codes, as the public server serves them.</summary>
+    /// <summary>The help resources of the error codes, as the public server serves them, kept once fetched.</summary>
     public class ErrorCodeResourceCache
     {
-        /// <summary>Null when there is no help for the error.</summary>
-        public ErrorCodeResource GetHelp(ErrorCodeFilter filter, string languageCode) => throw new NotImplementedException(Issues.Server);
+        private readonly IHttpClientFactory _httpClientFactory;
+        private readonly ConcurrentDictionary<string, ErrorCodeResource> _resources = new ConcurrentDictionary<string, ErrorCodeResource>();
+
+        public ErrorCodeResourceCache(IHttpClientFactory httpClientFactory)
+        {
+            _httpClientFactory = httpClientFactory;
+        }
+
+        /// <summary>Null when there is no help for the error, or the service cannot tell (that is asked again next time).</summary>
+        public ErrorCodeResource GetHelp(ErrorCodeFilter filter, string languageCode)
+        {
+            var url = $"{ServiceUrls.ErrorCodeService}/{Uri.EscapeDataString(filter.ErrorCode)}?language={languageCode}&version={filter.ApplicationVersion}&licenseType={filter.LicenseType}";
+            if (_resources.TryGetValue(url, out var resource))
+                return resource;
+            try
+            {
+                // Asked off the calling (main) thread, at most five seconds.
+                resource = Task.Run(async () =>
+                {
+                    using var client = _httpClientFactory.CreateClient();
+                    client.Timeout = TimeSpan.FromSeconds(5);
+                    using var response = await client.GetAsync(url).ConfigureAwait(false);
+                    return response.StatusCode == HttpStatusCode.NotFound ? null : await response.ReadJsonAsync<ErrorCodeResource>(CancellationToken.None).ConfigureAwait(false);
+                }).GetAwaiter().GetResult();
+                return _resources[url] = resource;
+            }
+            catch (Exception e)
+            {
+                ApplicationLog.WriteError($"The help for error {filter.ErrorCode} could not be fetched: {e.Message}");
+                return null;
+            }
+        }
     }
 }

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
-using Oblatix.ManicTime.Shared.Logging;
+using ManicTime.Client.Synchronization;
+using Newtonsoft.Json;
+using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.StartupServices;
 
 namespace ManicTime.Client.TagCombinations
@@ -18,17 +21,47 @@ namespace ManicTime.Client.TagCombinations
         public IEnumerable<TagCombination> TagCombinations { get; set; }
     }
 
-    /// <summary>The tag combination lists the server approves; with no server there are none.</summary>
+    /// <summary>
+    /// The tag combination lists the server approves, kept in the data folder between runs; with no server there are none.
+    /// </summary>
     public class TagCombinationListCache
     {
-        public IEnumerable<TagCombinationList> TagCombinationLists { get; } = Array.Empty<TagCombinationList>();
+        private readonly GlobalAppSettings _appSettings;
+
+        public TagCombinationListCache(GlobalAppSettings appSettings)
+        {
+            _appSettings = appSettings;
+        }
+
+        public IEnumerable<TagCombinationList> TagCombinationLists { get; private set; } = Array.Empty<TagCombinationList>();
+
+        private string FilePath => Path.Combine(_appSettings.GetSnapshot().DataDir(), "TagCombinationLists.json");
+
+        public void Load()
+        {
+            if (_appSettings.GetSnapshot().GetServer() != null && File.Exists(FilePath))
+                TagCombinationLists = JsonConvert.DeserializeObject<TagCombinationList[]>(File.ReadAllText(FilePath));
+        }
+
+        public void Update(TagCombinationList[] tagCombinationLists)
+        {
+            TagCombinationLists = tagCombinationLists;
+            File.WriteAllText(FilePath, JsonConvert.SerializeObject(tagCombinationLists));
+        }
     }
 
     public class TagCombinationListCacheStartupService : IStartupService
     {
+        private readonly TagCombinationListCache _cache;
+
+        public TagCombinationListCacheStartupService(TagCombinationListCache cache)
+        {
+            _cache = cache;
+        }
+
         public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken)
         {
-            ApplicationLog.WriteInfo($"{nameof(TagCombinationListCacheStartupService)}: not implemented yet");
+            _cache.Load();
             return Task.FromResult(StartupServiceStartResult.Success);
         }
 

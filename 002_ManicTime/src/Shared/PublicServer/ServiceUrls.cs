@@ -14,9 +14,18 @@ namespace Oblatix.ManicTime.Shared.PublicServer
 
         public static void Initialize(GlobalAppSettings settings) => _settings = settings;
 
+        /// <summary>The cloud sign-in's OpenID Connect authority: the public server itself.</summary>
+        public static string Authority => _settings.GetSnapshot().Get<string>(BaseUrlKey).TrimEnd('/');
+
         public static string ErrorReportService => Combine("errorReports");
 
-        private static string Combine(string service) => _settings.GetSnapshot().Get<string>(BaseUrlKey).TrimEnd('/') + "/" + service;
+        public static string ErrorCodeService => Combine("errorCodes");
+
+        public static string VersionService => Combine("version");
+
+        public static string LicenseService => Combine("licenses");
+
+        private static string Combine(string service) => Authority + "/" + service;
     }
 
     /// <summary>The latest published version, as the version service reports it.</summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using IdentityModel.OidcClient.Browser;
@@ -8,7 +9,7 @@ namespace ManicTime.Client.Licensing.Cloud.CloudAuthentication
 {
     /// <summary>
     /// Shows the sign-in pages through the navigate callback (the wizard's web view) and takes the answer at
-    /// the redirect address.
+    /// the redirect address, where it listens (a loopback address).
     /// </summary>
     public class OIDCAuthenticationBrowser : IBrowser
     {
@@ -26,8 +27,32 @@ namespace ManicTime.Client.Licensing.Cloud.CloudAuthentication
             _responseHtml = responseHtml;
         }
 
-        public Task<BrowserResult> InvokeAsync(BrowserOptions options, CancellationToken cancellationToken = default)
-            => throw new NotImplementedException(Issues.Server);
+        public async Task<BrowserResult> InvokeAsync(BrowserOptions options, CancellationToken cancellationToken = default)
+        {
+            using var cancellation = CancellationTokenSource.CreateLinkedTokenSource(_cancellationToken, cancellationToken);
+            cancellation.CancelAfter(options.Timeout);
+            using var listener = new HttpListener();
+            listener.Prefixes.Add(options.EndUrl.TrimEnd('/') + "/");
+            listener.Start();
+            _navigate(_loginHintEmail == null ? options.StartUrl : $"{options.StartUrl}&login_hint={Uri.EscapeDataString(_loginHintEmail)}");
+            try
+            {
+                var context = await listener.GetContextAsync().WaitAsync(cancellation.Token).ConfigureAwait(false);
+                var page = Encoding.UTF8.GetBytes(_responseHtml ?? OIDCAuthenticationHtmlResponseBuilder.BuildDefaultHtmlTemplate("Signed in", "You may close this page."));
+                context.Response.ContentType = "text/html; charset=utf-8";
+                await context.Response.OutputStream.WriteAsync(page, cancellation.Token).ConfigureAwait(false);
+                context.Response.Close();
+                return new BrowserResult { ResultType = BrowserResultType.Success, Response = context.Request.Url.ToString() };
+            }
+            catch (OperationCanceledException) when (!_cancellationToken.IsCancellationRequested && !cancellationToken.IsCancellationRequested)
+            {
+                return new BrowserResult { ResultType = BrowserResultType.Timeout, Error = "The sign-in took too long." };
+            }
+            catch (OperationCanceledException)
+            {
+                return new BrowserResult { ResultType = BrowserResultType.UserCancel, Error = "UserCancel" };
+            }
+        }
     }
 
     public static class OIDCAuthenticationHtmlResponseBuilder
