@@ -114,8 +114,9 @@ app.MapPost("/connect/token", async (HttpRequest request) => oidc.Token(await re
 // The licence service: it issues no licence, to anyone.
 app.MapPost("/licenses", () => ServerData.Error(403, "LicenseRefused", "This licence service issues no licences."));
 
+app.Start();
 Console.WriteLine($"Server stand-in on http://127.0.0.1:{port}/, data in {data.Folder}");
-app.Run();
+app.WaitForShutdown();
 
 static string Issuer(HttpRequest request) => $"{request.Scheme}://{request.Host}";
 
