@@ -83,7 +83,10 @@ namespace Tests.App
         public void Dispose()
         {
             if (!_process.HasExited)
+            {
                 _process.Kill(true);
+                _process.WaitForExit();
+            }
             _process.Dispose();
         }
     }

@@ -49,6 +49,7 @@ namespace Tests.Server
         public void Dispose()
         {
             _process.Kill(true);
+            _process.WaitForExit();
             _process.Dispose();
         }
     }

@@ -75,6 +75,7 @@ namespace Tests.Server
             await lastSynchronization.StartAsync(default);
             var server = Server();
             await _api.PublishDeviceAsync(server, "Mac", default);
+            Assert.Contains(await _api.GetEnvironmentsAsync(server, default), e => e.EnvironmentId == server.Id.ToString() && e.DisplayName == "Mac");
 
             await service.SynchronizeAsync(server, default);
             Assert.Null(lastSynchronization.LastSynchronizationError);
