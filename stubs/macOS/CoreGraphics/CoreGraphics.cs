@@ -11,6 +11,9 @@ namespace CoreGraphics
             Height = (nfloat)height;
         }
 
+        /// <summary>As on macOS: the rectangle that holds every other one.</summary>
+        public static CGRect Infinite { get; } = new(-8.98846567431158E+307, -8.98846567431158E+307, double.MaxValue, double.MaxValue);
+
         public nfloat X { get; }
 
         public nfloat Y { get; }

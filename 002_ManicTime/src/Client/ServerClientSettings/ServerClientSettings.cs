@@ -67,16 +67,4 @@ namespace ManicTime.Client.ServerClientSettings
 
         public Task StopAsync(CancellationToken cancellationToken) => Task.CompletedTask;
     }
-
-    /// <summary>Drops the user's values of settings that the server now sets.</summary>
-    public class PatchConflictingServerSettingsStartupService : IStartupService
-    {
-        public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken)
-        {
-            ApplicationLog.WriteInfo($"{nameof(PatchConflictingServerSettingsStartupService)}: not implemented yet");
-            return Task.FromResult(StartupServiceStartResult.Success);
-        }
-
-        public Task StopAsync(CancellationToken cancellationToken) => Task.CompletedTask;
-    }
 }

@@ -44,16 +44,4 @@ namespace ManicTime.Client.Synchronization
         public Task WaitForSynchronizationToCompleteAsync(TimeSpan timeout, CancellationToken cancellationToken)
             => throw new NotImplementedException(Issues.Server);
     }
-
-    /// <summary>Moves server settings written by older versions to the current keys.</summary>
-    public class SettingsServerMigratorStartupService : IStartupService
-    {
-        public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken)
-        {
-            ApplicationLog.WriteInfo($"{nameof(SettingsServerMigratorStartupService)}: not implemented yet");
-            return Task.FromResult(StartupServiceStartResult.Success);
-        }
-
-        public Task StopAsync(CancellationToken cancellationToken) => Task.CompletedTask;
-    }
 }
