@@ -1,0 +1,149 @@
+using Tests.App;
+
+namespace Tests.Preferences
+{
+    /// <summary>The Preferences window, run at login and the accessibility prompt, through the running app.</summary>
+    public class PreferencesTests
+    {
+        private static string UserSettings(AppProcess app) => File.ReadAllText(Path.Combine(app.DataDir, "UserSettings.json"));
+
+        private static int OpenPreferences(AppProcess app, int from = 0)
+        {
+            app.Send("status");
+            from = app.WaitFor("popover \"MainMenuPopup\"", from);
+            app.Send("click OnPreferences:");
+            return app.WaitFor("window \"Preferences\"", from);
+        }
+
+        private static int ClosePreferences(AppProcess app, int from) => app.WaitFor("closed window \"Preferences\"", Send(app, from, "close"));
+
+        private static int Send(AppProcess app, int from, params string[] commands)
+        {
+            foreach (var command in commands)
+                app.Send(command);
+            return from;
+        }
+
+        private static void WaitUntil(Func<bool> condition)
+        {
+            for (var i = 0; i < 200 && !condition(); i++)
+                Thread.Sleep(100);
+            Assert.True(condition());
+        }
+
+        private static AppProcess Restart(AppProcess app, params (string, string)[] environment)
+        {
+            app.Send("quit");
+            app.WaitForExit();
+            app.Dispose();
+            var next = new AppProcess(app.Home, environment);
+            next.WaitFor("status item added");
+            return next;
+        }
+
+        [Fact]
+        public void ShowsTheSettingsSavesThemOnCloseAndKeepsAwayAfterOnlyFrom1To120()
+        {
+            var home = Directory.CreateTempSubdirectory("home").FullName;
+            var dataDir = Path.Combine(home, "Library", "Application Support", "ManicTime");
+            Directory.CreateDirectory(dataDir);
+            // A deployment file in the data folder sets the update check: it cannot be changed.
+            File.WriteAllText(Path.Combine(dataDir, "ManicTimeTrackerSettings.json"), "{\"automaticVersionCheck\":{\"enabled\":false}}");
+            var app = new AppProcess(home, ("MACOS_STUB_TRUSTED", "1"));
+            try
+            {
+                app.WaitFor("status item added");
+                var at = OpenPreferences(app);
+                app.WaitFor("ctrlCheckForUpdates check box \"Check for updates\" off disabled", at);
+                app.WaitFor("txtAwayAfterXMinutesOfInactivity NSTextField \"5\" editable", at);
+                at = ClosePreferences(app, Send(app, at, "set txtAwayAfterXMinutesOfInactivity 17", "click cbShowAwayViewAfterInactivity"));
+
+                at = OpenPreferences(app, at);
+                app.WaitFor("txtAwayAfterXMinutesOfInactivity NSTextField \"17\"", at);
+                ClosePreferences(app, Send(app, at, "set txtAwayAfterXMinutesOfInactivity 121"));
+                Assert.Contains("\"awayWhenInactiveFor\": 17", UserSettings(app));
+
+                app = Restart(app, ("MACOS_STUB_TRUSTED", "1"));
+                at = OpenPreferences(app);
+                app.WaitFor("cbShowAwayViewAfterInactivity check box \"Show away window after inactivity\" off", at);
+                app.WaitFor("txtAwayAfterXMinutesOfInactivity NSTextField \"17\"", at);
+            }
+            finally
+            {
+                app.Dispose();
+            }
+        }
+
+        [Fact]
+        public void RunAtLoginIsWrittenToTheLaunchAgentAndReadBack()
+        {
+            var app = new AppProcess(null, ("MACOS_STUB_TRUSTED", "1"));
+            try
+            {
+                app.WaitFor("status item added");
+                var agent = Path.Combine(app.Home, "Library", "LaunchAgents", "com.ManicTime.mac.start.plist");
+                Assert.Contains("<key>RunAtLoad</key>\n\t\t<true />", File.ReadAllText(agent));
+
+                var at = OpenPreferences(app);
+                app.WaitFor("ctrlStartOnStartup check box \"Start on startup\" on", at);
+                at = ClosePreferences(app, Send(app, at, "click ctrlStartOnStartup"));
+                Assert.Contains("<key>RunAtLoad</key>\n\t\t<false />", File.ReadAllText(agent));
+
+                // A saved "off" is kept at the next start, and read back.
+                app = Restart(app, ("MACOS_STUB_TRUSTED", "1"));
+                Assert.Contains("<false />", File.ReadAllText(agent));
+                app.WaitFor("ctrlStartOnStartup check box \"Start on startup\" off", OpenPreferences(app));
+            }
+            finally
+            {
+                app.Dispose();
+            }
+        }
+
+        [Fact]
+        public void TurningScreenshotsOffDeletesTheScreenshotFolder()
+        {
+            var home = Directory.CreateTempSubdirectory("home").FullName;
+            var dataDir = Path.Combine(home, "Library", "Application Support", "ManicTime");
+            Directory.CreateDirectory(dataDir);
+            File.WriteAllText(Path.Combine(dataDir, "UserSettings.json"),
+                "{\"screenshots\":{\"enabled\":true},\"tracking\":{\"screenshots\":{\"settings\":{\"interval\":\"00:00:01\"}}}}");
+            using var app = new AppProcess(home, ("MACOS_STUB_TRUSTED", "1"));
+            app.WaitFor("status item added");
+            var folder = Path.Combine(dataDir, "Screenshots");
+            WaitUntil(() => Directory.Exists(folder) && Directory.GetFiles(folder, "*.jpg").Length > 0);
+            var screenshot = File.ReadAllBytes(Directory.GetFiles(folder, "*.jpg")[0]);
+            Assert.Equal(new byte[] { 0xFF, 0xD8 }, screenshot.Take(2));
+
+            var at = OpenPreferences(app);
+            app.WaitFor("ctrlEnableScreenshots check box \"Enable screenshots\" on", at);
+            ClosePreferences(app, Send(app, at, "click ctrlEnableScreenshots"));
+            Assert.False(Directory.Exists(folder));
+            Thread.Sleep(2500);
+            Assert.False(Directory.Exists(folder));
+        }
+
+        [Fact]
+        public void TheAccessibilityPromptShowsUntrustedUntilDontShowAgainAndNeverTrusted()
+        {
+            var app = new AppProcess();
+            try
+            {
+                var at = app.WaitFor("window \"Accessibility\"");
+                app.WaitFor("closed window \"Accessibility\"", Send(app, at, "click cbDontShowAgain", "click btnOnSkip:"));
+                WaitUntil(() => File.Exists(Path.Combine(app.DataDir, "UserSettings.json")) && UserSettings(app).Contains("\"dontShowAccessibilityView\": true"));
+
+                app = Restart(app);
+                Assert.DoesNotContain("Accessibility", app.Output);
+            }
+            finally
+            {
+                app.Dispose();
+            }
+
+            using var trusted = new AppProcess(null, ("MACOS_STUB_TRUSTED", "1"));
+            trusted.WaitFor("status item added");
+            Assert.DoesNotContain("Accessibility", trusted.Output);
+        }
+    }
+}

@@ -1,0 +1,83 @@
+using ManicTime.Client;
+using ManicTime.Client.Tracker.ScheduledTracking;
+using ManicTime.Client.Tracker.Screenshots.Capture;
+using Oblatix.ManicTime.Shared.AppSettings;
+using Oblatix.ManicTime.Shared.Screenshots.Storage;
+using Oblatix.ManicTime.Shared.Screenshots.Storage.Store;
+using Oblatix.ManicTime.Shared.UserSettings.Dto.Common;
+
+namespace Tests.Screenshots
+{
+    public class ScreenshotCaptureTests : IDisposable
+    {
+        private readonly string _dataDir = Directory.CreateTempSubdirectory("screenshots").FullName;
+        private readonly GlobalAppSettings _settings = new GlobalAppSettings();
+
+        public ScreenshotCaptureTests()
+        {
+            _settings.SetClientDefaults();
+            _settings.Defaults = _settings.Defaults.Update("paths.dataDir", _dataDir)
+                .Update("tracking.screenshots.settings.interval", TimeSpan.FromMilliseconds(50));
+        }
+
+        public void Dispose() => Directory.Delete(_dataDir, true);
+
+        private sealed class RecordingCapture : IScreenshotCapture
+        {
+            public List<string> Files { get; } = new List<string>();
+
+            public void Capture(ScreenCaptureMode captureMode, int quality, string filePath)
+            {
+                lock (Files)
+                    Files.Add(filePath);
+            }
+        }
+
+        private async Task SetEnabledAsync(bool enabled)
+        {
+            using var updater = await _settings.GetUpdaterAsync();
+            updater.Update("screenshots.enabled", enabled);
+            await updater.CommitAsync();
+        }
+
+        [Fact]
+        public async Task CapturesIntoTheStoreAtTheIntervalOnlyWhileScreenshotsAreEnabled()
+        {
+            var capture = new RecordingCapture();
+            var store = new ScreenshotStore(_settings);
+            var service = new ScreenshotCaptureStartupService(_settings, store, capture, new OffTheRecordStateUpdater());
+            await service.StartAsync(CancellationToken.None);
+
+            await Task.Delay(300);
+            Assert.Empty(capture.Files);
+
+            await SetEnabledAsync(true);
+            await Task.Delay(500);
+            lock (capture.Files)
+            {
+                Assert.True(capture.Files.Count >= 2);
+                Assert.All(capture.Files, f => Assert.Equal(store.GetRootDirectory(), Path.GetDirectoryName(f)));
+            }
+
+            await service.StopAsync(CancellationToken.None);
+            var count = capture.Files.Count;
+            await Task.Delay(200);
+            Assert.Equal(count, capture.Files.Count);
+        }
+
+        [Fact]
+        public async Task AFolderLeftWhileScreenshotsAreOffIsDeletedAtStartAndKeptWhileOn()
+        {
+            var store = new ScreenshotStore(_settings);
+            var service = new ScreenshotStorageStartupService(_settings, store);
+            await SetEnabledAsync(true);
+            File.WriteAllText(store.GetNewScreenshotPath(DateTimeOffset.Now), "");
+            await service.StartAsync(CancellationToken.None);
+            Assert.True(Directory.Exists(store.GetRootDirectory()));
+
+            await SetEnabledAsync(false);
+            await service.StartAsync(CancellationToken.None);
+            Assert.False(Directory.Exists(store.GetRootDirectory()));
+        }
+    }
+}
