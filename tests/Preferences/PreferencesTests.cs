@@ -31,10 +31,16 @@ namespace Tests.Preferences
             Assert.True(condition());
         }
 
-        private static AppProcess Restart(AppProcess app, params (string, string)[] environment)
+        /// <summary>Quits the app and waits for it, so that the next test finds the plug-ins' ports free.</summary>
+        private static void Quit(AppProcess app)
         {
             app.Send("quit");
-            app.WaitForExit();
+            Assert.Equal(0, app.WaitForExit());
+        }
+
+        private static AppProcess Restart(AppProcess app, params (string, string)[] environment)
+        {
+            Quit(app);
             app.Dispose();
             var next = new AppProcess(app.Home, environment);
             next.WaitFor("status item added");
@@ -67,6 +73,7 @@ namespace Tests.Preferences
                 at = OpenPreferences(app);
                 app.WaitFor("cbShowAwayViewAfterInactivity check box \"Show away window after inactivity\" off", at);
                 app.WaitFor("txtAwayAfterXMinutesOfInactivity NSTextField \"17\"", at);
+                Quit(app);
             }
             finally
             {
@@ -93,6 +100,7 @@ namespace Tests.Preferences
                 app = Restart(app, ("MACOS_STUB_TRUSTED", "1"));
                 Assert.Contains("<false />", File.ReadAllText(agent));
                 app.WaitFor("ctrlStartOnStartup check box \"Start on startup\" off", OpenPreferences(app));
+                Quit(app);
             }
             finally
             {
@@ -121,6 +129,7 @@ namespace Tests.Preferences
             Assert.False(Directory.Exists(folder));
             Thread.Sleep(2500);
             Assert.False(Directory.Exists(folder));
+            Quit(app);
         }
 
         [Fact]
@@ -135,6 +144,7 @@ namespace Tests.Preferences
 
                 app = Restart(app);
                 Assert.DoesNotContain("Accessibility", app.Output);
+                Quit(app);
             }
             finally
             {
@@ -144,6 +154,7 @@ namespace Tests.Preferences
             using var trusted = new AppProcess(null, ("MACOS_STUB_TRUSTED", "1"));
             trusted.WaitFor("status item added");
             Assert.DoesNotContain("Accessibility", trusted.Output);
+            Quit(trusted);
         }
     }
 }
