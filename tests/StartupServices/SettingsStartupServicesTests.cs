@@ -42,18 +42,17 @@ namespace Tests.StartupServices
         public async Task AServerInAnOlderShapeIsRewrittenOnceInTheCurrentOne()
         {
             var settings = Create("{\"server\":{\"url\":\"http://127.0.0.1:1/\",\"oldField\":1}}");
-            var migrator = new SettingsServerMigratorStartupService(settings);
-
-            await migrator.StartAsync(CancellationToken.None);
+            await new SettingsServerMigratorStartupService(settings).StartAsync(CancellationToken.None);
             var user = new DynamicSettings(File.ReadAllText(UserFile));
             Assert.Equal("http://127.0.0.1:1/", (string)user.Get("server.Url"));
             Assert.False(user.Contains("server.oldField"));
             Assert.False((bool)user.Get("server.PublishScreenshots"));
 
-            var written = File.GetLastWriteTimeUtc(UserFile);
-            await Task.Delay(50);
-            await migrator.StartAsync(CancellationToken.None);
-            Assert.Equal(written, File.GetLastWriteTimeUtc(UserFile));
+            // The next start reads the rewritten file and leaves it as it is.
+            settings = Create(File.ReadAllText(UserFile));
+            File.SetLastWriteTimeUtc(UserFile, DateTime.UnixEpoch);
+            await new SettingsServerMigratorStartupService(settings).StartAsync(CancellationToken.None);
+            Assert.Equal(DateTime.UnixEpoch, File.GetLastWriteTimeUtc(UserFile));
         }
     }
 }

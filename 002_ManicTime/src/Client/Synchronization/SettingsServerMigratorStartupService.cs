@@ -1,5 +1,6 @@
 using System.Threading;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.StartupServices;
@@ -26,7 +27,7 @@ namespace ManicTime.Client.Synchronization
             if (snapshot.Get(ServerKey) is JToken stored && snapshot.CanUpdate(ServerKey))
             {
                 var server = snapshot.GetServer();
-                if (!JToken.DeepEquals(stored, JToken.FromObject(server)))
+                if (stored.ToString(Formatting.None) != JToken.FromObject(server).ToString(Formatting.None))
                 {
                     using var updater = await _appSettings.GetUpdaterAsync(cancellationToken).ConfigureAwait(false);
                     updater.SetServer(server);
