@@ -11,6 +11,7 @@ namespace ManicTime.Client
             appSettings.Defaults = appSettings.Defaults
                 .Update("publicServer.url", "https://services.example.invalid")
                 .Update("errorReports.email", string.Empty)
+                .Update("license", null)
                 .Update("general.allowEditSettings", true)
                 .Update("general.dayStartShift", TimeSpan.Zero)
                 .Update("privacyAndNotifications.comingFromAwayNotification", true)

@@ -1,4 +1,5 @@
 using System;
+using Newtonsoft.Json;
 
 namespace ManicTime.Client.Licensing
 {
@@ -49,6 +50,8 @@ namespace ManicTime.Client.Licensing
         /// <summary>The cloud licence's web token.</summary>
         public string LicenseData { get; set; }
 
+        /// <summary>Counted from the trial's recorded start (<see cref="Trial"/>), never read from the settings.</summary>
+        [JsonIgnore]
         public int TrialDaysLeft { get; set; }
 
         public DateTime? FreeUpgradeExpirationDate { get; set; }

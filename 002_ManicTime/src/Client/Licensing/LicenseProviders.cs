@@ -1,7 +1,11 @@
 using System;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using System.Threading;
+using System.Threading.Tasks;
+using ManicTime.Client.Licensing.Cloud.Settings;
 using Oblatix.ManicTime.Shared.AppSettings;
+using Oblatix.ManicTime.Shared.Logging;
 
 namespace ManicTime.Client.Licensing
 {
@@ -51,7 +55,7 @@ namespace ManicTime.Client.Licensing
 
     public class SettingsBasedLicenseProvider : ILicenseProvider
     {
-        private const string LicenseKey = "license";
+        internal const string LicenseKey = "license";
 
         private readonly GlobalAppSettings _appSettings;
 
@@ -66,26 +70,106 @@ namespace ManicTime.Client.Licensing
     public class LicenseReader : ILR
     {
         private readonly ILicenseProvider _licenseProvider;
+        private readonly Trial _trial;
 
-        public LicenseReader(ILicenseProvider licenseProvider)
+        public LicenseReader(ILicenseProvider licenseProvider, Trial trial)
         {
             _licenseProvider = licenseProvider;
+            _trial = trial;
         }
 
-        public License Get() => _licenseProvider.GetLicense();
+        public License Get()
+        {
+            var license = _licenseProvider.GetLicense();
+            if (license?.LicenseType == LicenseType.Trial)
+                license.TrialDaysLeft = _trial.DaysLeft;
+            return license;
+        }
     }
 
     public class LicenseUpdater : ILU
     {
-        public License Create(CreateLicense createLicense) => throw new NotImplementedException(Issues.Licensing);
+        private readonly GlobalAppSettings _appSettings;
+        private readonly Trial _trial;
+        private readonly ObservableLicenseStatus _licenseStatus;
+
+        public LicenseUpdater(GlobalAppSettings appSettings, Trial trial, ObservableLicenseStatus licenseStatus)
+        {
+            _appSettings = appSettings;
+            _trial = trial;
+            _licenseStatus = licenseStatus;
+        }
+
+        public License Create(CreateLicense createLicense) => createLicense.Type == LicenseType.Trial
+            ? new License { LicenseType = LicenseType.Trial, TrialDaysLeft = _trial.DaysLeft }
+            : new License { LicenseType = createLicense.Type, Name = createLicense.Name, LicenseKey = createLicense.Key };
+
+        /// <summary>
+        /// Why the licence can't be used; null when it can. Only a trial with days left can: no professional key
+        /// is valid, as the rule that checks keys is not ours to make.
+        /// </summary>
+        public LicenseError? Check(CreateLicense createLicense)
+            => createLicense.Type == LicenseType.Trial && _trial.DaysLeft > 0 ? null : LicenseError.NotValid;
+
+        /// <summary>Saves the licence in the settings (a trial starts then) and checks the status again.</summary>
+        public async Task<LicenseError?> SaveAsync(CreateLicense createLicense, CancellationToken cancellationToken)
+        {
+            if (Check(createLicense) is { } error)
+                return error;
+            _trial.Begin();
+            using (var updater = await _appSettings.GetUpdaterAsync(cancellationToken).ConfigureAwait(false))
+            {
+                updater.Update(SettingsBasedLicenseProvider.LicenseKey, Create(createLicense));
+                await updater.CommitAsync(cancellationToken).ConfigureAwait(false);
+            }
+            await _licenseStatus.RefreshAsync(cancellationToken).ConfigureAwait(false);
+            return null;
+        }
     }
 
     public class ObservableLicenseStatus : IObservableLicenseStatus
     {
         private readonly BehaviorSubject<LicenseStatus> _status = new BehaviorSubject<LicenseStatus>(LicenseStatus.Undefined);
+        private readonly ILR _lr;
+        private readonly CloudLicenseService _cloudLicenseService;
+
+        public ObservableLicenseStatus(ILR lr, CloudLicenseService cloudLicenseService)
+        {
+            _lr = lr;
+            _cloudLicenseService = cloudLicenseService;
+        }
 
         public LicenseStatus LicenseStatus => _status.Value;
 
         public IObservable<LicenseStatus> Observe() => _status.AsObservable();
+
+        /// <summary>Checks the licence of the settings again and publishes its status.</summary>
+        public async Task RefreshAsync(CancellationToken cancellationToken)
+        {
+            var license = _lr.Get();
+            switch (license?.LicenseType)
+            {
+                case LicenseType.Trial:
+                    _status.OnNext(license.TrialDaysLeft > 0 ? LicenseStatus.Ok : LicenseStatus.Unlicensed);
+                    break;
+                case LicenseType.Cloud:
+                case LicenseType.ProfessionalServerLicense:
+                    try
+                    {
+                        _status.OnNext(await _cloudLicenseService.CheckLicenseAsync(license, cancellationToken).ConfigureAwait(false));
+                    }
+                    catch (Exception ex) when (ex is not OperationCanceledException)
+                    {
+                        // A licence the service did not confirm is not valid.
+                        ApplicationLog.WriteError(ex);
+                        _status.OnNext(LicenseStatus.Unlicensed);
+                    }
+                    break;
+                default:
+                    // No licence, or a professional one: no key is valid.
+                    _status.OnNext(LicenseStatus.Unlicensed);
+                    break;
+            }
+        }
     }
 }

@@ -4,10 +4,20 @@ using ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
 
 namespace ManicTime.Client.Licensing.LicenseWindowPublishing
 {
-    /// <summary>Asks for the configuration wizard when the licence status is not valid.</summary>
+    /// <summary>Asks for the configuration wizard when the licence status is not valid (at once, then on each change).</summary>
     public class LicenseWindowPublisherService
     {
-        public IObservable<ShowLicenseWindowEvent> Observe() => Observable.Never<ShowLicenseWindowEvent>();
+        private readonly IObservableLicenseStatus _licenseStatus;
+
+        public LicenseWindowPublisherService(IObservableLicenseStatus licenseStatus)
+        {
+            _licenseStatus = licenseStatus;
+        }
+
+        public IObservable<ShowLicenseWindowEvent> Observe() => _licenseStatus.Observe()
+            .DistinctUntilChanged()
+            .Where(status => status != LicenseStatus.Undefined && !status.IsValid())
+            .Select(status => new ShowLicenseWindowEvent(ConfigurationMode.Full, ConfigurationOpenReason.General, status));
     }
 
     public class ShowLicenseWindowEvent

@@ -4,6 +4,7 @@ using ManicTime.Client.ConfigurationWizard.FinishConfigurationView;
 using ManicTime.Client.ConfigurationWizard.LocalLicenseView;
 using ManicTime.Client.ConfigurationWizard.PublishSettingsView;
 using ManicTime.Client.ConfigurationWizard.ServerCredentialsView;
+using ManicTime.Client.Licensing;
 
 namespace ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState
 {
@@ -26,8 +27,18 @@ namespace ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState
     }
 
     /// <summary>What the wizard has gathered so far, and what each page is to show.</summary>
-    public class ConfigurationState
+    public record ConfigurationState
     {
+        public ConfigurationMode Mode { get; init; }
+
+        public ConfigurationOpenReason OpenReason { get; init; }
+
+        /// <summary>Where the configuration comes from; null until it is chosen.</summary>
+        public ConfigurationSource? ConfigurationSource { get; init; }
+
+        /// <summary>The licence chosen, saved when the wizard finishes; null when none was chosen.</summary>
+        public CreateLicense License { get; init; }
+
         public ConfigurationSourceViewPreferences ConfigurationSourceViewPreferences { get; init; }
 
         public LocalLicenseViewPreferences LocalLicenseViewPreferences { get; init; }

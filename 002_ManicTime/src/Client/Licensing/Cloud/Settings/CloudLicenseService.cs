@@ -1,3 +1,7 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+
 namespace ManicTime.Client.Licensing.Cloud.Settings
 {
     public class CloudLicense
@@ -20,5 +24,12 @@ namespace ManicTime.Client.Licensing.Cloud.Settings
             var license = _lr.Get();
             return license?.LicenseType == LicenseType.Cloud ? CloudLicenseWebTokenReader.Read(license.LicenseData) : null;
         }
+
+        /// <summary>
+        /// The status of a cloud or server licence, as the licence service answers it (its stand-in always
+        /// refuses). The seam for the client of that service.
+        /// </summary>
+        public Task<LicenseStatus> CheckLicenseAsync(License license, CancellationToken cancellationToken)
+            => throw new NotImplementedException(Issues.Server);
     }
 }

@@ -3,10 +3,15 @@ using System.Threading;
 using System.Threading.Tasks;
 using ManicTime.Client.ConfigurationWizard.CloudCredentialsView;
 using ManicTime.Client.ConfigurationWizard.ConfigurationSourceView;
+using ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState;
 using ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationWizard;
 using ManicTime.Client.ConfigurationWizard.DeviceSelectionView;
+using ManicTime.Client.ConfigurationWizard.FinishConfigurationView;
+using ManicTime.Client.ConfigurationWizard.LocalLicenseView;
+using ManicTime.Client.ConfigurationWizard.ServerCredentialsView;
 using ManicTime.Client.Licensing;
 using ManicTime.Client.Synchronization;
+using Oblatix.ManicTime.Shared.AppSettings;
 using State = ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState.ConfigurationState;
 using Step = (ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState.ConfigurationState,
     ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationWizard.ConfigurationButtons,
@@ -20,16 +25,70 @@ namespace ManicTime.Client.Tracker.ConfigurationWizard.Configuration
     /// </summary>
     public class ConfigurationService
     {
-        public Step ConfigureConfigurationSourceView(State state) => throw NotYet();
+        private const string LicenseKey = "license";
+        private const string ServerKey = "server";
 
-        public State ConfirmConfigurationSourceView(State state, ConfigurationSource source) => throw NotYet();
+        private readonly GlobalAppSettings _appSettings;
+        private readonly ILR _lr;
+        private readonly LicenseUpdater _licenseUpdater;
+        private readonly IObservableLicenseStatus _licenseStatus;
 
-        public Step ConfigureLocalLicenseView(State state) => throw NotYet();
+        public ConfigurationService(GlobalAppSettings appSettings, ILR lr, LicenseUpdater licenseUpdater, IObservableLicenseStatus licenseStatus)
+        {
+            _appSettings = appSettings;
+            _lr = lr;
+            _licenseUpdater = licenseUpdater;
+            _licenseStatus = licenseStatus;
+        }
 
-        public (State, LicenseError?) ConfirmLocalLicenseView(State state, CreateLicense license) => throw NotYet();
+        /// <summary>Choosing a source moves on by itself, so the page shows only Cancel. "Configure server" leaves out the local source.</summary>
+        public Step ConfigureConfigurationSourceView(State state)
+            => (state with
+            {
+                ConfigurationSourceViewPreferences = new ConfigurationSourceViewPreferences
+                {
+                    DisableLocalSourceOption = state.Mode == ConfigurationMode.ServerContactingPoint
+                }
+            }, ConfigurationButtons.Back, ConfigurationResponseAction.None);
 
-        /// <summary>Both the cloud and the server credentials pages.</summary>
-        public Step ConfigureCredentialsView(State state) => throw NotYet();
+        public State ConfirmConfigurationSourceView(State state, ConfigurationSource source) => state with { ConfigurationSource = source };
+
+        public Step ConfigureLocalLicenseView(State state)
+        {
+            var canChangeLicense = _appSettings.GetSnapshot().CanUpdate(LicenseKey);
+            return (state with
+            {
+                LocalLicenseViewPreferences = new LocalLicenseViewPreferences
+                {
+                    License = _lr.Get(),
+                    CanChangeLicense = canChangeLicense,
+                    Message = canChangeLicense ? null : LocalLicenseViewPreferences.LocalLicenseMessage.LicenseOnServer,
+                    IsLicenseValid = _licenseStatus.LicenseStatus.IsValid()
+                }
+            }, ConfigurationButtons.Next, ConfigurationResponseAction.None);
+        }
+
+        public (State, LicenseError?) ConfirmLocalLicenseView(State state, CreateLicense license)
+        {
+            var error = _licenseUpdater.Check(license);
+            return (error == null ? state with { License = license } : state, error);
+        }
+
+        /// <summary>Both the cloud and the server credentials pages; the cloud page moves on by itself once signed in.</summary>
+        public Step ConfigureCredentialsView(State state)
+        {
+            var snapshot = _appSettings.GetSnapshot();
+            var canEdit = snapshot.CanUpdate(ServerKey);
+            return (state with
+            {
+                CredentialsViewPreferences = new CredentialsViewPreferences
+                {
+                    Url = snapshot.GetServer()?.Url,
+                    DisableEditServer = !canEdit,
+                    DisableEditUser = !canEdit
+                }
+            }, state.ConfigurationSource == ConfigurationSource.Cloud ? ConfigurationButtons.Back : ConfigurationButtons.Next, ConfigurationResponseAction.None);
+        }
 
         public Task<State> ConfirmCloudCredentialsViewAsync(State state, CloudAuthorizationData data, CancellationToken cancellationToken) => throw NotYet();
 
@@ -44,8 +103,13 @@ namespace ManicTime.Client.Tracker.ConfigurationWizard.Configuration
 
         public State ConfirmPublishSettingsView(State state, SettingsServerTimeline[] timelines, bool publishScreenshots, bool acknowledgeTagMerge) => throw NotYet();
 
-        public Task<Step> ConfigureFinishConfigurationViewAsync(State state, CancellationToken cancellationToken) => throw NotYet();
+        /// <summary>Saves the licence chosen; the page tells why it could not be.</summary>
+        public async Task<Step> ConfigureFinishConfigurationViewAsync(State state, CancellationToken cancellationToken)
+        {
+            var error = state.License == null ? null : await _licenseUpdater.SaveAsync(state.License, cancellationToken).ConfigureAwait(false);
+            return (state with { FinishViewPreferences = new FinishViewPreferences { LicenseError = error } }, ConfigurationButtons.OkOnly, ConfigurationResponseAction.None);
+        }
 
-        private static NotImplementedException NotYet() => new NotImplementedException(Issues.Licensing);
+        private static NotImplementedException NotYet() => new NotImplementedException(Issues.Server);
     }
 }
