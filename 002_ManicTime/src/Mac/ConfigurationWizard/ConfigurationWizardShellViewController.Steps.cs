@@ -116,8 +116,8 @@ public partial class ConfigurationWizardShellViewController
     };
 
     /// <summary>
-    /// Shows the page with its buttons. The commands handed to the page before are revoked, and a page that
-    /// clicks Next itself gets the shell's commands.
+    /// Shows the page with its buttons; Next stays disabled for a page that clicks it itself. The commands handed
+    /// to the page before are revoked, and a page that drives the buttons gets the shell's.
     /// </summary>
     private void Show(IConfigurationView view, ConfigurationControllerState controllerState)
     {
@@ -130,6 +130,7 @@ public partial class ConfigurationWizardShellViewController
         {
             CurrentConfigurationViewModel = (NSViewController)view;
             ButtonConfiguration = controllerState.ButtonConfiguration;
+            btnPositive!.Enabled = view is not IConfigurationViewCommandInvoker { OverridesNextCommand: true };
             if (view is IConfigurationViewCommandInvoker invoker)
             {
                 invoker.SetInvokeCommands(refreshing => InvokeOnMainThread(() => SetRefreshing(refreshing)), ref _onCancelTaskHandler,

@@ -83,7 +83,9 @@ namespace ManicTime.Client.Tracker.ConfigurationWizard.Configuration
             {
                 CredentialsViewPreferences = new CredentialsViewPreferences
                 {
-                    Url = snapshot.GetServer()?.Url,
+                    Url = snapshot.GetServer()?.Url ?? string.Empty,
+                    Username = string.Empty,
+                    Password = string.Empty,
                     DisableEditServer = !canEdit,
                     DisableEditUser = !canEdit
                 }

@@ -1,0 +1,101 @@
+using Tests.App;
+
+namespace Tests.Licensing
+{
+    /// <summary>The wizard, the popup and the About window of the app started as the README says, with a fresh data folder.</summary>
+    public class LicensingAppTests
+    {
+        private const string SourcePage = "Where should your data be kept?";
+
+        [Fact]
+        public void TheWizardsLocalTrialPathEndsWithAValidTrialThatThePopupAndAboutShow()
+        {
+            using var app = new AppProcess();
+            var at = app.ShowUntil(SourcePage);
+            app.Send("click Local");
+            at = app.ShowUntil("cell \"Trial (Days left: 30)\"", at);
+            app.Send("select mtxLicenseType 0");
+            app.Send("click Next");
+            at = app.ShowUntil("\"ManicTime configuration has successfully completed\"", at);
+            app.Send("click Ok");
+            at = app.WaitFor("closed window \"Configuration\"", at);
+
+            app.Send("status");
+            at = app.WaitFor("menuChangeLicense item \"Change license\" -> OnChangeLicense:", at);
+            app.Send("click About");
+            at = app.WaitFor("LicenseName NSTextField \"Trial\"", at);
+            app.WaitFor("License1_2 NSTextField \"30 days left\"", at);
+        }
+
+        [Fact]
+        public void AProfessionalKeyIsRefused()
+        {
+            using var app = new AppProcess();
+            var at = app.ShowUntil(SourcePage);
+            app.Send("click Local");
+            at = app.ShowUntil("tbLicenseKey NSTextField \"\" editable", at);
+            app.Send("set tbLicenseName Jane Doe");
+            app.Send("set tbLicenseKey ABCD-EFGH-IJKL-MNOP");
+            app.Send("click Next");
+            at = app.WaitFor("alert \"Invalid license\"", at);
+            at = app.WaitFor("\"Invalid license key or name.\"", at);
+            app.Send("click OK");
+            app.ShowUntil("tbLicenseKey NSTextField \"ABCD-EFGH-IJKL-MNOP\"", at);
+        }
+
+        [Fact]
+        public void ClosingTheWizardWithoutALicenseAsksToShutDownAndYesQuits()
+        {
+            using var app = new AppProcess(null, ("MACOS_STUB_TRUSTED", "1"));
+            var at = app.ShowUntil(SourcePage);
+            app.Send("close");
+            at = app.WaitFor("\"License type not selected\"", at);
+            app.Send("click Yes");
+
+            Assert.Equal(0, app.WaitForExit());
+            Assert.Contains("Application stopped.", File.ReadAllText(Path.Combine(app.DataDir, "Logs", "ManicTimeTracker.log")));
+        }
+
+        [Fact]
+        public void AStartKeepsTheTrialCountedFromItsStartAndAboutShowsNoLicenseOnceTheSettingsHoldNone()
+        {
+            var home = Directory.CreateTempSubdirectory("home").FullName;
+            var dataDir = Path.Combine(home, "Library", "Application Support", "ManicTime");
+            Directory.CreateDirectory(dataDir);
+            File.WriteAllText(Path.Combine(dataDir, "UserSettings.json"), "{\"license\":{\"LicenseType\":\"Trial\"}}");
+            File.WriteAllLines(Path.Combine(dataDir, ".trial"), [DateTimeOffset.UtcNow.AddDays(-10.5).ToString("o"), DateTimeOffset.UtcNow.ToString("o")]);
+            using var app = new AppProcess(home);
+            var at = app.WaitFor("status item added");
+            app.Send("status");
+            app.Send("click About");
+            at = app.WaitFor("License1_2 NSTextField \"20 days left\"", at);
+            Assert.DoesNotContain(SourcePage, app.Output);
+
+            File.WriteAllText(Path.Combine(dataDir, "ManicTimeTrackerSettings.json"), "{\"license\":null}");
+            Thread.Sleep(1000);
+            app.Send("close");
+            app.Send("status");
+            app.Send("click About");
+            app.WaitFor("LicenseName NSTextField \"No license\"", at);
+        }
+    }
+
+    internal static class AppProcessExtensions
+    {
+        /// <summary>Shows the windows until the text is on screen (a page is shown once its step has run).</summary>
+        public static int ShowUntil(this AppProcess app, string text, int from = 0)
+        {
+            for (var attempt = 1; ; attempt++)
+            {
+                app.Send("show");
+                try
+                {
+                    return app.WaitFor(text, from, 2);
+                }
+                catch (TimeoutException) when (attempt < 15)
+                {
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,68 @@
+using ManicTime.Client;
+using ManicTime.Client.Licensing;
+using ManicTime.Client.Licensing.Cloud.Settings;
+using Oblatix.ManicTime.Shared.AppSettings;
+
+namespace Tests.Licensing
+{
+    public class TrialTests : IDisposable
+    {
+        private readonly string _dataDir = Directory.CreateTempSubdirectory("trial").FullName;
+        private readonly GlobalAppSettings _settings = new GlobalAppSettings();
+        private readonly Trial _trial;
+
+        public TrialTests()
+        {
+            _settings.SetClientDefaults();
+            _settings.Defaults = _settings.Defaults.Update("paths.dataDir", _dataDir);
+            _trial = new Trial(_settings);
+        }
+
+        public void Dispose() => Directory.Delete(_dataDir, true);
+
+        private void Record(double startDaysAgo, double lastSeenDaysAgo, string text = null)
+            => File.WriteAllText(Path.Combine(_dataDir, ".trial"), text ?? string.Join("\n",
+                DateTimeOffset.UtcNow.AddDays(-startDaysAgo).ToString("o"), DateTimeOffset.UtcNow.AddDays(-lastSeenDaysAgo).ToString("o")));
+
+        [Fact]
+        public void DaysAreCountedFromTheRecordedStartAndNeitherAClockSetBackNorAnUnreadableRecordGivesThemAgain()
+        {
+            Assert.Equal(Trial.Days, _trial.DaysLeft);
+            _trial.Begin();
+            Assert.Equal(Trial.Days, _trial.DaysLeft);
+
+            Record(10.5, 10.5);
+            _trial.Begin();
+            Assert.Equal(Trial.Days - 10, _trial.DaysLeft);
+
+            Record(Trial.Days + 1, 0);
+            Assert.Equal(0, _trial.DaysLeft);
+
+            // Last seen running 31 days after its start, now the clock says 5 days after it.
+            Record(5, -(Trial.Days - 4));
+            Assert.Equal(0, _trial.DaysLeft);
+            _trial.KeepCounted();
+            Assert.Equal(0, _trial.DaysLeft);
+
+            Record(0, 0, "not a date");
+            Assert.Equal(0, _trial.DaysLeft);
+        }
+
+        [Fact]
+        public async Task AnExpiredTrialInTheSettingsIsNotValidWhateverDaysTheSettingsGiveAndNoProfessionalKeyIs()
+        {
+            _settings.AddReadOnlySource(new MemorySettingsSource(new DynamicSettings("{\"license\":{\"LicenseType\":\"Trial\",\"TrialDaysLeft\":99}}")));
+            var lr = new LicenseReader(new SettingsBasedLicenseProvider(_settings), _trial);
+            var status = new ObservableLicenseStatus(lr, new CloudLicenseService(lr));
+            var updater = new LicenseUpdater(_settings, _trial, status);
+            Record(Trial.Days, Trial.Days);
+
+            await status.RefreshAsync(CancellationToken.None);
+
+            Assert.Equal(0, lr.Get().TrialDaysLeft);
+            Assert.Equal(LicenseStatus.Unlicensed, status.LicenseStatus);
+            Assert.Equal(LicenseError.NotValid, await updater.SaveAsync(CreateLicense.Trial, CancellationToken.None));
+            Assert.Equal(LicenseError.NotValid, updater.Check(new CreateLicense(LicenseType.Professional, "Name", "ABCD-EFGH-1234")));
+        }
+    }
+}
