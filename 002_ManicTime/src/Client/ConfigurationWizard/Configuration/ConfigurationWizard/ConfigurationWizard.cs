@@ -75,7 +75,7 @@ namespace ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationWizard
         }
 
         /// <summary>The pages of the mode; where the source page comes first, the pages of the source chosen follow it.</summary>
-        public static List<ConfigurationPage> GetPages(ConfigurationState.ConfigurationState state) => state.Mode switch
+        private static List<ConfigurationPage> GetPages(ConfigurationState.ConfigurationState state) => state.Mode switch
         {
             ConfigurationMode.License => [ConfigurationPage.LocalLicense, ConfigurationPage.Finish],
             ConfigurationMode.Server => [.. ServerPages(ConfigurationPage.ServerCredentials), ConfigurationPage.Finish],

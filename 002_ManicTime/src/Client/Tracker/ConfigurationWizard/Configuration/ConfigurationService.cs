@@ -25,7 +25,6 @@ namespace ManicTime.Client.Tracker.ConfigurationWizard.Configuration
     /// </summary>
     public class ConfigurationService
     {
-        private const string LicenseKey = "license";
         private const string ServerKey = "server";
 
         private readonly GlobalAppSettings _appSettings;
@@ -55,7 +54,7 @@ namespace ManicTime.Client.Tracker.ConfigurationWizard.Configuration
 
         public Step ConfigureLocalLicenseView(State state)
         {
-            var canChangeLicense = _appSettings.GetSnapshot().CanUpdate(LicenseKey);
+            var canChangeLicense = _appSettings.GetSnapshot().CanUpdate(SettingsBasedLicenseProvider.LicenseKey);
             return (state with
             {
                 LocalLicenseViewPreferences = new LocalLicenseViewPreferences
