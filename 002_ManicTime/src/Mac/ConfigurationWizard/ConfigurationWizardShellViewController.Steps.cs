@@ -133,7 +133,7 @@ public partial class ConfigurationWizardShellViewController
             btnPositive!.Enabled = view is not IConfigurationViewCommandInvoker { OverridesNextCommand: true };
             if (view is IConfigurationViewCommandInvoker invoker)
             {
-                invoker.SetInvokeCommands(refreshing => InvokeOnMainThread(() => SetRefreshing(refreshing)), ref _onCancelTaskHandler,
+                invoker.SetInvokeCommands(refreshing => InvokeOnMainThread(() => SetRefreshing(refreshing)), ref _onCancelTaskHandler!,
                     command => InvokeOnMainThread(() => { if (!revoked.IsCancellationRequested) command(btnPositive!); }),
                     command => InvokeOnMainThread(() => { if (!revoked.IsCancellationRequested) command(btnNegative!); }));
             }
