@@ -63,7 +63,8 @@ namespace Tests.Licensing
             var dataDir = Path.Combine(home, "Library", "Application Support", "ManicTime");
             Directory.CreateDirectory(dataDir);
             File.WriteAllText(Path.Combine(dataDir, "UserSettings.json"), "{\"license\":{\"LicenseType\":\"Trial\"}}");
-            File.WriteAllLines(Path.Combine(dataDir, ".trial"), [DateTimeOffset.UtcNow.AddDays(-10.5).ToString("o"), DateTimeOffset.UtcNow.ToString("o")]);
+            Directory.CreateDirectory(Path.Combine(home, "Library", "Preferences"));
+            File.WriteAllLines(Path.Combine(home, "Library", "Preferences", "ManicTime.trial"), [DateTimeOffset.UtcNow.AddDays(-10.5).ToString("o"), DateTimeOffset.UtcNow.ToString("o")]);
             using var app = new AppProcess(home);
             var at = app.WaitFor("status item added");
             app.Send("status");

@@ -9,19 +9,26 @@ namespace Tests.Licensing
     {
         private readonly string _dataDir = Directory.CreateTempSubdirectory("trial").FullName;
         private readonly GlobalAppSettings _settings = new GlobalAppSettings();
-        private readonly Trial _trial;
+        private readonly Trial _trial = new Trial();
+        private readonly string _documents = Environment.GetEnvironmentVariable("XDG_DOCUMENTS_DIR");
 
         public TrialTests()
         {
+            // The trial's record is in the user's Library, under the home folder that MyDocuments stands for.
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", _dataDir);
+            Directory.CreateDirectory(Path.GetDirectoryName(Trial.FilePath));
             _settings.SetClientDefaults();
             _settings.Defaults = _settings.Defaults.Update("paths.dataDir", _dataDir);
-            _trial = new Trial(_settings);
         }
 
-        public void Dispose() => Directory.Delete(_dataDir, true);
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", _documents);
+            Directory.Delete(_dataDir, true);
+        }
 
         private void Record(double startDaysAgo, double lastSeenDaysAgo, string text = null)
-            => File.WriteAllText(Path.Combine(_dataDir, ".trial"), text ?? string.Join("\n",
+            => File.WriteAllText(Trial.FilePath, text ?? string.Join("\n",
                 DateTimeOffset.UtcNow.AddDays(-startDaysAgo).ToString("o"), DateTimeOffset.UtcNow.AddDays(-lastSeenDaysAgo).ToString("o")));
 
         [Fact]

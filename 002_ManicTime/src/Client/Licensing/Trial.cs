@@ -1,26 +1,19 @@
 using System;
 using System.Globalization;
 using System.IO;
-using Oblatix.ManicTime.Shared.AppSettings;
 
 namespace ManicTime.Client.Licensing
 {
     /// <summary>
-    /// The trial. Its start and the latest time it was seen running are recorded in a file in the data folder,
-    /// not in the settings; its days left are counted from that start up to the later of now and that latest
-    /// time, so neither a setting nor a clock set back gives days again.
+    /// The trial. Its start and the latest time it was seen running are recorded in a file of the user's
+    /// Library, in no folder a setting chooses; its days left are counted from that start up to the later of now
+    /// and that latest time, so neither a setting nor a clock set back gives days again.
     /// </summary>
     public class Trial
     {
         public const int Days = 30;
 
-        private readonly GlobalAppSettings _appSettings;
         private readonly object _lock = new object();
-
-        public Trial(GlobalAppSettings appSettings)
-        {
-            _appSettings = appSettings;
-        }
 
         /// <summary>All its days while it has not started.</summary>
         public int DaysLeft
@@ -35,7 +28,8 @@ namespace ManicTime.Client.Licensing
             }
         }
 
-        private string FilePath => Path.Combine(_appSettings.GetSnapshot().DataDir(), ".trial");
+        public static string FilePath => Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Library", "Preferences", "ManicTime.trial");
 
         /// <summary>Records the start, unless the trial has started already.</summary>
         public void Begin()
@@ -69,7 +63,10 @@ namespace ManicTime.Client.Licensing
         }
 
         private void Write(DateTimeOffset start, DateTimeOffset lastSeen)
-            => File.WriteAllLines(FilePath, new[] { start.ToString("o"), lastSeen.ToString("o") });
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
+            File.WriteAllLines(FilePath, new[] { start.ToString("o"), lastSeen.ToString("o") });
+        }
 
         private static bool TryParse(string text, out DateTimeOffset value)
             => DateTimeOffset.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out value);
