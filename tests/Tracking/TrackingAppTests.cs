@@ -80,15 +80,16 @@ namespace Tests.Tracking
             Assert.Equal(("Call with Ann", true), (recent.Single().Notes, recent.Single().TagCombination.EndsWith("Billable")));
         }
 
-        [Fact(Skip = "Needs the valid trial of issue 6 (branch w6): without a licence the popup hides Export. Unskip once w6 is merged.")]
+        [Fact]
         public void ExportWritesTheActivitiesOfTheChosenTimelineAndDates()
         {
             var home = Directory.CreateTempSubdirectory("home").FullName;
             var dataDir = Path.Combine(home, "Library", "Application Support", "ManicTime");
             Directory.CreateDirectory(dataDir);
-            // The trial that the user chose in the wizard, started now, as issue 6 records it.
+            // The trial that the user chose in the wizard, started now: without a valid licence the popup hides Export.
             File.WriteAllText(Path.Combine(dataDir, "UserSettings.json"), "{\"license\":{\"LicenseType\":\"Trial\"}}");
-            File.WriteAllLines(Path.Combine(dataDir, ".trial"), [DateTimeOffset.UtcNow.ToString("o"), DateTimeOffset.UtcNow.ToString("o")]);
+            Directory.CreateDirectory(Path.Combine(home, "Library", "Preferences"));
+            File.WriteAllLines(Path.Combine(home, "Library", "Preferences", "ManicTime.trial"), [DateTimeOffset.UtcNow.ToString("o"), DateTimeOffset.UtcNow.ToString("o")]);
             using var app = new AppProcess(home);
             var store = new TempStore(app.DataDir);
             app.WaitFor("status item added");
