@@ -25,7 +25,7 @@ namespace ManicTime.Client.ConfigurationWizard.DeviceSelectionView
         public DateTimeOffset LastUpdateTime { get; init; }
     }
 
-    public class DeviceSelectionViewPreferences
+    public record DeviceSelectionViewPreferences
     {
         public bool Skip { get; init; }
 

@@ -5,6 +5,7 @@ using ManicTime.Client.ConfigurationWizard.LocalLicenseView;
 using ManicTime.Client.ConfigurationWizard.PublishSettingsView;
 using ManicTime.Client.ConfigurationWizard.ServerCredentialsView;
 using ManicTime.Client.Licensing;
+using ManicTime.Client.Synchronization;
 
 namespace ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState
 {
@@ -38,6 +39,12 @@ namespace ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState
 
         /// <summary>The licence chosen, saved when the wizard finishes; null when none was chosen.</summary>
         public CreateLicense License { get; init; }
+
+        /// <summary>Why the licence chosen was refused; the finish page shows it.</summary>
+        public LicenseError? LicenseError { get; init; }
+
+        /// <summary>The server chosen, saved when the wizard finishes; null for none.</summary>
+        public SettingsServer Server { get; init; }
 
         public ConfigurationSourceViewPreferences ConfigurationSourceViewPreferences { get; init; }
 

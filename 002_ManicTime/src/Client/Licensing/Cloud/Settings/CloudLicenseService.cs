@@ -1,4 +1,3 @@
-using System;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -9,14 +8,16 @@ namespace ManicTime.Client.Licensing.Cloud.Settings
         public string Email { get; set; }
     }
 
-    /// <summary>The cloud licence the settings hold, or null when the licence is not a cloud one.</summary>
+    /// <summary>The cloud licence the settings hold (null when the licence is not a cloud one); the licence service's answer for a licence.</summary>
     public class CloudLicenseService
     {
         private readonly ILR _lr;
+        private readonly LicenseServiceClient _licenseServiceClient;
 
-        public CloudLicenseService(ILR lr)
+        public CloudLicenseService(ILR lr, LicenseServiceClient licenseServiceClient)
         {
             _lr = lr;
+            _licenseServiceClient = licenseServiceClient;
         }
 
         public CloudLicense GetLicense()
@@ -26,10 +27,12 @@ namespace ManicTime.Client.Licensing.Cloud.Settings
         }
 
         /// <summary>
-        /// The status of a cloud or server licence, as the licence service answers it (its stand-in always
-        /// refuses). The seam for the client of that service.
+        /// The status of a cloud or server licence, as the licence service answers it for the licence's key (cloud:
+        /// the sign-in's access token); a refusal is not valid.
         /// </summary>
-        public Task<LicenseStatus> CheckLicenseAsync(License license, CancellationToken cancellationToken)
-            => throw new NotImplementedException(Issues.Server);
+        public async Task<LicenseStatus> CheckLicenseAsync(License license, CancellationToken cancellationToken)
+            => await _licenseServiceClient.GetLicenseDataAsync(license.LicenseType, license.LicenseKey, cancellationToken).ConfigureAwait(false) == null
+                ? LicenseStatus.Unlicensed
+                : LicenseStatus.Ok;
     }
 }
