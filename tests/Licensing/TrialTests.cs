@@ -53,7 +53,7 @@ namespace Tests.Licensing
         {
             _settings.AddReadOnlySource(new MemorySettingsSource(new DynamicSettings("{\"license\":{\"LicenseType\":\"Trial\",\"TrialDaysLeft\":99}}")));
             var lr = new LicenseReader(new SettingsBasedLicenseProvider(_settings), _trial);
-            var status = new ObservableLicenseStatus(lr, new CloudLicenseService(lr));
+            var status = new ObservableLicenseStatus(lr, new CloudLicenseService(lr, null));
             var updater = new LicenseUpdater(_settings, _trial, status);
             Record(Trial.Days, Trial.Days);
 
