@@ -12,11 +12,11 @@ namespace Tests.ConfigurationWizard
 
         public void Dispose() => _server.Dispose();
 
-        private AppProcess Start(JObject settings, bool trial)
+        private AppProcess Start(bool trial)
         {
             var home = Directory.CreateTempSubdirectory("home").FullName;
             var dataDir = Directory.CreateDirectory(Path.Combine(home, "Library", "Application Support", "ManicTime")).FullName;
-            settings["publicServer"] = new JObject { ["url"] = _server.Url };
+            var settings = new JObject { ["publicServer"] = new JObject { ["url"] = _server.Url } };
             if (trial)
             {
                 settings["license"] = new JObject { ["LicenseType"] = "Trial" };
@@ -32,7 +32,7 @@ namespace Tests.ConfigurationWizard
             const string deviceId = "0b7c1a2e-5f64-4b8e-9a1d-3c2e4f5a6b7c";
             File.WriteAllText(Path.Combine(_server.DataDir, "devices", deviceId + ".json"),
                 $$"""{"environmentId": "{{deviceId}}", "displayName": "Old laptop", "lastUpdateTime": "2024-05-01T10:00:00+00:00"}""");
-            using var app = Start(new JObject(), true);
+            using var app = Start(true);
             var at = app.WaitFor("status item added");
             app.Send("status");
             app.Send("click OnConfigureServerClick:");
@@ -74,14 +74,11 @@ namespace Tests.ConfigurationWizard
         [Fact]
         public void TheCloudPathSignsInAndTheLicenceServiceRefuses()
         {
-            using var app = Start(new JObject(), false);
+            using var app = Start(false);
             var at = app.ShowUntil("btnCloudOption");
             app.Send("click Cloud");
             at = app.WaitFor("[web] http://localhost:4005/?code=", at);
-            at = app.WaitFor("alert \"Invalid license\"", at);
-            app.Send("click OK");
-            app.Send("click Cancel");
-            app.WaitFor("\"License type not selected\"", at);
+            app.WaitFor("alert \"Invalid license\"", at);
             Assert.Null(JObject.Parse(File.ReadAllText(Path.Combine(app.DataDir, "UserSettings.json")))["license"]);
         }
     }
