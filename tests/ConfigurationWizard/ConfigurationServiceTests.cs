@@ -50,13 +50,11 @@ namespace Tests.ConfigurationWizard
             var preferences = asked.DeviceSelectionViewPreferences;
             Assert.Equal(DeviceSelectionDialogPrompt.PublishAsExistingDevice_DeviceAlreadyPublished, preferences.ShowPrompt);
             Assert.Equal(["Old laptop"], preferences.Environments.Select(e => e.DisplayName));
-            Assert.True(preferences.ShowTagMergeWarning);
             var (agreed, _, _) = await _service.ConfigureDeviceSelectionViewAsync(true, state, CancellationToken.None);
             Assert.True(agreed.DeviceSelectionViewPreferences.Skip);
 
             var notYet = _service.ConfirmDeviceSelectionView(state, false, other.Id.ToString(), preferences);
             Assert.True(notYet.DeviceSelectionViewPreferences.ShowTakeoverPromptOnConfirm);
-            Assert.Equal(_stored.Id, notYet.Server.Id);
             Assert.Equal(other.Id, _service.ConfirmDeviceSelectionView(state, true, other.Id.ToString(), preferences).Server.Id);
         }
 

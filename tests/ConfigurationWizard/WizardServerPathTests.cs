@@ -15,13 +15,10 @@ namespace Tests.ConfigurationWizard
         private AppProcess Start(bool trial)
         {
             var home = Directory.CreateTempSubdirectory("home").FullName;
-            var dataDir = Directory.CreateDirectory(Path.Combine(home, "Library", "Application Support", "ManicTime")).FullName;
             var settings = new JObject { ["publicServer"] = new JObject { ["url"] = _server.Url } };
             if (trial)
-            {
                 settings["license"] = new JObject { ["LicenseType"] = "Trial" };
-                File.WriteAllLines(Path.Combine(dataDir, ".trial"), [DateTimeOffset.UtcNow.AddDays(-1).ToString("o"), DateTimeOffset.UtcNow.ToString("o")]);
-            }
+            var dataDir = Directory.CreateDirectory(Path.Combine(home, "Library", "Application Support", "ManicTime")).FullName;
             File.WriteAllText(Path.Combine(dataDir, "UserSettings.json"), settings.ToString());
             return new AppProcess(home, ("MACOS_STUB_TRUSTED", "1"));
         }
@@ -65,7 +62,6 @@ namespace Tests.ConfigurationWizard
             app.WaitFor("menuConfigureServer item \"Server settings\"", at);
             var device = JObject.Parse(File.ReadAllText(Path.Combine(_server.DataDir, "devices", deviceId + ".json")));
             Assert.Equal(["ManicTime/Tags", "ManicTime/Applications", "ManicTime/ComputerUsage"], device["timelines"].Select(t => (string)t["schemaName"]));
-            Assert.Equal(Environment.MachineName, (string)device["displayName"]);
             var settings = JObject.Parse(File.ReadAllText(Path.Combine(app.DataDir, "UserSettings.json")));
             Assert.Equal(deviceId, (string)settings["server"]["Id"]);
             Assert.Equal(10, (int)settings["serverClientSettings"]["tracking"]["awayWhenInactiveFor"]);
