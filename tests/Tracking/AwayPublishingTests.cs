@@ -17,7 +17,7 @@ namespace Tests.Tracking
         {
             var store = new TempStore();
             var publisher = new AwayEndedPublisher(store.Settings);
-            var tracker = new ActivityTracker(new LocalStoreWriter(store.Store), new ServiceRegistry(), new OffTheRecordStateUpdater(), publisher, store.Settings);
+            var tracker = new ActivityTracker(new LocalStoreWriter(store.Store), new ServiceRegistry(), new OffTheRecordStateUpdater(), publisher, store.Settings, new System.Reactive.Subjects.Subject<DocumentInfo>());
             var published = new List<(DateTimeOffset, DateTimeOffset)>();
             publisher.ObserveAwayEnded().Subscribe(e => published.Add((e.StartTime, e.EndTime)));
             publisher.Start();

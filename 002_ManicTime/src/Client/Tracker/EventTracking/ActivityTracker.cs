@@ -30,6 +30,7 @@ namespace ManicTime.Client.Tracker.EventTracking
         private readonly OffTheRecordStateUpdater _offTheRecordStateUpdater;
         private readonly AwayEndedPublisher _awayEndedPublisher;
         private readonly GlobalAppSettings _appSettings;
+        private readonly IObserver<DocumentInfo> _documentStarted;
         /// <summary>Retrievers whose "no document" answer is cached for the front process.</summary>
         private readonly HashSet<IDocumentRetreiver> _noDocument = new();
         private int? _processId;
@@ -39,8 +40,9 @@ namespace ManicTime.Client.Tracker.EventTracking
         private DateTimeOffset? _awaySince;
 
         public ActivityTracker(ILocalStoreWriter localStoreWriter, ServiceRegistry plugins, OffTheRecordStateUpdater offTheRecordStateUpdater,
-            AwayEndedPublisher awayEndedPublisher, GlobalAppSettings appSettings)
+            AwayEndedPublisher awayEndedPublisher, GlobalAppSettings appSettings, IObserver<DocumentInfo> documentStarted)
         {
+            _documentStarted = documentStarted;
             _localStoreWriter = localStoreWriter;
             _plugins = plugins;
             _offTheRecordStateUpdater = offTheRecordStateUpdater;
@@ -97,7 +99,12 @@ namespace ManicTime.Client.Tracker.EventTracking
                 if (document == null)
                     Close(ref _document, now);
                 else
+                {
+                    var previous = _document;
                     Continue(ref _document, ChangeLogSchemas.Document, document.Title ?? document.DocumentName, document.DocumentGroupName ?? document.DocumentName, now);
+                    if (_document != previous)
+                        _documentStarted.OnNext(document);
+                }
             }
         }
 
