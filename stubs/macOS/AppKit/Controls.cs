@@ -74,12 +74,28 @@ namespace AppKit
 
         internal NSButtonType Type { get; set; }
 
-        public string Title { get; set; } = "";
+        private string _title = "";
+
+        public string Title
+        {
+            get => _title;
+            set
+            {
+                _title = value;
+                TitleStyle = null;
+            }
+        }
+
+        internal string TitleStyle { get; private set; }
 
         public NSAttributedString AttributedTitle
         {
-            get => new NSMutableAttributedString(Title);
-            set => Title = value?.Value ?? "";
+            get => new NSMutableAttributedString(Title) { Style = TitleStyle };
+            set
+            {
+                Title = value?.Value ?? "";
+                TitleStyle = value?.Style;
+            }
         }
 
         public NSCellStateValue State { get; set; }
@@ -305,7 +321,12 @@ namespace AppKit
         /// <summary>No view is kept for reuse: the delegate makes a new one.</summary>
         public NSView MakeView(string identifier, NSObject owner) => null;
 
-        public void SelectRow(nint row, bool byExtendingSelection) => SelectedRow = row;
+        /// <summary>A row the table does not have selects nothing.</summary>
+        public void SelectRow(nint row, bool byExtendingSelection)
+        {
+            if (row >= 0 && row < RowCount)
+                SelectedRow = row;
+        }
 
         internal int RowCount => (int)(DataSource?.GetRowCount(this) ?? 0);
 

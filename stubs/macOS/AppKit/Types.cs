@@ -138,16 +138,22 @@ namespace AppKit
 
     public class NSColor : NSObject
     {
-        private NSColor(double red, double green, double blue) => CGColor = new CGColor((nfloat)red, (nfloat)green, (nfloat)blue, 1);
+        private NSColor(string name, double red, double green, double blue)
+        {
+            Name = name;
+            CGColor = new CGColor((nfloat)red, (nfloat)green, (nfloat)blue, 1);
+        }
 
-        public static NSColor Red { get; } = new(1, 0, 0);
-        public static NSColor Green { get; } = new(0, 1, 0);
-        public static NSColor Orange { get; } = new(1, 0.5, 0);
-        public static NSColor White { get; } = new(1, 1, 1);
-        public static NSColor LightGray { get; } = new(2 / 3.0, 2 / 3.0, 2 / 3.0);
-        public static NSColor Gray { get; } = new(0.5, 0.5, 0.5);
-        public static NSColor DarkGray { get; } = new(1 / 3.0, 1 / 3.0, 1 / 3.0);
-        public static NSColor ControlText { get; } = new(0, 0, 0);
+        public static NSColor Red { get; } = new("red", 1, 0, 0);
+        public static NSColor Green { get; } = new("green", 0, 1, 0);
+        public static NSColor Orange { get; } = new("orange", 1, 0.5, 0);
+        public static NSColor White { get; } = new("white", 1, 1, 1);
+        public static NSColor LightGray { get; } = new("light gray", 2 / 3.0, 2 / 3.0, 2 / 3.0);
+        public static NSColor Gray { get; } = new("gray", 0.5, 0.5, 0.5);
+        public static NSColor DarkGray { get; } = new("dark gray", 1 / 3.0, 1 / 3.0, 1 / 3.0);
+        public static NSColor ControlText { get; } = new("text color", 0, 0, 0);
+
+        internal string Name { get; }
 
         public CGColor CGColor { get; }
     }

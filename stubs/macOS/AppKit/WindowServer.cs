@@ -398,6 +398,8 @@ namespace AppKit
             };
             if (state == NSCellStateValue.On || element is NSButton { Type: NSButtonType.Switch or NSButtonType.Radio } or NSCell)
                 line.Append(state == NSCellStateValue.On ? " on" : " off");
+            if (element is NSButton { TitleStyle: { } style })
+                line.Append($" ({style})");
             if (element is NSComboBox comboBox)
                 line.Append($" {{{string.Join("|", comboBox.Items)}}}");
             if (element is NSTextField { Editable: true } or NSText { Editable: true })

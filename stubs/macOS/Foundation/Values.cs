@@ -129,6 +129,9 @@ namespace Foundation
     {
         internal string Value { get; set; }
 
+        /// <summary>What the attributes show the user (a colour, underlined), as the window server prints it.</summary>
+        internal string Style { get; set; }
+
         internal NSAttributedString(string str) => Value = str ?? "";
 
         public NSAttributedString(string str, AppKit.NSFont font, AppKit.NSColor foregroundColor, AppKit.NSColor backgroundColor,
@@ -154,7 +157,7 @@ namespace Foundation
         public override string ToString() => Value;
     }
 
-    /// <summary>Attributes are accepted and dropped: the stand-in draws nothing.</summary>
+    /// <summary>Nothing is drawn: a text colour and underlining are kept as a style the window server prints.</summary>
     public class NSMutableAttributedString : NSAttributedString
     {
         public NSMutableAttributedString(string str) : base(str)
@@ -163,6 +166,14 @@ namespace Foundation
 
         public void AddAttribute(NSString attributeName, NSObject value, NSRange range)
         {
+            var style = value switch
+            {
+                AppKit.NSColor color when attributeName.Equals(AppKit.NSStringAttributeKey.ForegroundColor) => color.Name,
+                _ when attributeName.Equals(AppKit.NSStringAttributeKey.UnderlineStyle) => "underlined",
+                _ => null,
+            };
+            if (style != null)
+                Style = Style == null ? style : Style + ", " + style;
         }
 
         public void Append(NSAttributedString attrString) => Value += attrString.Value;
