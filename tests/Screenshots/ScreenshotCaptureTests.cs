@@ -45,7 +45,7 @@ namespace Tests.Screenshots
         {
             var capture = new RecordingCapture();
             var store = new ScreenshotStore(_settings);
-            var service = new ScreenshotCaptureStartupService(_settings, store, capture, new OffTheRecordStateUpdater());
+            var service = new ScreenshotCaptureStartupService(_settings, store, new OffTheRecordStateUpdater(), capture);
             await service.StartAsync(CancellationToken.None);
 
             await Task.Delay(300);

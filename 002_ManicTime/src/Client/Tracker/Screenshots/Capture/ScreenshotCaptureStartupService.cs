@@ -12,7 +12,8 @@ namespace ManicTime.Client.Tracker.Screenshots.Capture
 {
     /// <summary>
     /// Takes a screenshot into the screenshot store at the settings' interval while screenshots are enabled and
-    /// tracking is not off the record. The settings are read again for each screenshot.
+    /// tracking is not off the record. The settings are read again for each screenshot. Without a platform
+    /// capture (the fake Mac plug-ins register none) no screenshot is taken.
     /// </summary>
     public class ScreenshotCaptureStartupService : IStartupService
     {
@@ -25,8 +26,8 @@ namespace ManicTime.Client.Tracker.Screenshots.Capture
         private volatile bool _offTheRecord;
         private Task _capturing = Task.CompletedTask;
 
-        public ScreenshotCaptureStartupService(GlobalAppSettings appSettings, ScreenshotStore store, IScreenshotCapture capture,
-            OffTheRecordStateUpdater offTheRecordStateUpdater)
+        public ScreenshotCaptureStartupService(GlobalAppSettings appSettings, ScreenshotStore store,
+            OffTheRecordStateUpdater offTheRecordStateUpdater, IScreenshotCapture capture = null)
         {
             _appSettings = appSettings;
             _store = store;
@@ -60,7 +61,7 @@ namespace ManicTime.Client.Tracker.Screenshots.Capture
             {
                 await Task.Delay(_appSettings.GetSnapshot().GetTrackingScreenshotsSettings().Interval, cancellationToken).ConfigureAwait(false);
                 var snapshot = _appSettings.GetSnapshot();
-                if (!snapshot.Get<bool>("screenshots.enabled") || _offTheRecord)
+                if (!snapshot.Get<bool>("screenshots.enabled") || _offTheRecord || _capture == null)
                     continue;
                 try
                 {
