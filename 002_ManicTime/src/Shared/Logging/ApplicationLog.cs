@@ -14,9 +14,18 @@ namespace Oblatix.ManicTime.Shared.Logging
 
         public static string LogFilePath { get; private set; }
 
+        /// <summary>A log file that can't be written is reported, and the log goes on without it.</summary>
         public static void SetLogFile(string path)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            try
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+            }
+            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+            {
+                WriteError($"The log file {path} can't be written: {ex.Message}");
+                return;
+            }
             lock (SyncRoot)
                 LogFilePath = path;
         }
