@@ -27,8 +27,6 @@ namespace ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking
         public string ProcessName { get; set; }
 
         public int ProcessId { get; set; }
-
-        public string WindowTitle { get; set; }
     }
 
     public enum DocumentCacheOption
