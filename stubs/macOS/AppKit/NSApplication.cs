@@ -121,8 +121,6 @@ namespace AppKit
 
         public bool OpenFile(string fullPath, string appName) => Open(fullPath);
 
-        public bool SelectFile(string fullPath, string rootFullPath) => Open(fullPath);
-
         private static bool Open(string target)
         {
             WindowServer.Print($"[open] {target}");
@@ -144,7 +142,5 @@ namespace AppKit
         public int ProcessIdentifier { get; }
 
         public string LocalizedName { get; }
-
-        public string BundleIdentifier => null;
     }
 }
