@@ -51,7 +51,7 @@ namespace Tests.Server
 
         private SettingsServer Server(string password = "secret")
             => new SettingsServer(Guid.NewGuid(), _server.Url, new PasswordServerCredentials("alice", password),
-                new[] { new SettingsServerTimeline(ChangeLogSchemas.Application.Type.Name, TimelineHome.Device) }, false);
+                new[] { new SettingsServerTimeline(ChangeLogSchemas.Application.Type.Name, TimelineHome.Device), new SettingsServerTimeline(ChangeLogSchemas.Tag.Type.Name, TimelineHome.Device) }, false);
 
         [Fact]
         public async Task TestServerConnectionTellsGoodCredentialsBadOnesOtherAnswersAndNoAnswer()
@@ -82,6 +82,8 @@ namespace Tests.Server
             Assert.NotEqual(DateTime.MinValue, lastSynchronization.LastSuccessfullSync);
             var device = Path.Combine(_server.DataDir, "devices", server.Id + ".json");
             Assert.Contains("\"groupName\": \"Editor\"", File.ReadAllText(device));
+            Assert.DoesNotContain("\"id\": 2,", File.ReadAllText(device));
+            Assert.Contains("\"notes\": \"Met the client\"", File.ReadAllText(device));
 
             File.Delete(device);
             await service.SynchronizeAsync(server, default);
@@ -167,7 +169,7 @@ namespace Tests.Server
         private class TestTimelines : ITimelineService
         {
             public Task<IEnumerable<Timeline>> GetTimelinesAsync(CancellationToken cancellationToken)
-                => Task.FromResult<IEnumerable<Timeline>>(new[] { new Timeline("applications", ChangeLogSchemas.Application) });
+                => Task.FromResult<IEnumerable<Timeline>>(new[] { new Timeline("applications", ChangeLogSchemas.Application), new Timeline("tags", ChangeLogSchemas.Tag) });
         }
 
         private class TestActivities : IActivityReportDatabase, IEntityReportDatabase
@@ -177,7 +179,12 @@ namespace Tests.Server
             public Task<IReadOnlyDictionary<string, ActivityReportActivity[]>> GetActivitiesAsync(string[] timelineKeys, DateTime from, DateTime to, CancellationToken cancellationToken)
                 => Task.FromResult<IReadOnlyDictionary<string, ActivityReportActivity[]>>(new Dictionary<string, ActivityReportActivity[]>
                 {
-                    ["applications"] = new[] { new ActivityReportActivity { ActivityId = 1, GroupId = 7, Name = "notes.txt", StartTime = DateTimeOffset.Now.AddHours(-1), EndTime = DateTimeOffset.Now } }
+                    ["applications"] = new[]
+                    {
+                        new ActivityReportActivity { ActivityId = 1, GroupId = 7, Name = "notes.txt", StartTime = DateTimeOffset.Now.AddHours(-1), EndTime = DateTimeOffset.Now },
+                        new ActivityReportActivity { ActivityId = 2, Name = "zero length", StartTime = DateTimeOffset.Now.Date, EndTime = DateTimeOffset.Now.Date }
+                    },
+                    ["tags"] = new[] { new ActivityReportActivity { ActivityId = 3, Name = "Project A", Notes = "Met the client", StartTime = DateTimeOffset.Now.AddHours(-2), EndTime = DateTimeOffset.Now.AddHours(-1) } }
                 });
 
             public Task<TimelineReport> GetReportAsync(string timelineKey, CancellationToken cancellationToken) => throw new NotSupportedException();

@@ -113,11 +113,11 @@ namespace ManicTime.Client.Synchronization
                 await RunAsync(ScreenshotsEntityKey, _screenshotSynchronization, () => _screenshotSynchronization.SynchronizeAsync(server, cancellationToken)).ConfigureAwait(false);
         }
 
-        /// <summary>Every activity recorded up to now, its group and group list by name.</summary>
+        /// <summary>Every activity recorded up to now that lasts (ends after it starts), its group and group list by name.</summary>
         private async Task<ServerActivity[]> ReadActivitiesAsync(string timelineKey, CancellationToken cancellationToken)
         {
-            var activities = (await _activityReportDatabase.GetActivitiesAsync(new[] { timelineKey }, DateTime.UnixEpoch, DateTime.Now.AddDays(1), cancellationToken).ConfigureAwait(false))
-                .GetValueOrDefault(timelineKey) ?? Array.Empty<ActivityReportActivity>();
+            var activities = ((await _activityReportDatabase.GetActivitiesAsync(new[] { timelineKey }, DateTime.UnixEpoch, DateTime.Now.AddDays(1), cancellationToken).ConfigureAwait(false))
+                .GetValueOrDefault(timelineKey) ?? Array.Empty<ActivityReportActivity>()).Where(a => a.EndTime > a.StartTime).ToArray();
             var entities = _activityReportDatabase.EntityReportDatabase;
             var groupListIds = activities.Where(a => a.GroupListId.HasValue).Select(a => a.GroupListId.Value).Distinct().ToArray();
             var groupIds = activities.Where(a => a.GroupId.HasValue).Select(a => a.GroupId.Value).Distinct().ToArray();
@@ -134,7 +134,8 @@ namespace ManicTime.Client.Synchronization
                 GroupName = a.GroupId.HasValue ? groups.GetValueOrDefault(a.GroupId.Value) : null,
                 GroupListName = a.GroupListId.HasValue ? groupLists.GetValueOrDefault(a.GroupListId.Value) : null,
                 Start = a.StartTime,
-                End = a.EndTime
+                End = a.EndTime,
+                Notes = a.Notes
             }).ToArray();
         }
 

@@ -42,6 +42,9 @@ namespace ManicTime.Client.Synchronization.ServerClient
         public DateTimeOffset Start { get; set; }
 
         public DateTimeOffset End { get; set; }
+
+        /// <summary>On a tag timeline, the notes the user gave the tag.</summary>
+        public string Notes { get; set; }
     }
 
     /// <summary>

@@ -40,6 +40,8 @@ namespace Oblatix.ManicTime.Shared.Reporting.ActivityReport
         public DateTimeOffset StartTime { get; set; }
 
         public DateTimeOffset EndTime { get; set; }
+
+        public string Notes { get; set; }
     }
 
     public class TimelineReport
@@ -66,7 +68,7 @@ namespace Oblatix.ManicTime.Shared.Reporting.ActivityReport
         {
             using var connection = _localStore.Open();
             IReadOnlyDictionary<string, ActivityReportActivity[]> activities = timelineKeys.Distinct().ToDictionary(key => key, key => LocalStore.Query(connection,
-                $"SELECT ActivityId, GroupListId, GroupId, Name, StartTime, EndTime FROM Activity WHERE {TimelineOfKey} AND StartTime < $p2 AND EndTime > $p1 ORDER BY StartTime, ActivityId",
+                $"SELECT ActivityId, GroupListId, GroupId, Name, StartTime, EndTime, Notes FROM Activity WHERE {TimelineOfKey} AND StartTime < $p2 AND EndTime > $p1 ORDER BY StartTime, ActivityId",
                 r => new ActivityReportActivity
                 {
                     ActivityId = r.GetInt32(0),
@@ -74,7 +76,8 @@ namespace Oblatix.ManicTime.Shared.Reporting.ActivityReport
                     GroupId = r.IsDBNull(2) ? null : r.GetInt32(2),
                     Name = r.IsDBNull(3) ? null : r.GetString(3),
                     StartTime = LocalStore.FromStoreTime(r.GetInt64(4)),
-                    EndTime = LocalStore.FromStoreTime(r.GetInt64(5))
+                    EndTime = LocalStore.FromStoreTime(r.GetInt64(5)),
+                    Notes = r.IsDBNull(6) ? null : r.GetString(6)
                 },
                 key, LocalStore.ToStoreTime(new DateTimeOffset(from)), LocalStore.ToStoreTime(new DateTimeOffset(to))).ToArray());
             return Task.FromResult(activities);
