@@ -204,6 +204,9 @@ namespace AppKit
 
         internal NSMenu Menu { get; } = new();
 
+        /// <summary>A pull-down menu: its title is always its first item's.</summary>
+        internal bool PullsDown { get; set; }
+
         public NSMenuItem SelectedItem
         {
             get => _selectedItem ?? Menu.Items.FirstOrDefault();

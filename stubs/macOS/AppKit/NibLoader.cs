@@ -181,6 +181,7 @@ namespace AppKit
                         }
 
                         popUp.SelectedItem = popUp.Menu.Items.FirstOrDefault(i => i.State == NSCellStateValue.On);
+                        popUp.PullsDown = Yes(Attribute("pullsDown"));
                         break;
                     case NSButton button:
                         button.Title = Attribute("title") ?? "";

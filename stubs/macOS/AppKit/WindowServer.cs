@@ -419,7 +419,7 @@ namespace AppKit
 
         private static string Text(NSObject element) => element switch
         {
-            NSPopUpButton popUp => popUp.SelectedItem?.Title,
+            NSPopUpButton popUp => (popUp.PullsDown ? popUp.Menu.Items.FirstOrDefault() : popUp.SelectedItem)?.Title,
             NSButton button => button.Title,
             NSSecureTextField field => new string('*', field.StringValue.Length),
             NSMatrix matrix => matrix.SelectedCell?.StringValue,

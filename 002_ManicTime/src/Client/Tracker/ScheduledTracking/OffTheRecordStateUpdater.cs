@@ -42,7 +42,11 @@ namespace ManicTime.Client.Tracker.ScheduledTracking
 
         public OffTheRecordStateUpdater()
         {
-            _timer = new Timer(_ => Update());
+            _timer = new Timer(_ =>
+            {
+                ArmTimer();
+                Update();
+            });
         }
 
         public bool IsOffTheRecord
@@ -78,9 +82,18 @@ namespace ManicTime.Client.Tracker.ScheduledTracking
                 _manual = false;
                 _until = until;
             }
-            var dueTime = until - ObservableClock.Now;
-            _timer.Change(dueTime > TimeSpan.Zero ? dueTime : TimeSpan.Zero, Timeout.InfiniteTimeSpan);
+            ArmTimer();
             Update();
+        }
+
+        /// <summary>Arms the timer for what is left of a time-limited period, so a timer that fires before its end is armed again.</summary>
+        private void ArmTimer()
+        {
+            TimeSpan? left;
+            lock (_sync)
+                left = _until - ObservableClock.Now;
+            if (left > TimeSpan.Zero)
+                _timer.Change(left.Value, Timeout.InfiniteTimeSpan);
         }
 
         private void Update()
