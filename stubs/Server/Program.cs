@@ -26,7 +26,10 @@ var api = app.MapGroup("/api").AddEndpointFilter(async (context, next) =>
     return Results.Unauthorized();
 });
 
-api.MapGet("/server", () => Results.Json(new { id = data.ServerId, version = typeof(ServerData).Assembly.GetName().Version!.ToString() }));
+api.MapGet("/server", () => Results.Json(new
+{
+    id = data.ServerId, version = typeof(ServerData).Assembly.GetName().Version!.ToString(), licenseKey = (string)data.Config()["licenseKey"]
+}));
 
 api.MapGet("/clientsettings", (HttpRequest request, HttpResponse response) =>
 {

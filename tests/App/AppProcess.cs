@@ -9,9 +9,15 @@ namespace Tests.App
         private readonly Process _process;
         private readonly StringBuilder _output = new StringBuilder();
 
-        public AppProcess(string home = null, params (string Name, string Value)[] environment)
+        /// <summary>User settings of a trial licence, as the wizard saves it: the trial starts with the app.</summary>
+        public const string Trial = "{\"license\":{\"LicenseType\":\"Trial\"}}";
+
+        /// <param name="userSettings">The user settings (JSON) written to the data folder before the start.</param>
+        public AppProcess(string home = null, string userSettings = null, params (string Name, string Value)[] environment)
         {
             Home = home ?? Directory.CreateTempSubdirectory("home").FullName;
+            if (userSettings != null)
+                File.WriteAllText(Path.Combine(Directory.CreateDirectory(DataDir).FullName, "UserSettings.json"), userSettings);
             var info = new ProcessStartInfo("dotnet", Path.Combine(BundleDir, "Contents", "MacOS", "ManicTimeTracker.dll"))
             {
                 RedirectStandardInput = true,

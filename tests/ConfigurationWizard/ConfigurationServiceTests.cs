@@ -37,28 +37,6 @@ namespace Tests.ConfigurationWizard
         public void Dispose() => _server.Dispose();
 
         [Fact]
-        public async Task ThisDeviceOnTheServerIsAskedAboutThenSkippedAndAnotherOneIsTakenOverOnlyOnceAgreed()
-        {
-            var other = new SettingsServer(Guid.NewGuid(), _stored.Url, _stored.Credentials, [], false);
-            await _api.PublishDeviceAsync(_stored, "This Mac", CancellationToken.None);
-            await _api.PublishDeviceAsync(other, "Old laptop", CancellationToken.None);
-            var tested = new SettingsServer(Guid.NewGuid(), _server.Url + "/", new PasswordServerCredentials("alice", "secret"), [], false);
-            var state = await _service.ConfirmServerCredentialsViewAsync(new ConfigurationState(), tested, CancellationToken.None);
-            Assert.Equal(_stored.Id, state.Server.Id);
-
-            var (asked, _, _) = await _service.ConfigureDeviceSelectionViewAsync(false, state, CancellationToken.None);
-            var preferences = asked.DeviceSelectionViewPreferences;
-            Assert.Equal(DeviceSelectionDialogPrompt.PublishAsExistingDevice_DeviceAlreadyPublished, preferences.ShowPrompt);
-            Assert.Equal(["Old laptop"], preferences.Environments.Select(e => e.DisplayName));
-            var (agreed, _, _) = await _service.ConfigureDeviceSelectionViewAsync(true, state, CancellationToken.None);
-            Assert.True(agreed.DeviceSelectionViewPreferences.Skip);
-
-            var notYet = _service.ConfirmDeviceSelectionView(state, false, other.Id.ToString(), preferences);
-            Assert.True(notYet.DeviceSelectionViewPreferences.ShowTakeoverPromptOnConfirm);
-            Assert.Equal(other.Id, _service.ConfirmDeviceSelectionView(state, true, other.Id.ToString(), preferences).Server.Id);
-        }
-
-        [Fact]
         public async Task FinishingWithTheLocalSourceRemovesTheServerAndItsClientSettings()
         {
             await _service.ConfigureFinishConfigurationViewAsync(new ConfigurationState { ConfigurationSource = Source.Local }, CancellationToken.None);

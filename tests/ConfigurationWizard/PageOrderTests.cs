@@ -12,10 +12,10 @@ namespace Tests.ConfigurationWizard
         public static TheoryData<ConfigurationMode, Source?, ConfigurationPage[]> Orders => new()
         {
             { ConfigurationMode.Full, Source.Local, [ConfigurationSource, LocalLicense, Finish] },
-            { ConfigurationMode.Selector, Source.Server, [ConfigurationSource, ServerCredentials, DeviceSelection, PublishSettings, Finish] },
+            { ConfigurationMode.Selector, Source.Server, [ConfigurationSource, ServerCredentials, LocalLicense, DeviceSelection, PublishSettings, Finish] },
             { ConfigurationMode.ServerContactingPoint, Source.Cloud, [ConfigurationSource, CloudCredentials, DeviceSelection, PublishSettings, Finish] },
             { ConfigurationMode.License, null, [LocalLicense, Finish] },
-            { ConfigurationMode.Server, null, [ServerCredentials, DeviceSelection, PublishSettings, Finish] }
+            { ConfigurationMode.Server, null, [ServerCredentials, LocalLicense, DeviceSelection, PublishSettings, Finish] }
         };
 
         [Theory]

@@ -1,3 +1,4 @@
+using ManicTime.Client.Licensing;
 using Newtonsoft.Json.Linq;
 using Tests.App;
 using Tests.Licensing;
@@ -12,28 +13,23 @@ namespace Tests.ConfigurationWizard
 
         public void Dispose() => _server.Dispose();
 
-        private AppProcess Start(bool trial)
+        /// <summary>A first start: no licence yet, so the wizard opens by itself.</summary>
+        private AppProcess Start()
         {
-            var home = Directory.CreateTempSubdirectory("home").FullName;
             var settings = new JObject { ["publicServer"] = new JObject { ["url"] = _server.Url } };
-            if (trial)
-                settings["license"] = new JObject { ["LicenseType"] = "Trial" };
-            var dataDir = Directory.CreateDirectory(Path.Combine(home, "Library", "Application Support", "ManicTime")).FullName;
-            File.WriteAllText(Path.Combine(dataDir, "UserSettings.json"), settings.ToString());
-            return new AppProcess(home, ("MACOS_STUB_TRUSTED", "1"));
+            return new AppProcess(null, settings.ToString(), ("MACOS_STUB_TRUSTED", "1"));
         }
 
         [Fact]
-        public void TheServerPathRefusesBadCredentialsThenTakesOverTheDevicePickedAndPublishesTheTimelinesChosen()
+        public void TheServerPathRefusesBadCredentialsThenTakesTheTrialOnTheLicencePageTakesOverTheDevicePickedAndPublishesTheTimelinesChosen()
         {
+            // The server holds a licence, which the licence service does not confirm.
+            File.WriteAllText(Path.Combine(_server.DataDir, "config.json"), ServerStandIn.Config.Replace("\"users\"", "\"licenseKey\": \"SRV-1234\", \"users\""));
             const string deviceId = "0b7c1a2e-5f64-4b8e-9a1d-3c2e4f5a6b7c";
             File.WriteAllText(Path.Combine(_server.DataDir, "devices", deviceId + ".json"),
                 $$"""{"environmentId": "{{deviceId}}", "displayName": "Old laptop", "lastUpdateTime": "2024-05-01T10:00:00+00:00"}""");
-            using var app = Start(true);
-            var at = app.WaitFor("status item added");
-            app.Send("status");
-            app.Send("click OnConfigureServerClick:");
-            at = app.ShowUntil("btnServerOption", at);
+            using var app = Start();
+            var at = app.ShowUntil("btnServerOption");
             app.Send("click Server");
             at = app.ShowUntil("tbServerUrl NSTextField \"\"", at);
             app.Send($"set tbServerUrl {_server.Url}");
@@ -45,6 +41,9 @@ namespace Tests.ConfigurationWizard
             app.Send("click btnTestConnection");
             at = app.ShowUntil("labelConnectionStatus NSTextField \"Connection successful\"", at);
 
+            app.Send("click Next");
+            at = app.ShowUntil("labelStatus NSTextField \"License on the server is invalid.\"", at);
+            app.Send("select mtxLicenseType 0");
             app.Send("click Next");
             at = app.ShowUntil("Old laptop", at);
             app.Send("click rbPublishAsExistingDevice");
@@ -64,13 +63,15 @@ namespace Tests.ConfigurationWizard
             Assert.Equal(["ManicTime/Tags", "ManicTime/Applications", "ManicTime/ComputerUsage"], device["timelines"].Select(t => (string)t["schemaName"]));
             var settings = JObject.Parse(File.ReadAllText(Path.Combine(app.DataDir, "UserSettings.json")));
             Assert.Equal(deviceId, (string)settings["server"]["Id"]);
+            Assert.Equal(LicenseType.Trial, settings["license"]["LicenseType"].ToObject<LicenseType>());
+            Assert.DoesNotContain("License type not selected", app.Output);
             Assert.Equal(10, (int)settings["serverClientSettings"]["tracking"]["awayWhenInactiveFor"]);
         }
 
         [Fact]
         public void TheCloudPathSignsInAndTheLicenceServiceRefuses()
         {
-            using var app = Start(false);
+            using var app = Start();
             var at = app.ShowUntil("btnCloudOption");
             app.Send("click Cloud");
             at = app.WaitFor("[web] http://localhost:4005/?code=", at);

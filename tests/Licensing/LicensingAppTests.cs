@@ -1,4 +1,6 @@
+using Oblatix.ManicTime.Shared.Timelines.ChangeLogs.Schema;
 using Tests.App;
+using Tests.LocalStore;
 
 namespace Tests.Licensing
 {
@@ -8,12 +10,15 @@ namespace Tests.Licensing
         private const string SourcePage = "Where should your data be kept?";
 
         [Fact]
-        public void TheWizardsLocalTrialPathEndsWithAValidTrialThatThePopupAndAboutShow()
+        public void TheWizardsLocalTrialPathEndsWithAValidTrialThatThePopupAndAboutShowAndNothingIsRecordedBeforeIt()
         {
             using var app = new AppProcess();
             var at = app.ShowUntil(SourcePage);
+            app.Send("activate 4242 TextEdit");
             app.Send("click Local");
             at = app.ShowUntil("cell \"Trial (Days left: 30)\"", at);
+            Thread.Sleep(1500);
+            var chosen = DateTimeOffset.Now;
             app.Send("select mtxLicenseType 0");
             app.Send("click Next");
             at = app.ShowUntil("\"ManicTime configuration has successfully completed\"", at);
@@ -25,6 +30,9 @@ namespace Tests.Licensing
             app.Send("click About");
             at = app.WaitFor("LicenseName NSTextField \"Trial\"", at);
             app.WaitFor("License1_2 NSTextField \"30 days left\"", at);
+            var store = new TempStore(app.DataDir);
+            store.WaitFor(ChangeLogSchemas.Application, a => a.Count > 0);
+            Assert.All(new[] { ChangeLogSchemas.Application, ChangeLogSchemas.ComputerUsage }.SelectMany(store.Activities), a => Assert.True(a.Activity.StartTime >= chosen));
         }
 
         [Fact]
@@ -46,7 +54,7 @@ namespace Tests.Licensing
         [Fact]
         public void ClosingTheWizardWithoutALicenseAsksToShutDownAndYesQuits()
         {
-            using var app = new AppProcess(null, ("MACOS_STUB_TRUSTED", "1"));
+            using var app = new AppProcess(null, null, ("MACOS_STUB_TRUSTED", "1"));
             var at = app.ShowUntil(SourcePage);
             app.Send("close");
             at = app.WaitFor("\"License type not selected\"", at);
@@ -60,19 +68,16 @@ namespace Tests.Licensing
         public void AStartKeepsTheTrialCountedFromItsStartAndAboutShowsNoLicenseOnceTheSettingsHoldNone()
         {
             var home = Directory.CreateTempSubdirectory("home").FullName;
-            var dataDir = Path.Combine(home, "Library", "Application Support", "ManicTime");
-            Directory.CreateDirectory(dataDir);
-            File.WriteAllText(Path.Combine(dataDir, "UserSettings.json"), "{\"license\":{\"LicenseType\":\"Trial\"}}");
             Directory.CreateDirectory(Path.Combine(home, "Library", "Preferences"));
             File.WriteAllLines(Path.Combine(home, "Library", "Preferences", "ManicTime.trial"), [DateTimeOffset.UtcNow.AddDays(-10.5).ToString("o"), DateTimeOffset.UtcNow.ToString("o")]);
-            using var app = new AppProcess(home);
+            using var app = new AppProcess(home, AppProcess.Trial);
             var at = app.WaitFor("status item added");
             app.Send("status");
             app.Send("click About");
             at = app.WaitFor("License1_2 NSTextField \"20 days left\"", at);
             Assert.DoesNotContain(SourcePage, app.Output);
 
-            File.WriteAllText(Path.Combine(dataDir, "ManicTimeTrackerSettings.json"), "{\"license\":null}");
+            File.WriteAllText(Path.Combine(app.DataDir, "ManicTimeTrackerSettings.json"), "{\"license\":null}");
             Thread.Sleep(1000);
             app.Send("close");
             app.Send("status");

@@ -1,7 +1,9 @@
 using ManicTime.Client;
 using ManicTime.Client.Licensing;
+using ManicTime.Client.Licensing.Cloud;
 using ManicTime.Client.Licensing.Cloud.Settings;
 using Oblatix.ManicTime.Shared.AppSettings;
+using Oblatix.ManicTime.Shared.PublicServer;
 
 namespace Tests.Licensing
 {
@@ -70,6 +72,28 @@ namespace Tests.Licensing
             Assert.Equal(LicenseStatus.Unlicensed, status.LicenseStatus);
             Assert.Equal(LicenseError.NotValid, await updater.SaveAsync(CreateLicense.Trial, CancellationToken.None));
             Assert.Equal(LicenseError.NotValid, updater.Check(new CreateLicense(LicenseType.Professional, "Name", "ABCD-EFGH-1234")));
+        }
+
+        [Fact]
+        public async Task ACloudLicenceIsNotValidOnTheLicenceServicesWordAlone()
+        {
+            _settings.AddReadOnlySource(new MemorySettingsSource(new DynamicSettings("{\"license\":{\"LicenseType\":\"Cloud\",\"LicenseKey\":\"token\"}}")));
+            ServiceUrls.Initialize(_settings);
+            var lr = new LicenseReader(new SettingsBasedLicenseProvider(_settings), _trial);
+            var status = new ObservableLicenseStatus(lr, new CloudLicenseService(lr, new LicenseServiceClient(new LicenceDataAnswer())));
+
+            await status.RefreshAsync(CancellationToken.None);
+
+            Assert.Equal(LicenseStatus.Unlicensed, status.LicenseStatus);
+        }
+
+        /// <summary>A licence service that answers every request with licence data.</summary>
+        private class LicenceDataAnswer : HttpMessageHandler, IHttpClientFactory
+        {
+            public HttpClient CreateClient(string name) => new HttpClient(this, false);
+
+            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+                => Task.FromResult(new HttpResponseMessage(System.Net.HttpStatusCode.OK) { Content = new StringContent("{\"licenseData\":\"x\"}") });
         }
     }
 }

@@ -42,7 +42,7 @@ namespace Tests.Preferences
         {
             Quit(app);
             app.Dispose();
-            var next = new AppProcess(app.Home, environment);
+            var next = new AppProcess(app.Home, null, environment);
             next.WaitFor("status item added");
             return next;
         }
@@ -55,7 +55,7 @@ namespace Tests.Preferences
             Directory.CreateDirectory(dataDir);
             // A deployment file in the data folder sets the update check: it cannot be changed.
             File.WriteAllText(Path.Combine(dataDir, "ManicTimeTrackerSettings.json"), "{\"automaticVersionCheck\":{\"enabled\":false}}");
-            var app = new AppProcess(home, ("MACOS_STUB_TRUSTED", "1"));
+            var app = new AppProcess(home, null, ("MACOS_STUB_TRUSTED", "1"));
             try
             {
                 app.WaitFor("status item added");
@@ -84,7 +84,7 @@ namespace Tests.Preferences
         [Fact]
         public void RunAtLoginIsWrittenToTheLaunchAgentAndReadBack()
         {
-            var app = new AppProcess(null, ("MACOS_STUB_TRUSTED", "1"));
+            var app = new AppProcess(null, null, ("MACOS_STUB_TRUSTED", "1"));
             try
             {
                 app.WaitFor("status item added");
@@ -111,14 +111,10 @@ namespace Tests.Preferences
         [Fact]
         public void TurningScreenshotsOffDeletesTheScreenshotFolder()
         {
-            var home = Directory.CreateTempSubdirectory("home").FullName;
-            var dataDir = Path.Combine(home, "Library", "Application Support", "ManicTime");
-            Directory.CreateDirectory(dataDir);
-            File.WriteAllText(Path.Combine(dataDir, "UserSettings.json"),
-                "{\"screenshots\":{\"enabled\":true},\"tracking\":{\"screenshots\":{\"settings\":{\"interval\":\"00:00:01\"}}}}");
-            using var app = new AppProcess(home, ("MACOS_STUB_TRUSTED", "1"));
+            using var app = new AppProcess(null, "{\"screenshots\":{\"enabled\":true},\"tracking\":{\"screenshots\":{\"settings\":{\"interval\":\"00:00:01\"}}}}",
+                ("MACOS_STUB_TRUSTED", "1"));
             app.WaitFor("status item added");
-            var folder = Path.Combine(dataDir, "Screenshots");
+            var folder = Path.Combine(app.DataDir, "Screenshots");
             WaitUntil(() => Directory.Exists(folder) && Directory.GetFiles(folder, "*.jpg").Length > 0);
             var screenshot = File.ReadAllBytes(Directory.GetFiles(folder, "*.jpg")[0]);
             Assert.Equal(new byte[] { 0xFF, 0xD8 }, screenshot.Take(2));
@@ -151,7 +147,7 @@ namespace Tests.Preferences
                 app.Dispose();
             }
 
-            using var trusted = new AppProcess(null, ("MACOS_STUB_TRUSTED", "1"));
+            using var trusted = new AppProcess(null, null, ("MACOS_STUB_TRUSTED", "1"));
             trusted.WaitFor("status item added");
             Assert.DoesNotContain("Accessibility", trusted.Output);
             Quit(trusted);

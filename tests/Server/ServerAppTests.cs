@@ -12,9 +12,7 @@ namespace Tests.Server
 
         private AppProcess Start(string serverUrl, string password = "secret")
         {
-            var home = Directory.CreateTempSubdirectory("home").FullName;
-            var dataDir = Directory.CreateDirectory(Path.Combine(home, "Library", "Application Support", "ManicTime")).FullName;
-            File.WriteAllText(Path.Combine(dataDir, "UserSettings.json"), new JObject
+            return new AppProcess(null, new JObject
             {
                 ["publicServer"] = new JObject { ["url"] = _server.Url },
                 ["server"] = new JObject
@@ -29,7 +27,6 @@ namespace Tests.Server
                     }
                 }
             }.ToString());
-            return new AppProcess(home);
         }
 
         private static void WaitUntil(Func<bool> condition)

@@ -1,3 +1,4 @@
+using ManicTime.Client.Licensing;
 using ManicTime.Client.Away.SuspendAwayNotification;
 using ManicTime.Client.Tracker.AwayEndedPublishing;
 using ManicTime.Client.Tracker.EventTracking;
@@ -17,7 +18,7 @@ namespace Tests.Tracking
         {
             var store = new TempStore();
             var publisher = new AwayEndedPublisher(store.Settings);
-            var tracker = new ActivityTracker(new LocalStoreWriter(store.Store), new ServiceRegistry(), new OffTheRecordStateUpdater(), publisher, store.Settings, new System.Reactive.Subjects.Subject<DocumentInfo>());
+            var tracker = new ActivityTracker(new LocalStoreWriter(store.Store), new ServiceRegistry(), new OffTheRecordStateUpdater(), publisher, store.Settings, new System.Reactive.Subjects.Subject<DocumentInfo>(), new Licensed());
             var published = new List<(DateTimeOffset, DateTimeOffset)>();
             publisher.ObserveAwayEnded().Subscribe(e => published.Add((e.StartTime, e.EndTime)));
             publisher.Start();
@@ -39,6 +40,14 @@ namespace Tests.Tracking
             tracker.Track(editor, TimeSpan.FromMinutes(5), start.AddMinutes(20));
             tracker.Track(editor, TimeSpan.Zero, start.AddMinutes(21));
             Assert.Single(published);
+        }
+
+        /// <summary>A valid licence: the tracker records only while there is one.</summary>
+        private class Licensed : IObservableLicenseStatus
+        {
+            public LicenseStatus LicenseStatus => LicenseStatus.Ok;
+
+            public IObservable<LicenseStatus> Observe() => throw new NotSupportedException();
         }
     }
 }

@@ -10,7 +10,7 @@ namespace Tests.Tracking
     {
         private static AppProcess Start(params (string, string)[] environment)
         {
-            var app = new AppProcess(null, environment);
+            var app = new AppProcess(null, AppProcess.Trial, environment);
             app.WaitFor("status item added");
             return app;
         }
@@ -83,16 +83,8 @@ namespace Tests.Tracking
         [Fact]
         public void ExportWritesTheActivitiesOfTheChosenTimelineAndDates()
         {
-            var home = Directory.CreateTempSubdirectory("home").FullName;
-            var dataDir = Path.Combine(home, "Library", "Application Support", "ManicTime");
-            Directory.CreateDirectory(dataDir);
-            // The trial that the user chose in the wizard, started now: without a valid licence the popup hides Export.
-            File.WriteAllText(Path.Combine(dataDir, "UserSettings.json"), "{\"license\":{\"LicenseType\":\"Trial\"}}");
-            Directory.CreateDirectory(Path.Combine(home, "Library", "Preferences"));
-            File.WriteAllLines(Path.Combine(home, "Library", "Preferences", "ManicTime.trial"), [DateTimeOffset.UtcNow.ToString("o"), DateTimeOffset.UtcNow.ToString("o")]);
-            using var app = new AppProcess(home);
+            using var app = Start();
             var store = new TempStore(app.DataDir);
-            app.WaitFor("status item added");
             app.Send("activate 4242 TextEdit");
             store.WaitFor(ChangeLogSchemas.Application, a => a.Count > 1);
             app.Send("idle 400");
@@ -105,7 +97,7 @@ namespace Tests.Tracking
 
             string[] Export(string timeline, DateTime from, DateTime to)
             {
-                var path = Path.Combine(home, timeline + from.Day + ".csv");
+                var path = Path.Combine(app.Home, timeline + from.Day + ".csv");
                 app.Send("status");
                 app.Send("click menuExport");
                 var shown = app.WaitFor("== window \"Export data\"", app.Output.Length);

@@ -13,6 +13,9 @@ namespace ManicTime.Client.Licensing
     {
         public const int Days = 30;
 
+        /// <summary>With this many days left or fewer, the trial is about to expire.</summary>
+        public const int ExpiringDays = 5;
+
         private readonly object _lock = new object();
 
         /// <summary>All its days while it has not started.</summary>

@@ -25,6 +25,9 @@ namespace ManicTime.Client.Synchronization.ServerClient
         public Guid Id { get; set; }
 
         public Version Version { get; set; }
+
+        /// <summary>The server's licence key; null when the server holds no licence.</summary>
+        public string LicenseKey { get; set; }
     }
 
     /// <summary>An activity as the server receives it: its group and group list by name.</summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using ManicTime.Client.Licensing;
 using ManicTime.Client.Tracker.AwayEndedPublishing;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using ManicTime.Client.Tracker.LocalStoreWriting;
@@ -18,7 +19,7 @@ namespace ManicTime.Client.Tracker.EventTracking
     /// plug-in finds in it) stays, its activities go on; a switch ends them and starts new ones. Being active is
     /// recorded on the computer usage timeline. Idle for "tracking.awayWhenInactiveFor" minutes is away: the
     /// activities end at the last input, and when the user is back the away period goes to the AwayEndedPublisher.
-    /// Off the record the activities end and nothing is recorded.
+    /// Off the record, and while the licence status is not valid, the activities end and nothing is recorded.
     /// </summary>
     public class ActivityTracker
     {
@@ -31,6 +32,7 @@ namespace ManicTime.Client.Tracker.EventTracking
         private readonly AwayEndedPublisher _awayEndedPublisher;
         private readonly GlobalAppSettings _appSettings;
         private readonly IObserver<DocumentInfo> _documentStarted;
+        private readonly IObservableLicenseStatus _licenseStatus;
         /// <summary>Retrievers whose "no document" answer is cached for the front process.</summary>
         private readonly HashSet<IDocumentRetreiver> _noDocument = new();
         private int? _processId;
@@ -40,8 +42,9 @@ namespace ManicTime.Client.Tracker.EventTracking
         private DateTimeOffset? _awaySince;
 
         public ActivityTracker(ILocalStoreWriter localStoreWriter, ServiceRegistry plugins, OffTheRecordStateUpdater offTheRecordStateUpdater,
-            AwayEndedPublisher awayEndedPublisher, GlobalAppSettings appSettings, IObserver<DocumentInfo> documentStarted)
+            AwayEndedPublisher awayEndedPublisher, GlobalAppSettings appSettings, IObserver<DocumentInfo> documentStarted, IObservableLicenseStatus licenseStatus)
         {
+            _licenseStatus = licenseStatus;
             _documentStarted = documentStarted;
             _localStoreWriter = localStoreWriter;
             _plugins = plugins;
@@ -55,7 +58,7 @@ namespace ManicTime.Client.Tracker.EventTracking
         {
             lock (_sync)
             {
-                if (_offTheRecordStateUpdater.IsOffTheRecord)
+                if (_offTheRecordStateUpdater.IsOffTheRecord || !_licenseStatus.LicenseStatus.IsValid())
                 {
                     CloseAll(now);
                     _awaySince = null;

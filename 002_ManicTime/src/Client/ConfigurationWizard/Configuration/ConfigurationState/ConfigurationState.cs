@@ -46,6 +46,9 @@ namespace ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationState
         /// <summary>The server chosen, saved when the wizard finishes; null for none.</summary>
         public SettingsServer Server { get; init; }
 
+        /// <summary>On the server path without a valid licence, what the licence page tells of the server's licence.</summary>
+        public LocalLicenseViewPreferences.LocalLicenseMessage? ServerLicenseMessage { get; init; }
+
         public ConfigurationSourceViewPreferences ConfigurationSourceViewPreferences { get; init; }
 
         public LocalLicenseViewPreferences LocalLicenseViewPreferences { get; init; }

@@ -90,8 +90,10 @@ namespace ManicTime.Client.ConfigurationWizard.Configuration.ConfigurationWizard
             _ => []
         };
 
-        private static ConfigurationPage[] ServerPages(ConfigurationPage credentials)
-            => [credentials, ConfigurationPage.DeviceSelection, ConfigurationPage.PublishSettings];
+        /// <summary>On the server path the licence page follows the credentials; a cloud sign-in brings its own licence.</summary>
+        private static ConfigurationPage[] ServerPages(ConfigurationPage credentials) => credentials == ConfigurationPage.ServerCredentials
+            ? [credentials, ConfigurationPage.LocalLicense, ConfigurationPage.DeviceSelection, ConfigurationPage.PublishSettings]
+            : [credentials, ConfigurationPage.DeviceSelection, ConfigurationPage.PublishSettings];
     }
 
     /// <summary>A wizard page.</summary>

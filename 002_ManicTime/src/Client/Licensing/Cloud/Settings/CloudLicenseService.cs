@@ -1,5 +1,7 @@
+using System;
 using System.Threading;
 using System.Threading.Tasks;
+using Oblatix.ManicTime.Shared.Logging;
 
 namespace ManicTime.Client.Licensing.Cloud.Settings
 {
@@ -27,12 +29,22 @@ namespace ManicTime.Client.Licensing.Cloud.Settings
         }
 
         /// <summary>
-        /// The status of a cloud or server licence, as the licence service answers it for the licence's key (cloud:
-        /// the sign-in's access token); a refusal is not valid.
+        /// The status of a cloud or server licence. The licence service is asked for the licence's key (cloud: the
+        /// sign-in's access token), but the licence data it answers with can't be verified here, so no answer makes the
+        /// licence valid: a refusal is not valid, and any other answer is logged and not valid either.
         /// </summary>
         public async Task<LicenseStatus> CheckLicenseAsync(License license, CancellationToken cancellationToken)
-            => await _licenseServiceClient.GetLicenseDataAsync(license.LicenseType, license.LicenseKey, cancellationToken).ConfigureAwait(false) == null
-                ? LicenseStatus.Unlicensed
-                : LicenseStatus.Ok;
+        {
+            try
+            {
+                if (await _licenseServiceClient.GetLicenseDataAsync(license.LicenseType, license.LicenseKey, cancellationToken).ConfigureAwait(false) != null)
+                    ApplicationLog.WriteWarning($"The licence service answered with {license.LicenseType} licence data, which can't be verified: the licence is not valid.");
+            }
+            catch (Exception exception) when (exception is not OperationCanceledException)
+            {
+                ApplicationLog.WriteError(exception);
+            }
+            return LicenseStatus.Unlicensed;
+        }
     }
 }

@@ -77,16 +77,27 @@ namespace ManicTime.Client.Tracker.ConfigurationWizard.Configuration
 
         public State ConfirmConfigurationSourceView(State state, ConfigurationSource source) => state with { ConfigurationSource = source };
 
+        /// <summary>
+        /// On the server path (once a server is chosen) the page is skipped when the app's licence is valid, which is then
+        /// confirmed; otherwise it tells what the server's licence is. A trial in force with <see cref="Trial.ExpiringDays"/>
+        /// days or fewer left is told of.
+        /// </summary>
         public Step ConfigureLocalLicenseView(State state)
         {
             var canChangeLicense = _appSettings.GetSnapshot().CanUpdate(SettingsBasedLicenseProvider.LicenseKey);
+            var license = _lr.Get();
+            var skip = state.Server != null && _licenseStatus.LicenseStatus.IsValid();
             return (state with
             {
                 LocalLicenseViewPreferences = new LocalLicenseViewPreferences
                 {
-                    License = _lr.Get(),
+                    Skip = skip,
+                    PredeterminedLicense = skip ? new CreateLicense(license.LicenseType, license.Name, license.LicenseKey) : null,
+                    License = license,
                     CanChangeLicense = canChangeLicense,
-                    Message = canChangeLicense ? null : LocalLicenseViewPreferences.LocalLicenseMessage.LicenseOnServer,
+                    Message = !canChangeLicense ? LocalLicenseViewPreferences.LocalLicenseMessage.LicenseOnServer
+                        : state.ServerLicenseMessage ?? (license?.LicenseType == LicenseType.Trial && license.TrialDaysLeft is > 0 and <= Trial.ExpiringDays
+                            ? LocalLicenseViewPreferences.LocalLicenseMessage.TrialExpiring : null),
                     IsLicenseValid = _licenseStatus.LicenseStatus.IsValid()
                 }
             }, ConfigurationButtons.Next, ConfigurationResponseAction.None);
@@ -129,13 +140,29 @@ namespace ManicTime.Client.Tracker.ConfigurationWizard.Configuration
             return status.IsValid() ? state with { License = license, LicenseError = null } : state with { License = null, LicenseError = LicenseError.NotValid };
         }
 
-        /// <summary>The server stored for the same address keeps its device id and what it publishes.</summary>
-        public Task<State> ConfirmServerCredentialsViewAsync(State state, SettingsServer server, CancellationToken cancellationToken)
+        /// <summary>
+        /// The server stored for the same address keeps its device id and what it publishes. Without a valid licence, the
+        /// server is asked for its licence: none, or one that the licence service does not confirm, the licence page tells.
+        /// </summary>
+        public async Task<State> ConfirmServerCredentialsViewAsync(State state, SettingsServer server, CancellationToken cancellationToken)
         {
             var stored = _appSettings.GetSnapshot().GetServer();
             if (stored != null && string.Equals(stored.Url.TrimEnd('/'), server.Url.TrimEnd('/'), StringComparison.OrdinalIgnoreCase))
                 server = new SettingsServer(stored.Id, server.Url, server.Credentials, stored.Timelines, stored.PublishScreenshots);
-            return Task.FromResult(state with { Server = server });
+            if (_licenseStatus.LicenseStatus.IsValid())
+                return state with { Server = server, ServerLicenseMessage = null };
+            var serverLicense = new License
+            {
+                LicenseType = LicenseType.ProfessionalServerLicense,
+                LicenseKey = (await _serverApiClient.GetServerInfoAsync(server.Url, server.Credentials, cancellationToken).ConfigureAwait(false)).LicenseKey
+            };
+            return state with
+            {
+                Server = server,
+                ServerLicenseMessage = serverLicense.LicenseKey == null ? LocalLicenseViewPreferences.LocalLicenseMessage.NoServerLicense
+                    : (await _cloudLicenseService.CheckLicenseAsync(serverLicense, cancellationToken).ConfigureAwait(false)).IsValid() ? null
+                    : LocalLicenseViewPreferences.LocalLicenseMessage.InvalidServerLicense
+            };
         }
 
         /// <summary>
