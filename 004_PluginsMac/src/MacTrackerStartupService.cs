@@ -10,7 +10,10 @@ using Oblatix.ManicTime.Shared.StartupServices;
 
 namespace Plugins.Mac
 {
-    /// <summary>Starts the tracker that follows the frontmost application: every second it hands the tracker what the Mac shows.</summary>
+    /// <summary>
+    /// Starts the tracker that follows the frontmost application: every second it hands the tracker what the Mac shows,
+    /// and publishes the front process (the screenshots follow its changes).
+    /// </summary>
     public class MacTrackerStartupService : IStartupService
     {
         private static readonly TimeSpan PollInterval = TimeSpan.FromSeconds(1);
@@ -18,12 +21,14 @@ namespace Plugins.Mac
         private const uint AnyInputEventType = uint.MaxValue;
 
         private readonly ActivityTracker _activityTracker;
+        private readonly IObserver<ActiveProcess> _frontProcess;
         private CancellationTokenSource _stop;
         private Task _polling;
 
-        public MacTrackerStartupService(ActivityTracker activityTracker)
+        public MacTrackerStartupService(ActivityTracker activityTracker, IObserver<ActiveProcess> frontProcess)
         {
             _activityTracker = activityTracker;
+            _frontProcess = frontProcess;
         }
 
         [DllImport("/System/Library/Frameworks/CoreGraphics.framework/CoreGraphics")]
@@ -58,7 +63,11 @@ namespace Plugins.Mac
                     var front = NSWorkspace.SharedWorkspace.FrontmostApplication;
                     var idleTime = TimeSpan.FromSeconds(CGEventSourceSecondsSinceLastEventType(CombinedSessionState, AnyInputEventType));
                     if (front != null)
-                        _activityTracker.Track(new ActiveProcess(front.ProcessIdentifier, front.LocalizedName), idleTime, DateTimeOffset.Now);
+                    {
+                        var process = new ActiveProcess(front.ProcessIdentifier, front.LocalizedName);
+                        _frontProcess.OnNext(process);
+                        _activityTracker.Track(process, idleTime, DateTimeOffset.Now);
+                    }
                 }
                 catch (Exception exception)
                 {

@@ -112,7 +112,7 @@ namespace Tests.Preferences
         public void TurningScreenshotsOffDeletesTheScreenshotFolder()
         {
             using var app = new AppProcess(null, "{\"screenshots\":{\"enabled\":true},\"tracking\":{\"screenshots\":{\"settings\":{\"interval\":\"00:00:01\"}}}}",
-                ("MACOS_STUB_TRUSTED", "1"));
+                ("MACOS_STUB_TRUSTED", "1"), ("MACOS_STUB_SCREEN_CAPTURE", "1"));
             app.WaitFor("status item added");
             var folder = Path.Combine(app.DataDir, "Screenshots");
             WaitUntil(() => Directory.Exists(folder) && Directory.GetFiles(folder, "*.jpg").Length > 0);

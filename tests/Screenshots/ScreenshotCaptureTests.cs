@@ -1,4 +1,6 @@
 using ManicTime.Client;
+using System.Reactive.Subjects;
+using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using ManicTime.Client.Tracker.ScheduledTracking;
 using ManicTime.Client.Tracker.Screenshots.Capture;
 using Oblatix.ManicTime.Shared.AppSettings;
@@ -45,7 +47,7 @@ namespace Tests.Screenshots
         {
             var capture = new RecordingCapture();
             var store = new ScreenshotStore(_settings);
-            var service = new ScreenshotCaptureStartupService(_settings, store, new OffTheRecordStateUpdater(), capture);
+            var service = new ScreenshotCaptureStartupService(_settings, store, new OffTheRecordStateUpdater(), new Subject<ActiveProcess>(), capture);
             await service.StartAsync(CancellationToken.None);
 
             await Task.Delay(300);
@@ -63,6 +65,30 @@ namespace Tests.Screenshots
             var count = capture.Files.Count;
             await Task.Delay(200);
             Assert.Equal(count, capture.Files.Count);
+        }
+
+        [Fact]
+        public async Task AnApplicationChangeGivesAScreenshotAfterTheDelayUnlessTheFrontProcessIsBlacklisted()
+        {
+            _settings.Defaults = _settings.Defaults.Update("tracking.screenshots.settings.interval", TimeSpan.FromHours(1))
+                .Update("tracking.screenshots.delayCaptureAfterFocus", 200).Update("tracking.screenshots.settings.processBlacklist", new[] { "Secret" });
+            await SetEnabledAsync(true);
+            var capture = new RecordingCapture();
+            var front = new Subject<ActiveProcess>();
+            var service = new ScreenshotCaptureStartupService(_settings, new ScreenshotStore(_settings), new OffTheRecordStateUpdater(), front, capture);
+            await service.StartAsync(CancellationToken.None);
+
+            front.OnNext(new ActiveProcess(1, "Editor"));
+            front.OnNext(new ActiveProcess(2, "Browser"));
+            await Task.Delay(100);
+            Assert.Empty(capture.Files);
+            await Task.Delay(400);
+            Assert.Single(capture.Files);
+
+            front.OnNext(new ActiveProcess(3, "Secret"));
+            await Task.Delay(500);
+            Assert.Single(capture.Files);
+            await service.StopAsync(CancellationToken.None);
         }
 
         [Fact]

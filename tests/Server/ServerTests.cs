@@ -70,10 +70,13 @@ namespace Tests.Server
         [Fact]
         public async Task ASyncRoundSendsTheActivitiesAndAServerErrorIsReportedWithItsHelp()
         {
-            var service = new ServerSynchronizationService(_api, new TestTimelines(), new TestActivities(), new ScreenshotSynchronization(new ScreenshotStore(_settings), _api));
+            var service = new ServerSynchronizationService(_api, new TestTimelines(), new TestActivities(), new ScreenshotSynchronization(new ScreenshotStore(_settings), _api, _settings));
             var lastSynchronization = new LastSynchronizationService(service, new Subject<ServerTagCombinationListSynchronizationStatusChanged>());
             await lastSynchronization.StartAsync(default);
-            var server = Server();
+            var server = Server().SetPublishScreenshots(true);
+            _settings.Defaults = _settings.Defaults.Update("tracking.screenshots.deleteAfterSync", true);
+            var screenshot = new ScreenshotStore(_settings).GetNewScreenshotPath(DateTimeOffset.Now);
+            File.WriteAllText(screenshot, "jpeg");
             await _api.PublishDeviceAsync(server, "Mac", default);
             Assert.Contains(await _api.GetEnvironmentsAsync(server, default), e => e.EnvironmentId == server.Id.ToString() && e.DisplayName == "Mac");
 
@@ -84,6 +87,8 @@ namespace Tests.Server
             Assert.Contains("\"groupName\": \"Editor\"", File.ReadAllText(device));
             Assert.DoesNotContain("\"id\": 2,", File.ReadAllText(device));
             Assert.Contains("\"notes\": \"Met the client\"", File.ReadAllText(device));
+            Assert.Equal("jpeg", File.ReadAllText(Path.Combine(_server.DataDir, "screenshots", server.Id.ToString(), Path.GetFileName(screenshot))));
+            Assert.False(File.Exists(screenshot));
 
             File.Delete(device);
             await service.SynchronizeAsync(server, default);

@@ -8,6 +8,7 @@
  */
 #include <pthread.h>
 #include <stdint.h>
+#include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <time.h>
@@ -50,11 +51,13 @@ static object_t *new_object(int kind, int pid, const char *text)
     return o;
 }
 
-static int trusted(void)
+static int granted(const char *variable)
 {
-    const char *value = getenv("MACOS_STUB_TRUSTED");
+    const char *value = getenv(variable);
     return value && strcmp(value, "1") == 0;
 }
+
+static int trusted(void) { return granted("MACOS_STUB_TRUSTED"); }
 
 /* Setters used by the window server. */
 
@@ -77,9 +80,19 @@ void macosstub_set_last_input(double unix_seconds)
 
 /* CoreGraphics */
 
-int CGPreflightScreenCaptureAccess(void) { return 1; }
+/* Screen capture is granted when the stand-in is started with MACOS_STUB_SCREEN_CAPTURE=1. Asking for it without
+ * that prints the system's prompt; the answer stays no, as on macOS until the user grants it and restarts the app. */
+int CGPreflightScreenCaptureAccess(void) { return granted("MACOS_STUB_SCREEN_CAPTURE"); }
 
-int CGRequestScreenCaptureAccess(void) { return 1; }
+int CGRequestScreenCaptureAccess(void)
+{
+    if (!CGPreflightScreenCaptureAccess()) {
+        printf("== system prompt \"Screen Recording\": this application would like to record this computer's screen. "
+               "Grant access in System Preferences, Security & Privacy, Privacy, Screen Recording.\n");
+        fflush(stdout);
+    }
+    return CGPreflightScreenCaptureAccess();
+}
 
 double CGEventSourceSecondsSinceLastEventType(int state_id, uint32_t event_type)
 {

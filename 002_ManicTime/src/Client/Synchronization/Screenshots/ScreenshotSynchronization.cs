@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using ManicTime.Client.Synchronization.ServerClient;
+using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.Http;
 using Oblatix.ManicTime.Shared.Screenshots.Storage.Store;
 using Oblatix.ManicTime.Shared.StartupServices;
@@ -29,14 +30,19 @@ namespace ManicTime.Client.Synchronization.Screenshots
         public ScreenshotSynchronizationExceptionStatus ExceptionStatus { get; }
     }
 
-    /// <summary>Sends the local screenshots that the server does not have yet, named by their path in the local folder.</summary>
+    /// <summary>
+    /// Sends the local screenshots that the server does not have yet, named by their path in the local folder; with
+    /// "tracking.screenshots.deleteAfterSync", a screenshot's local file is deleted once the server has it.
+    /// </summary>
     public class ScreenshotSynchronization
     {
         private readonly ScreenshotStore _screenshotStore;
         private readonly ServerApiClient _serverApiClient;
+        private readonly GlobalAppSettings _appSettings;
 
-        public ScreenshotSynchronization(ScreenshotStore screenshotStore, ServerApiClient serverApiClient)
+        public ScreenshotSynchronization(ScreenshotStore screenshotStore, ServerApiClient serverApiClient, GlobalAppSettings appSettings)
         {
+            _appSettings = appSettings;
             _screenshotStore = screenshotStore;
             _serverApiClient = serverApiClient;
         }
@@ -48,12 +54,15 @@ namespace ManicTime.Client.Synchronization.Screenshots
                 return;
             try
             {
+                var deleteAfterSync = _appSettings.GetSnapshot().Get<bool>("tracking.screenshots.deleteAfterSync");
                 var sent = (await _serverApiClient.GetScreenshotNamesAsync(server, cancellationToken).ConfigureAwait(false)).ToHashSet();
                 foreach (var file in Directory.EnumerateFiles(root, "*", SearchOption.AllDirectories))
                 {
                     var name = Path.GetRelativePath(root, file).Replace(Path.DirectorySeparatorChar, '_');
                     if (!sent.Contains(name))
                         await _serverApiClient.SendScreenshotAsync(server, name, await File.ReadAllBytesAsync(file, cancellationToken).ConfigureAwait(false), cancellationToken).ConfigureAwait(false);
+                    if (deleteAfterSync)
+                        File.Delete(file);
                 }
             }
             catch (HttpRequestException e)
