@@ -5,14 +5,18 @@ using System.Threading.Tasks;
 using AppKit;
 using ManicTime.Client.Tracker.EventTracking;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.Logging;
+using Plugins.Mac.MacTracker.PreventUserIdle;
 using Oblatix.ManicTime.Shared.StartupServices;
 
 namespace Plugins.Mac
 {
     /// <summary>
     /// Starts the tracker that follows the frontmost application: every second it hands the tracker what the Mac shows,
-    /// and publishes the front process (the screenshots follow its changes).
+    /// and publishes the front process (the screenshots follow its changes). With "tracking.observeApplicationPreventingSleep",
+    /// the user's idle time counts only from the last moment an application held a power assertion preventing idle
+    /// sleep, so idle time while one does never makes the user away.
     /// </summary>
     public class MacTrackerStartupService : IStartupService
     {
@@ -22,11 +26,14 @@ namespace Plugins.Mac
 
         private readonly ActivityTracker _activityTracker;
         private readonly IObserver<ActiveProcess> _frontProcess;
+        private readonly GlobalAppSettings _appSettings;
+        private DateTimeOffset _idlePreventedAt = DateTimeOffset.MinValue;
         private CancellationTokenSource _stop;
         private Task _polling;
 
-        public MacTrackerStartupService(ActivityTracker activityTracker, IObserver<ActiveProcess> frontProcess)
+        public MacTrackerStartupService(ActivityTracker activityTracker, IObserver<ActiveProcess> frontProcess, GlobalAppSettings appSettings)
         {
+            _appSettings = appSettings;
             _activityTracker = activityTracker;
             _frontProcess = frontProcess;
         }
@@ -61,12 +68,18 @@ namespace Plugins.Mac
                 try
                 {
                     var front = NSWorkspace.SharedWorkspace.FrontmostApplication;
+                    var now = DateTimeOffset.Now;
+                    var observePreventingSleep = _appSettings.GetSnapshot().GetObserveApplicationPreventingSleep();
+                    if (observePreventingSleep && PowerAssertions.IsUserIdlePrevented())
+                        _idlePreventedAt = now;
                     var idleTime = TimeSpan.FromSeconds(CGEventSourceSecondsSinceLastEventType(CombinedSessionState, AnyInputEventType));
+                    if (observePreventingSleep && idleTime > now - _idlePreventedAt)
+                        idleTime = now - _idlePreventedAt;
                     if (front != null)
                     {
                         var process = new ActiveProcess(front.ProcessIdentifier, front.LocalizedName);
                         _frontProcess.OnNext(process);
-                        _activityTracker.Track(process, idleTime, DateTimeOffset.Now);
+                        _activityTracker.Track(process, idleTime, now);
                     }
                 }
                 catch (Exception exception)

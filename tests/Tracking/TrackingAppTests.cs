@@ -54,13 +54,25 @@ namespace Tests.Tracking
         }
 
         [Fact]
-        public async Task AfterIdleTheAwayWindowShowsThePeriodAndOkSavesTheTagsNotesAndBillable()
+        public async Task AfterIdleTheAwayWindowShowsThePeriodAndOkSavesTheTagsNotesAndBillableUnlessAnApplicationPreventsIdleSleep()
         {
             using var app = Start();
+            app.Send("prevent-idle 77 Player");
             app.Send("idle 400");
             Thread.Sleep(1500);
             app.Send("status");
-            var at = app.WaitFor("== window \"Away\"");
+            var at = app.WaitFor("popover \"MainMenuPopup\"");
+            app.Send("click OnPreferences:");
+            at = app.WaitFor("window \"Preferences\"", at);
+            Assert.DoesNotContain("== window \"Away\"", app.Output);
+            app.Send("click cbObserveApplicationPreventSleep");
+            app.Send("close");
+            at = app.WaitFor("closed window \"Preferences\"", at);
+
+            app.Send("idle 400");
+            Thread.Sleep(1500);
+            app.Send("status");
+            at = app.WaitFor("== window \"Away\"", at);
             at = app.WaitFor("lblDuration NSTextField \"6m 4", at);
 
             app.Send("click OK");

@@ -1,7 +1,7 @@
 // Stand-in for the macOS window server: a text one. It prints what the user would see (each window, popover,
 // alert, sheet and save panel as it opens and closes, and all of them on `show`) and takes the user's input
 // as lines on standard input, run on the main thread. It keeps the state that the native stand-in answers
-// from: the frontmost application and the time of the last input.
+// from: the frontmost application, the time of the last input and the application preventing idle sleep.
 using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -16,7 +16,7 @@ namespace AppKit
     {
         private const string Help = "commands: show | status | click <outlet|title|selector:|#n> | set <outlet> <text> | " +
                                     "select <outlet> <title|index> | close | save <path> | cancel | " +
-                                    "activate <pid> <process> [title] [document] | idle <seconds> | quit";
+                                    "activate <pid> <process> [title] [document] | idle <seconds> | prevent-idle <pid> <process> | prevent-idle off | quit";
 
         /// <summary>On screen, back to front.</summary>
         private static readonly List<NSWindow> _windows = new();
@@ -114,6 +114,12 @@ namespace AppKit
                     break;
                 case "idle" when args.Count > 1 && double.TryParse(args[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds):
                     Input(seconds);
+                    break;
+                case "prevent-idle" when args.Count > 2 && int.TryParse(args[1], out var holder):
+                    Native.IdlePreventing(holder, args[2]);
+                    break;
+                case "prevent-idle" when args.ElementAtOrDefault(1) == "off":
+                    Native.IdlePreventing(-1, null);
                     break;
                 case "quit":
                     NSApplication.SharedApplication.Terminate(null);

@@ -16,10 +16,16 @@ namespace CoreFoundation
         [DllImport(Library, EntryPoint = "macosstub_set_last_input")]
         private static extern void SetLastInput(double unixSeconds);
 
+        [DllImport(Library, EntryPoint = "macosstub_set_idle_preventing")]
+        private static extern void SetIdlePreventing(int pid, [MarshalAs(UnmanagedType.LPUTF8Str)] string process);
+
         internal static void Frontmost(int pid, string name, string title, string document) =>
             Call(() => SetFrontmost(pid, name, title, document));
 
         internal static void LastInput(DateTimeOffset time) => Call(() => SetLastInput(time.ToUnixTimeMilliseconds() / 1000.0));
+
+        /// <summary>The application that holds a power assertion preventing idle sleep; a pid below 0 for none.</summary>
+        internal static void IdlePreventing(int pid, string process) => Call(() => SetIdlePreventing(pid, process));
 
         private static void Call(Action action)
         {

@@ -1,6 +1,7 @@
 // Stand-in for Foundation's collections, data, XML property lists and AppleScript of the macOS bindings.
-// Property lists are real XML plists (dict, array, string, true/false, integer, real). AppleScript only runs a
-// script of the form `return {...}` whose items are string literals and booleans.
+// Property lists are real XML plists (dict, array, string, true/false, integer, real). AppleScript runs a script
+// of the form `return {...}` whose items are string literals and booleans, and prints a `tell application` script
+// as sent to that application.
 using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -140,13 +141,24 @@ namespace Foundation
     {
         private static readonly Regex ReturnList = new(@"^\s*return\s*\{(?<items>.*)\}\s*$", RegexOptions.Singleline);
         private static readonly Regex Item = new(@"\G\s*(?:""(?<text>(?:[^""\\]|\\.)*)""|(?<bool>true|false))\s*(?:,|$)", RegexOptions.IgnoreCase);
+        private static readonly Regex TellApplication = new(@"^\s*tell\s+application\s+""(?<name>[^""]*)""(?<body>.*)\bend\s+tell\s*$", RegexOptions.Singleline | RegexOptions.IgnoreCase);
         private readonly string _source;
 
         public NSAppleScript(string source) => _source = source ?? "";
 
+        /// <summary>
+        /// A `tell application "…" … end tell` script is printed as sent to that application and answers an empty
+        /// result; a `return {…}` list of strings and booleans answers that list; any other script is an error.
+        /// </summary>
         public NSAppleEventDescriptor ExecuteAndReturnError(out NSDictionary errorInfo)
         {
             errorInfo = null;
+            if (TellApplication.Match(_source) is { Success: true } tell)
+            {
+                var commands = tell.Groups["body"].Value.Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+                AppKit.WindowServer.Print($"[tell {tell.Groups["name"].Value}] {string.Join("; ", commands)}");
+                return new NSAppleEventDescriptor(new List<NSAppleEventDescriptor>());
+            }
             var match = ReturnList.Match(_source);
             var items = new List<NSAppleEventDescriptor>();
             var position = 0;

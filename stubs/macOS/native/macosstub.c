@@ -1,8 +1,9 @@
 /*
  * Stand-in for the macOS framework functions that the project P/Invokes from /System/Library/Frameworks
- * (CoreGraphics, ApplicationServices, CoreFoundation). The stand-in assembly maps those library paths to
+ * (CoreGraphics, ApplicationServices, CoreFoundation, IOKit). The stand-in assembly maps those library paths to
  * this library; the answers come from the state that its window server pushes in through the
- * macosstub_set_* functions (frontmost application, its window title and document, last input time).
+ * macosstub_set_* functions (frontmost application, its window title and document, last input time, the
+ * application that holds a power assertion preventing idle sleep).
  * The functions that are C bool on macOS return an int 0 or 1 here: right both for callers that read one byte
  * and for the default 4-byte BOOL marshalling of .NET.
  */
@@ -13,21 +14,26 @@
 #include <string.h>
 #include <time.h>
 
-enum { KIND_STRING = 1, KIND_APPLICATION, KIND_WINDOW };
+enum { KIND_STRING = 1, KIND_APPLICATION, KIND_WINDOW, KIND_NUMBER, KIND_ARRAY, KIND_DICTIONARY };
 enum { AX_SUCCESS = 0, AX_ILLEGAL_ARGUMENT = -25201, AX_API_DISABLED = -25211, AX_NO_VALUE = -25212,
        AX_ATTRIBUTE_UNSUPPORTED = -25205 };
 
-/* One struct stands for every object handed out: CFStrings and accessibility elements. */
-typedef struct {
+/* One struct stands for every object handed out: CFStrings, CFNumbers (pid), CFArrays and CFDictionaries (their
+ * entries, which they own) and accessibility elements. */
+typedef struct object {
     int kind;
     int pid;
     char *text;
+    long count;
+    struct object **keys, **values;
 } object_t;
 
 static pthread_mutex_t state_lock = PTHREAD_MUTEX_INITIALIZER;
 static int front_pid = -1;
 static char *front_name, *front_title, *front_document;
 static double last_input;
+static int assertion_pid = -1;
+static char *assertion_process;
 
 static double now(void)
 {
@@ -51,6 +57,15 @@ static object_t *new_object(int kind, int pid, const char *text)
     return o;
 }
 
+/* Adds an entry to an array (no key) or a dictionary. */
+static void add(object_t *container, object_t *key, object_t *value)
+{
+    container->keys = realloc(container->keys, (container->count + 1) * sizeof(object_t *));
+    container->values = realloc(container->values, (container->count + 1) * sizeof(object_t *));
+    container->keys[container->count] = key;
+    container->values[container->count++] = value;
+}
+
 static int granted(const char *variable)
 {
     const char *value = getenv(variable);
@@ -68,6 +83,15 @@ void macosstub_set_frontmost(int pid, const char *name, const char *title, const
     replace(&front_name, name);
     replace(&front_title, title);
     replace(&front_document, document);
+    pthread_mutex_unlock(&state_lock);
+}
+
+/* The application that holds an assertion preventing idle sleep; a pid below 0 for none. */
+void macosstub_set_idle_preventing(int pid, const char *process)
+{
+    pthread_mutex_lock(&state_lock);
+    assertion_pid = pid;
+    replace(&assertion_process, pid < 0 ? NULL : process);
     pthread_mutex_unlock(&state_lock);
 }
 
@@ -102,6 +126,25 @@ double CGEventSourceSecondsSinceLastEventType(int state_id, uint32_t event_type)
     double seconds = now() - last_input;
     pthread_mutex_unlock(&state_lock);
     return seconds < 0 ? 0 : seconds;
+}
+
+/* IOKit: the assertions by process, a dictionary from each pid to the array of its assertions (AssertType,
+ * AssertName), as macOS reports them. */
+
+int IOPMCopyAssertionsByProcess(void **assertions_by_pid)
+{
+    object_t *by_pid = new_object(KIND_DICTIONARY, 0, NULL);
+    pthread_mutex_lock(&state_lock);
+    if (assertion_pid >= 0) {
+        object_t *assertion = new_object(KIND_DICTIONARY, 0, NULL), *list = new_object(KIND_ARRAY, 0, NULL);
+        add(assertion, new_object(KIND_STRING, 0, "AssertType"), new_object(KIND_STRING, 0, "PreventUserIdleDisplaySleep"));
+        add(assertion, new_object(KIND_STRING, 0, "AssertName"), new_object(KIND_STRING, 0, assertion_process ? assertion_process : ""));
+        add(list, NULL, assertion);
+        add(by_pid, new_object(KIND_NUMBER, assertion_pid, NULL), list);
+    }
+    pthread_mutex_unlock(&state_lock);
+    *assertions_by_pid = by_pid;
+    return 0;
 }
 
 /* ApplicationServices */
@@ -173,11 +216,57 @@ int CFStringGetCString(void *string, char *buffer, long buffer_size, uint32_t en
     return 1;
 }
 
+long CFArrayGetCount(void *array)
+{
+    object_t *a = array;
+    return a && a->kind == KIND_ARRAY ? a->count : 0;
+}
+
+void *CFArrayGetValueAtIndex(void *array, long index)
+{
+    object_t *a = array;
+    return a && a->kind == KIND_ARRAY && index >= 0 && index < a->count ? a->values[index] : NULL;
+}
+
+long CFDictionaryGetCount(void *dictionary)
+{
+    object_t *d = dictionary;
+    return d && d->kind == KIND_DICTIONARY ? d->count : 0;
+}
+
+void CFDictionaryGetKeysAndValues(void *dictionary, void **keys, void **values)
+{
+    object_t *d = dictionary;
+    for (long i = 0; d && d->kind == KIND_DICTIONARY && i < d->count; i++) {
+        if (keys)
+            keys[i] = d->keys[i];
+        if (values)
+            values[i] = d->values[i];
+    }
+}
+
+/* Keys are compared as CFEqual does for strings: by their text. */
+void *CFDictionaryGetValue(void *dictionary, void *key)
+{
+    object_t *d = dictionary, *k = key;
+    for (long i = 0; d && d->kind == KIND_DICTIONARY && k && k->text && i < d->count; i++) {
+        if (d->keys[i]->text && strcmp(d->keys[i]->text, k->text) == 0)
+            return d->values[i];
+    }
+    return NULL;
+}
+
 void CFRelease(void *object)
 {
     object_t *o = object;
     if (!o)
         return;
+    for (long i = 0; i < o->count; i++) {
+        CFRelease(o->keys[i]);
+        CFRelease(o->values[i]);
+    }
+    free(o->keys);
+    free(o->values);
     free(o->text);
     free(o);
 }
