@@ -26,10 +26,7 @@ var api = app.MapGroup("/api").AddEndpointFilter(async (context, next) =>
     return Results.Unauthorized();
 });
 
-api.MapGet("/server", () => Results.Json(new
-{
-    id = data.ServerId, version = typeof(ServerData).Assembly.GetName().Version!.ToString(), licenseKey = (string)data.Config()["licenseKey"]
-}));
+api.MapGet("/server", () => Results.Json(new { version = typeof(ServerData).Assembly.GetName().Version!.ToString(), licenseKey = (string)data.Config()["licenseKey"] }));
 
 api.MapGet("/clientsettings", (HttpRequest request, HttpResponse response) =>
 {
@@ -134,15 +131,9 @@ namespace StubServer
         {
             Folder = Directory.CreateDirectory(folder).FullName;
             Directory.CreateDirectory(Path.Combine(Folder, "devices"));
-            var idFile = Path.Combine(Folder, "server-id.txt");
-            if (!File.Exists(idFile))
-                File.WriteAllText(idFile, Guid.NewGuid().ToString());
-            ServerId = Guid.Parse(File.ReadAllText(idFile));
         }
 
         public string Folder { get; }
-
-        public Guid ServerId { get; }
 
         public JsonObject Config()
         {

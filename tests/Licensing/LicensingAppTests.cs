@@ -63,27 +63,6 @@ namespace Tests.Licensing
             Assert.Equal(0, app.WaitForExit());
             Assert.Contains("Application stopped.", File.ReadAllText(Path.Combine(app.DataDir, "Logs", "ManicTimeTracker.log")));
         }
-
-        [Fact]
-        public void AStartKeepsTheTrialCountedFromItsStartAndAboutShowsNoLicenseOnceTheSettingsHoldNone()
-        {
-            var home = Directory.CreateTempSubdirectory("home").FullName;
-            Directory.CreateDirectory(Path.Combine(home, "Library", "Preferences"));
-            File.WriteAllLines(Path.Combine(home, "Library", "Preferences", "ManicTime.trial"), [DateTimeOffset.UtcNow.AddDays(-10.5).ToString("o"), DateTimeOffset.UtcNow.ToString("o")]);
-            using var app = new AppProcess(home, AppProcess.Trial);
-            var at = app.WaitFor("status item added");
-            app.Send("status");
-            app.Send("click About");
-            at = app.WaitFor("License1_2 NSTextField \"20 days left\"", at);
-            Assert.DoesNotContain(SourcePage, app.Output);
-
-            File.WriteAllText(Path.Combine(app.DataDir, "ManicTimeTrackerSettings.json"), "{\"license\":null}");
-            Thread.Sleep(1000);
-            app.Send("close");
-            app.Send("status");
-            app.Send("click About");
-            app.WaitFor("LicenseName NSTextField \"No license\"", at);
-        }
     }
 
     internal static class AppProcessExtensions

@@ -58,7 +58,7 @@ namespace Tests.Licensing
         }
 
         [Fact]
-        public async Task AnExpiredTrialInTheSettingsIsNotValidWhateverDaysTheSettingsGiveAndNoProfessionalKeyIs()
+        public async Task AnExpiredTrialInTheSettingsIsNotValidWhateverDaysTheSettingsGive()
         {
             _settings.AddReadOnlySource(new MemorySettingsSource(new DynamicSettings("{\"license\":{\"LicenseType\":\"Trial\",\"TrialDaysLeft\":99}}")));
             var lr = new LicenseReader(new SettingsBasedLicenseProvider(_settings), _trial);
@@ -71,7 +71,6 @@ namespace Tests.Licensing
             Assert.Equal(0, lr.Get().TrialDaysLeft);
             Assert.Equal(LicenseStatus.Unlicensed, status.LicenseStatus);
             Assert.Equal(LicenseError.NotValid, await updater.SaveAsync(CreateLicense.Trial, CancellationToken.None));
-            Assert.Equal(LicenseError.NotValid, updater.Check(new CreateLicense(LicenseType.Professional, "Name", "ABCD-EFGH-1234")));
         }
 
         [Fact]

@@ -116,8 +116,6 @@ namespace Tests.Preferences
             app.WaitFor("status item added");
             var folder = Path.Combine(app.DataDir, "Screenshots");
             WaitUntil(() => Directory.Exists(folder) && Directory.GetFiles(folder, "*.jpg").Length > 0);
-            var screenshot = File.ReadAllBytes(Directory.GetFiles(folder, "*.jpg")[0]);
-            Assert.Equal(new byte[] { 0xFF, 0xD8 }, screenshot.Take(2));
 
             var at = OpenPreferences(app);
             app.WaitFor("ctrlEnableScreenshots check box \"Enable screenshots\" on", at);

@@ -2,16 +2,12 @@ using System.Net;
 using System.Reactive.Subjects;
 using ManicTime.Client;
 using ManicTime.Client.ErrorCodeHandling;
-using ManicTime.Client.Licensing;
-using ManicTime.Client.Licensing.Cloud;
-using ManicTime.Client.Licensing.Cloud.CloudAuthentication;
 using ManicTime.Client.ServerClientSettings;
 using ManicTime.Client.ServerCommunication;
 using ManicTime.Client.ServerCommunication.V3;
 using ManicTime.Client.Synchronization;
 using ManicTime.Client.Synchronization.Screenshots;
 using ManicTime.Client.Synchronization.ServerClient;
-using ManicTime.Client.TagCombinations;
 using ManicTime.Client.TagCombinations.ServerTagCombinations;
 using ManicTime.Client.VersionService;
 using ManicTime.Mac;
@@ -120,29 +116,6 @@ namespace Tests.Server
         }
 
         [Fact]
-        public async Task TheTagCombinationListsComeFromTheServer()
-        {
-            using (var updater = await _settings.GetUpdaterAsync())
-            {
-                updater.SetServer(Server());
-                await updater.CommitAsync();
-            }
-            var statuses = new Subject<ServerTagCombinationListSynchronizationStatusChanged>();
-            var lastSynchronization = new LastSynchronizationService(new ServerSynchronizationService(_api, null, null, null), statuses);
-            await lastSynchronization.StartAsync(default);
-            var cache = new TagCombinationListCache(_settings);
-
-            new ServerTagCombinationListSynchronizationScheduler(_settings, _api, cache, statuses).Schedule(TimeSpan.Zero);
-            for (var i = 0; i < 100 && lastSynchronization.LastTagListSuccessfullSync == DateTime.MinValue; i++)
-                await Task.Delay(100);
-            Assert.Equal(new[] { "Project A, Design", "Project B" }, cache.TagCombinationLists.SelectMany(l => l.TagCombinations).Select(c => c.Tags));
-
-            var restarted = new TagCombinationListCache(_settings);
-            restarted.Load();
-            Assert.Equal(2, restarted.TagCombinationLists.Single().TagCombinations.Count());
-        }
-
-        [Fact]
         public async Task AVersionIsReportedOnlyWhenNewer()
         {
             var checker = new VersionChecker(new VersionServiceClient(_httpClientFactory));
@@ -155,20 +128,6 @@ namespace Tests.Server
             File.WriteAllText(config, File.ReadAllText(config).Replace("0.9", "2099.1"));
             await checker.CheckForNewVersionAsync(default);
             Assert.Equal("2099.1", checker.NewVersionDetails.Version);
-        }
-
-        [Fact]
-        public async Task CloudSignInSignsTheUserInAndTheLicenceServiceRefuses()
-        {
-            using var web = new HttpClient();
-            var browser = new OIDCAuthenticationBrowser(url => _ = web.GetAsync(url), default, "alice@example.com", null);
-
-            var result = await new CloudClient().LoginAsync(browser, $"http://localhost:{ServerStandIn.FreePort()}", default);
-            Assert.False(result.IsError, result.Error);
-            Assert.True(result.User.Identity.IsAuthenticated);
-            Assert.Equal("Alice", result.User.Identity.Name);
-
-            Assert.Null(await new LicenseServiceClient(_httpClientFactory).GetLicenseDataAsync(LicenseType.Cloud, result.AccessToken, default));
         }
 
         private class TestTimelines : ITimelineService

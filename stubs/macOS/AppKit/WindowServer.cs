@@ -135,7 +135,7 @@ namespace AppKit
         private static void Activate(int pid, string name, string title, string document)
         {
             NSWorkspace.SharedWorkspace.FrontmostApplication = new NSRunningApplication(pid, name);
-            Native.Frontmost(pid, name, title, document);
+            Native.Frontmost(pid, title, document);
         }
 
         private static void ClickStatusItem()

@@ -10,8 +10,7 @@ namespace CoreFoundation
         internal const string Library = "libmacosstub";
 
         [DllImport(Library, EntryPoint = "macosstub_set_frontmost")]
-        private static extern void SetFrontmost(int pid, [MarshalAs(UnmanagedType.LPUTF8Str)] string name,
-            [MarshalAs(UnmanagedType.LPUTF8Str)] string title, [MarshalAs(UnmanagedType.LPUTF8Str)] string document);
+        private static extern void SetFrontmost(int pid, [MarshalAs(UnmanagedType.LPUTF8Str)] string title, [MarshalAs(UnmanagedType.LPUTF8Str)] string document);
 
         [DllImport(Library, EntryPoint = "macosstub_set_last_input")]
         private static extern void SetLastInput(double unixSeconds);
@@ -19,8 +18,8 @@ namespace CoreFoundation
         [DllImport(Library, EntryPoint = "macosstub_set_idle_preventing")]
         private static extern void SetIdlePreventing(int pid, [MarshalAs(UnmanagedType.LPUTF8Str)] string process);
 
-        internal static void Frontmost(int pid, string name, string title, string document) =>
-            Call(() => SetFrontmost(pid, name, title, document));
+        internal static void Frontmost(int pid, string title, string document) =>
+            Call(() => SetFrontmost(pid, title, document));
 
         internal static void LastInput(DateTimeOffset time) => Call(() => SetLastInput(time.ToUnixTimeMilliseconds() / 1000.0));
 

@@ -30,7 +30,7 @@ typedef struct object {
 
 static pthread_mutex_t state_lock = PTHREAD_MUTEX_INITIALIZER;
 static int front_pid = -1;
-static char *front_name, *front_title, *front_document;
+static char *front_title, *front_document;
 static double last_input;
 static int assertion_pid = -1;
 static char *assertion_process;
@@ -76,11 +76,10 @@ static int trusted(void) { return granted("MACOS_STUB_TRUSTED"); }
 
 /* Setters used by the window server. */
 
-void macosstub_set_frontmost(int pid, const char *name, const char *title, const char *document)
+void macosstub_set_frontmost(int pid, const char *title, const char *document)
 {
     pthread_mutex_lock(&state_lock);
     front_pid = pid;
-    replace(&front_name, name);
     replace(&front_title, title);
     replace(&front_document, document);
     pthread_mutex_unlock(&state_lock);

@@ -1,6 +1,6 @@
 namespace ManicTime.Client.AppSettings
 {
-    /// <summary>Keeps this namespace, which the app imports, in the assembly until a type of its own lands here.</summary>
+    /// <summary>Makes this namespace exist: the app's files import it, and nothing else fills it.</summary>
     internal static class NamespaceMarker
     {
     }

@@ -31,12 +31,10 @@ namespace ManicTime.Client.ServerClientSettings
         private static bool _reading;
 
         private readonly Subject<IReadOnlyList<ScopedDynamicSettings>> _changed = new Subject<IReadOnlyList<ScopedDynamicSettings>>();
-        private readonly ILR _lr;
         private readonly GlobalAppSettings _appSettings;
 
         public ServerClientSettingsSource(ILR lr, GlobalAppSettings appSettings)
         {
-            _lr = lr;
             _appSettings = appSettings;
         }
 

@@ -85,11 +85,11 @@ namespace ManicTime.Client.ServerCommunication
         }
     }
 
-    /// <summary>The authentication types a server offered when it last answered 401, for the wizard.</summary>
+    /// <summary>Told the authentication types a server offered when it last answered 401; nothing asks for them here.</summary>
     public class ServerUnauthorizedAuthenticationTypesCache
     {
-        public IReadOnlyList<string> AuthenticationTypes { get; private set; } = Array.Empty<string>();
-
-        public void UpdateAuthenticationTypes(IReadOnlyList<string> authenticationTypes) => AuthenticationTypes = authenticationTypes;
+        public void UpdateAuthenticationTypes(IReadOnlyList<string> authenticationTypes)
+        {
+        }
     }
 }

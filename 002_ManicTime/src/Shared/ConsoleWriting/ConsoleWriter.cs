@@ -27,12 +27,6 @@ namespace Oblatix.ManicTime.Shared.ConsoleWriting
     {
         public static IConsoleWriterOutput Output { get; set; }
 
-        public static void Info(string message) => Write(message, ConsoleWriterEntryType.Info);
-
-        public static void Success(string message) => Write(message, ConsoleWriterEntryType.Success);
-
-        public static void Warning(string message) => Write(message, ConsoleWriterEntryType.Warning);
-
         public static void Error(string message) => Write(message, ConsoleWriterEntryType.Error);
 
         public static void Write(string message, ConsoleWriterEntryType entryType, ConsoleLineEnding lineEnding = ConsoleLineEnding.Default)

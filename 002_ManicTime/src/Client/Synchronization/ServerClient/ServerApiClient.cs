@@ -22,8 +22,6 @@ namespace ManicTime.Client.Synchronization.ServerClient
     /// <summary>What the server says of itself.</summary>
     public class ServerInfo
     {
-        public Guid Id { get; set; }
-
         public Version Version { get; set; }
 
         /// <summary>The server's licence key; null when the server holds no licence.</summary>
