@@ -7,8 +7,8 @@ using ManicTime.Client.Tracker.EventTracking;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.Logging;
-using Plugins.Mac.MacTracker.PreventUserIdle;
 using Oblatix.ManicTime.Shared.StartupServices;
+using Plugins.Mac.MacTracker.PreventUserIdle;
 
 namespace Plugins.Mac
 {
@@ -33,9 +33,9 @@ namespace Plugins.Mac
 
         public MacTrackerStartupService(ActivityTracker activityTracker, IObserver<ActiveProcess> frontProcess, GlobalAppSettings appSettings)
         {
-            _appSettings = appSettings;
             _activityTracker = activityTracker;
             _frontProcess = frontProcess;
+            _appSettings = appSettings;
         }
 
         [DllImport("/System/Library/Frameworks/CoreGraphics.framework/CoreGraphics")]

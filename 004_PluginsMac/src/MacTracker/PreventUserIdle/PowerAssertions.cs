@@ -53,10 +53,8 @@ namespace Plugins.Mac.MacTracker.PreventUserIdle
             var typeKey = CFStringCreateWithCString(0, "AssertType", KCFStringEncodingUTF8);
             try
             {
-                var count = CFDictionaryGetCount(byProcess);
-                var processes = new nint[count];
-                var assertionLists = new nint[count];
-                CFDictionaryGetKeysAndValues(byProcess, processes, assertionLists);
+                var assertionLists = new nint[CFDictionaryGetCount(byProcess)];
+                CFDictionaryGetKeysAndValues(byProcess, null, assertionLists);
                 return assertionLists.Any(assertions => Enumerable.Range(0, (int)CFArrayGetCount(assertions))
                     .Any(i => PreventUserIdleTypes.Contains(ReadString(CFDictionaryGetValue(CFArrayGetValueAtIndex(assertions, i), typeKey)))));
             }

@@ -42,9 +42,9 @@ namespace ManicTime.Client.Synchronization.Screenshots
 
         public ScreenshotSynchronization(ScreenshotStore screenshotStore, ServerApiClient serverApiClient, GlobalAppSettings appSettings)
         {
-            _appSettings = appSettings;
             _screenshotStore = screenshotStore;
             _serverApiClient = serverApiClient;
+            _appSettings = appSettings;
         }
 
         public async Task SynchronizeAsync(SettingsServer server, CancellationToken cancellationToken)

@@ -86,7 +86,8 @@ namespace ManicTime.Client.Tracker.ConfigurationWizard.Configuration
         {
             var canChangeLicense = _appSettings.GetSnapshot().CanUpdate(SettingsBasedLicenseProvider.LicenseKey);
             var license = _lr.Get();
-            var skip = state.Server != null && _licenseStatus.LicenseStatus.IsValid();
+            var isLicenseValid = _licenseStatus.LicenseStatus.IsValid();
+            var skip = state.Server != null && isLicenseValid;
             return (state with
             {
                 LocalLicenseViewPreferences = new LocalLicenseViewPreferences
@@ -98,7 +99,7 @@ namespace ManicTime.Client.Tracker.ConfigurationWizard.Configuration
                     Message = !canChangeLicense ? LocalLicenseViewPreferences.LocalLicenseMessage.LicenseOnServer
                         : state.ServerLicenseMessage ?? (license?.LicenseType == LicenseType.Trial && license.TrialDaysLeft is > 0 and <= Trial.ExpiringDays
                             ? LocalLicenseViewPreferences.LocalLicenseMessage.TrialExpiring : null),
-                    IsLicenseValid = _licenseStatus.LicenseStatus.IsValid()
+                    IsLicenseValid = isLicenseValid
                 }
             }, ConfigurationButtons.Next, ConfigurationResponseAction.None);
         }

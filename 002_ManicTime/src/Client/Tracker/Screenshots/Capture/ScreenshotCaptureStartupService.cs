@@ -38,11 +38,11 @@ namespace ManicTime.Client.Tracker.Screenshots.Capture
         public ScreenshotCaptureStartupService(GlobalAppSettings appSettings, ScreenshotStore store,
             OffTheRecordStateUpdater offTheRecordStateUpdater, IObservable<ActiveProcess> frontProcess, IScreenshotCapture capture = null)
         {
-            _frontProcess = frontProcess;
             _appSettings = appSettings;
             _store = store;
             _capture = capture;
             _offTheRecordStateUpdater = offTheRecordStateUpdater;
+            _frontProcess = frontProcess;
         }
 
         public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken)
