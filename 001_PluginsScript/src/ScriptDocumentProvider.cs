@@ -171,7 +171,7 @@ namespace Plugins.Script
             foreach (var filePath in Directory.EnumerateFiles(scriptDir, "*.scpt"))
             {
                 // Read the file to a string
-                string script = new StreamReader(filePath).ReadToEnd();
+                string script = File.ReadAllText(filePath);
                 // Add the file name without extension and the file content to the dictionary
                 _processScripts.Add(Path.GetFileNameWithoutExtension(filePath).ToLower(), script);
             }

@@ -151,7 +151,15 @@ public class DocumentSocketServer
             Debug.WriteLine(JsonConvert.SerializeObject(data.ToString()));
         };
         webSocketServer.AddWebSocketService<DocumentExtension>("/");
+        try
+        {
+            webSocketServer.Start();
+        }
+        catch (InvalidOperationException)
+        {
+            // The port is busy: the timer tries again.
+            return;
+        }
         _server = webSocketServer;
-        _server.Start();
     }
 }

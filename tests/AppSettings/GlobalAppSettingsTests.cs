@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
+using ManicTime.Mac.AppSettings;
 using Oblatix.ManicTime.Shared.AppSettings;
 
 namespace Tests.AppSettings
@@ -50,6 +51,14 @@ namespace Tests.AppSettings
             Assert.Equal(2, oneKey.Get<int>("a.y"));
             Assert.Equal(3, oneKey.Get<int>("a.x"));
             Assert.Null(oneKey.Get("a._yAllowOverride"));
+
+            // The app's runtime source keeps the settings it starts with, forbids overriding them, and updates build on them.
+            var withRuntime = Create();
+            var runtime = new RuntimeSettingsSource(new DynamicSettings().Update("a.y", 4));
+            withRuntime.AddReadOnlySource(runtime);
+            withRuntime.AddReadOnlySource(new MemorySettingsSource(new DynamicSettings("{\"a\":{\"y\":5}}")));
+            runtime.Update("a.x", 6);
+            Assert.Equal((4, 6), (withRuntime.GetSnapshot().Get<int>("a.y"), withRuntime.GetSnapshot().Get<int>("a.x")));
         }
 
         [Fact]

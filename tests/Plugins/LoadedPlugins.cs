@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Sockets;
 using System.Reactive.Linq;
 using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.Ioc;
@@ -23,7 +25,11 @@ namespace Tests.Plugins
             configuration.RegisterAssembly(typeof(SharedModule).Assembly);
             var locator = configuration.Configure();
             locator.GetInstance<IObservable<PluginAssemblyLoaded>>().Subscribe(loaded => Published.Add(loaded.Assembly.GetName().Name));
+            // The socket plug-in's port is busy while the plug-ins load: the plug-in listens once it is free.
+            var busy = new TcpListener(IPAddress.Loopback, 23745);
+            busy.Start();
             locator.GetInstance<ServiceProviderService>().LoadAndRegisterServiceProviders(_ => true, ServiceTypes.Tracker);
+            busy.Stop();
             return locator.GetInstance<ServiceRegistry>();
         }
     }

@@ -11,8 +11,7 @@ namespace Tests.Plugins
         {
             var documents = LoadedPlugins.Service<IDocumentRetreiver>("Plugins.Socket");
             var status = LoadedPlugins.Service<IApplicationStatusProvider>("Plugins.Socket");
-            using var client = new ClientWebSocket();
-            await client.ConnectAsync(new Uri("ws://127.0.0.1:23745/"), default);
+            using var client = await Connect();
             await Send(client, """{"ProcessId":4321,"Url":"https://example.org/a","Title":"Page A","IsPrivate":true}""");
             await Send(client, """{"ProcessName":"YandexBrowser","DocumentType":"About:blank","Url":"https://www.example.com/b","DocumentName":"Page B"}""");
 
@@ -25,6 +24,25 @@ namespace Tests.Plugins
             Assert.Equal(("About:blank", "www.example.com", "https://www.example.com/b", "Page B"),
                 (byName.DocumentType, byName.DocumentGroupName, byName.DocumentName, byName.Title));
             Assert.Equal(ApplicationStatus.Active, status.GetApplicationStatus(new ActiveProcess(99, "yandex_browser_portable"), 0));
+        }
+
+        /// <summary>The plug-in listens once its timer finds the port free (it was busy at the load).</summary>
+        private static async Task<ClientWebSocket> Connect()
+        {
+            for (var i = 0; ; i++)
+            {
+                var client = new ClientWebSocket();
+                try
+                {
+                    await client.ConnectAsync(new Uri("ws://127.0.0.1:23745/"), default);
+                    return client;
+                }
+                catch (WebSocketException) when (i < 20)
+                {
+                    client.Dispose();
+                    await Task.Delay(100);
+                }
+            }
         }
 
         private static Task Send(ClientWebSocket client, string json)

@@ -203,7 +203,7 @@ namespace ManicTime.Mac
 			// This blocks the UI thread on the async call.
 			var timelines = _timelineService.GetTimelinesAsync(CancellationToken.None).Result;
 			// Tagging needs the timeline whose schema type is "ManicTime/Tags". If there is none,
-			// no recent tags are shown, and OK would fail when it reads _tagTimeline.
+			// no recent tags are shown, and OK says that the tags can't be saved.
 			_tagTimeline = timelines.FirstOrDefault(t => t.Schema.Type.Name == "ManicTime/Tags");
 
 			var approvedTags = _tagCombinationListCache.TagCombinationLists
@@ -319,6 +319,12 @@ namespace ManicTime.Mac
 			if (!_approvedTagsContainer.IsApproved(TagUtil.GetAllSingleTagsInSingleCasingFromTagCombination(tags)))
 			{
 				WindowHelper.ShowMessageBox("Tags not allowed", "Based on server settings, this tag combination is not allowed.");
+				return;
+			}
+
+			if (_tagTimeline == null)
+			{
+				WindowHelper.ShowMessageBox("Error", "There is no tags timeline to save the tags to.");
 				return;
 			}
 

@@ -5,12 +5,12 @@ namespace ManicTime.Mac
     {
 
         /// <summary>
-        /// Puts elapsed time into phrase buckets. The thresholds compare the absolute value, so
-        /// they apply whatever the sign.
+        /// Puts elapsed time into phrase buckets. The span is taken as its absolute value, so a
+        /// time slightly ahead of now reads like one as far behind.
         /// </summary>
         public static string ToAgoString(this DateTime dt)
         {
-            var ts = new TimeSpan(DateTime.UtcNow.Ticks - dt.Ticks);
+            var ts = new TimeSpan(Math.Abs(DateTime.UtcNow.Ticks - dt.Ticks));
             double seconds = Math.Abs(ts.TotalSeconds);
 
             if (seconds < 60)

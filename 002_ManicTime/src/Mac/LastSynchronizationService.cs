@@ -114,9 +114,10 @@ namespace ManicTime.Mac
                             break;
                         case SynchronizationStatusChangeType.Failed:
                             // A Tag timeline failure from a server that does not support this
-                            // version is not recorded. Every other failure is.
+                            // version is not recorded. Every other failure is, the latest one
+                            // for a name.
                             if(!(name == ChangeLogSchemas.Tag.Type.Name) || !(args.Exception?.InnerException is ServerVersionNotSupportedException))
-                                _exceptionsPerTimeline.Add(name, args.Exception);
+                                _exceptionsPerTimeline[name] = args.Exception;
 
                             if (_timelineSynchronizationsInProgress.Remove(name))
                             {
@@ -183,9 +184,8 @@ namespace ManicTime.Mac
 
         public Task StopAsync(CancellationToken cancellationToken)
         {
-            // Only the timeline subscription is disposed here; the tag list subscription stays
-            // active.
             _timelineSynchronizationSubscription.Dispose();
+            _serverTagCombinationListSynchronizationStatusChangedSubscription.Dispose();
             return Task.FromResult(true);
         }
     }

@@ -51,6 +51,7 @@ internal partial class MainMenuPopupController
     private IDisposable _versionUpdateAvailabilitySubscription;
     private ConfigureServerViewController _configureServerViewController;
     private SendNowViewController _sendNowViewController;
+    private MouseHandlerNSViewOverlay _mouseHandlerNsViewOverlay;
     private ApplicationStatus Status
     {
         // Before any status is set this reads as Unlicensed, the first enum member.
@@ -161,18 +162,19 @@ internal partial class MainMenuPopupController
         SetInitialState();
         // The overlay sits on top of the off-the-record popup button so a click can be intercepted
         // before the button opens its menu.
-        var mouseHandlerNsViewOverlay = new MouseHandlerNSViewOverlay(btnPopUpOffTheRecord, HandleBtnPopUpOffTheRecordClick);
+        _mouseHandlerNsViewOverlay = new MouseHandlerNSViewOverlay(btnPopUpOffTheRecord, HandleBtnPopUpOffTheRecordClick);
 
-        View.AddSubview(mouseHandlerNsViewOverlay);
+        View.AddSubview(_mouseHandlerNsViewOverlay);
 
-        // Events arrive on the task pool; each handler marshals back to the UI through the
-        // synchronization context.
+        // Off-the-record events arrive on the task pool and their handler marshals back to the UI
+        // through the synchronization context; version events, whose handler sets the version
+        // button, are observed on that context.
         _offTheRecordChangedSubscription = _offTheRecordStateUpdater.Observe()
             .ObserveOn(Schedulers.TaskPool)
             .SafeSubscribe(OnOffTheRecordChanged);
         
         _versionUpdateAvailabilitySubscription = _versionChecker.ObserveVersionUpdateAvailability()
-            .ObserveOn(Schedulers.TaskPool)
+            .ObserveOn(_synchronizationContext)
             .SafeSubscribe(OnVersionUpdateAvailable);
 
         // Called after SetInitialState but before any off-the-record event is handled, so the
@@ -207,13 +209,15 @@ internal partial class MainMenuPopupController
     }
 
     /// <summary>
-    /// Subscriptions are made in ViewWillAppear and disposed here, so each show and hide cycle
-    /// holds only one pair.
+    /// Subscriptions and the overlay are made in ViewWillAppear and released here, so each show and
+    /// hide cycle holds only one of each.
     /// </summary>
     public override void ViewWillDisappear()
     {
         _offTheRecordChangedSubscription?.Dispose();
         _versionUpdateAvailabilitySubscription?.Dispose();
+        _mouseHandlerNsViewOverlay?.RemoveFromSuperview();
+        _mouseHandlerNsViewOverlay?.Dispose();
         base.ViewWillDisappear();
     }
 
@@ -287,7 +291,7 @@ internal partial class MainMenuPopupController
     }
 
     /// <summary>
-    /// Async void with a catch-all, so a failure here never reaches the observable pipeline.
+    /// Async void with a catch-all that logs, so a failure here never reaches the observable pipeline.
     /// </summary>
     private async void OnVersionUpdateAvailable(VersionUpdateAvailable versionUpdate)
     {
@@ -320,7 +324,7 @@ internal partial class MainMenuPopupController
         }
         catch (Exception ex)
         {
-            ex.ToString();
+            Oblatix.ManicTime.Shared.Logging.ApplicationLog.WriteError(ex);
         }
     }
 

@@ -6,12 +6,12 @@ namespace ManicTime.Mac;
 
 /// <summary>
 /// Supplies the recent-tag rows of the tag window, one TagWithNoteView item per recent tag. Every
-/// item handed out is kept so it can be disposed together with this source.
+/// item handed out is kept once so it can be disposed together with this source.
 /// </summary>
 public class RecentTagsDataSource : NSCollectionViewDataSource
 {
   private RecentTagViewModel[] _recentTags;
-  private List<TagWithNoteViewController> _items = new List<TagWithNoteViewController>();
+  private HashSet<TagWithNoteViewController> _items = new HashSet<TagWithNoteViewController>();
   public RecentTagViewModel[] RecentTags => _recentTags;
   public RecentTagsDataSource(RecentTagViewModel[] recentTags)
   {
@@ -22,8 +22,7 @@ public class RecentTagsDataSource : NSCollectionViewDataSource
     var viewObject = collectionView.MakeItem("TagWithNoteView", indexPath) as TagWithNoteViewController;
     var recentTag = _recentTags[indexPath.Item];
     viewObject.Initialize(recentTag);
-    // Items are appended on every call, so a reused or reloaded item can appear in the list more
-    // than once.
+    // A reused item is already in the set, so it is kept only once.
     _items.Add(viewObject);
     return viewObject;
   }

@@ -117,14 +117,21 @@ namespace ManicTime.Mac
             if (serverSettings is not null)
             {
                 // Runs off the UI thread because it blocks on the sync; the browser opens only
-                // after the sync finishes so the server shows fresh data.
+                // after the sync finishes so the server shows fresh data. A failed sync or a
+                // malformed URL is shown in the error window instead.
                 Task.Run(() =>
                 {
-                    _serverSyncService.SyncNowAsync(CancellationToken.None).Wait();
+                    try
+                    {
+                        _serverSyncService.SyncNowAsync(CancellationToken.None).Wait();
 
-                    // Round-tripping through Uri normalises the stored URL; a malformed URL throws
-                    // here inside the background task.
-                    NSWorkspace.SharedWorkspace.OpenUrl(new NSUrl(new Uri(serverSettings.Url).ToString()));
+                        // Round-tripping through Uri normalises the stored URL.
+                        NSWorkspace.SharedWorkspace.OpenUrl(new NSUrl(new Uri(serverSettings.Url).ToString()));
+                    }
+                    catch (Exception e)
+                    {
+                        InvokeOnMainThread(() => _errorService.ShowError(e, false));
+                    }
                 });
             }
 

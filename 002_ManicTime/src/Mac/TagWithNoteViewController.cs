@@ -67,9 +67,8 @@ public class TagWithNoteViewController : NSCollectionViewItem
     {
       btnNotes.Hidden = false;
       
-      // Removes only the exact "\n\r" pair and tabs. A lone "\n" or "\r\n" still contains line
-      // breaks afterwards.
-      var notes = recentTag.Notes.Replace("\n\r", "").Replace("\t", "");
+      // Removes line breaks (any of "\n", "\r" and their pairs) and tabs.
+      var notes = recentTag.Notes.Replace("\n", "").Replace("\r", "").Replace("\t", "");
       // The button title is cut to 45 characters with no ellipsis, unlike NotesDisplay, which uses
       // 50 plus "...".
       btnNotes.Title = notes.Length <= 45 ? notes : notes.Substring(0, 45);

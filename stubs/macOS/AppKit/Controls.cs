@@ -324,11 +324,14 @@ namespace AppKit
         /// <summary>No view is kept for reuse: the delegate makes a new one.</summary>
         public NSView MakeView(string identifier, NSObject owner) => null;
 
-        /// <summary>A row the table does not have selects nothing.</summary>
+        /// <summary>A row the table does not have selects nothing; a new selection is told to the delegate.</summary>
         public void SelectRow(nint row, bool byExtendingSelection)
         {
-            if (row >= 0 && row < RowCount)
+            if (row >= 0 && row < RowCount && row != SelectedRow)
+            {
                 SelectedRow = row;
+                Delegate?.SelectionDidChange(new NSNotification());
+            }
         }
 
         internal int RowCount => (int)(DataSource?.GetRowCount(this) ?? 0);
@@ -359,6 +362,10 @@ namespace AppKit
     public class NSTableViewDelegate : NSObject
     {
         public virtual NSView GetViewForItem(NSTableView tableView, NSTableColumn tableColumn, nint row) => null;
+
+        public virtual void SelectionDidChange(NSNotification notification)
+        {
+        }
     }
 
     /// <summary>The items are made, and their views added, as soon as the data source is set.</summary>

@@ -13,7 +13,7 @@ namespace ManicTime.Mac.AppSettings
             {
                 new ScopedDynamicSettings(
                     SettingsScope.Global,
-                    new DynamicSettings().Update("_override", "forbid")),
+                    Settings.GlobalSingle().Update("_override", "forbid")),
             };
         }
 

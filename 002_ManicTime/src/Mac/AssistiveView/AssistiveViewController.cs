@@ -103,6 +103,8 @@ namespace ManicTime.Mac.AssistiveView
         private async Task UpdateDontShowAgainWindowSetting()
         {
             _globalAppSettings.GetSnapshot(null, false);
+            // Read before the await: the window may be closed and disposed when the update resumes.
+            var dontShowAgain = cbDontShowAgain.State == NSCellStateValue.On;
 
             using var updater = await _globalAppSettings
                 .GetUpdaterAsync(System.Threading.CancellationToken.None)
@@ -110,7 +112,7 @@ namespace ManicTime.Mac.AssistiveView
 
             updater.Update(
                 "tracking.dontShowAccessibilityView",
-                cbDontShowAgain.State == NSCellStateValue.On,
+                dontShowAgain,
                 Oblatix.ManicTime.Shared.AppSettings.UpdateOptions.CreateIfMissing);
 
             await updater.CommitAsync(System.Threading.CancellationToken.None).ConfigureAwait(false);

@@ -396,10 +396,9 @@ public partial class ConfigurationWizardShellViewController : NSWindowController
                     case ConfigurationButtons.Back:
                     case ConfigurationButtons.PrevNext:
                     case ConfigurationButtons.BackOnly:
+                    case ConfigurationButtons.Exit:
                         requestAction = ConfigurationRequestAction.Quit;
                         break;
-                    // ConfigurationButtons.Exit has no case here, so a close request in that
-                    // layout throws from the finally block.
                     default: throw new ArgumentOutOfRangeException();
                 }
 

@@ -57,8 +57,9 @@ namespace ManicTime.Mac.ConfigurationWizard
               await Task.Delay(1000);
               _synchronizationContext.Send(_ =>
               {
-                // If the window is no longer loaded after the delay, the warning is dropped.
-                if (!_wizardWindow.IsWindowLoaded)
+                // If the window has closed or is no longer loaded after the delay, the warning is
+                // dropped.
+                if (_wizardWindow == null || !_wizardWindow.IsWindowLoaded)
                 {
                   return;
                 }

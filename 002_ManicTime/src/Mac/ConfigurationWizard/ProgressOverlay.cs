@@ -40,9 +40,16 @@ namespace ManicTime.Mac.ConfigurationWizard
             return;
           }
 
+          // The overlay, spinner and button are released here; the next show builds new ones.
           _spinner.StopAnimation(null);
           _overlayView?.RemoveFromSuperview();
+          _btnCancel.Activated -= BtnCancelOnActivated;
+          _btnCancel.Dispose();
+          _overlayView?.Dispose();
+          _spinner.Dispose();
           _spinner = null;
+          _overlayView = null;
+          _btnCancel = null;
           return;
         }
 
@@ -51,7 +58,7 @@ namespace ManicTime.Mac.ConfigurationWizard
           return;
         }
 
-        // Each show builds a new overlay; the one removed earlier is not reused.
+        // Each show builds a new overlay; the one removed earlier was released.
         _overlayView = null;
 
         nfloat width = _view.Bounds.Width;

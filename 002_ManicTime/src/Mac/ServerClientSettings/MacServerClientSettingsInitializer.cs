@@ -75,7 +75,7 @@ namespace ManicTime.Mac.ServerClientSettings
 					_serverUnauthorizedAuthenticationTypesCache.UpdateAuthenticationTypes(httpStatusCodeException.Headers.GetAuthenticationTypes());
 					// Subscribes before showing the window, so a close event that comes early is
 					// not missed.
-					ManualResetEvent closedHandler = new ManualResetEvent(initialState: false);
+					using ManualResetEvent closedHandler = new ManualResetEvent(initialState: false);
 					using (_licenseWindowClosedObservable.Subscribe(delegate
 					{
 						closedHandler.SafeSet();

@@ -16,9 +16,9 @@ namespace ManicTime.Mac.Windows
         private readonly Dictionary<Type, NSWindowController> _controllers = new();
         public WindowManager(IEnumerable<Func<NSWindowController>> controllerFactories)
         {
-            // The key is the factory's first generic type argument. Func<NSWindowController> gives
-            // NSWindowController for every factory, so ToDictionary throws as soon as two
-            // factories are passed.
+            // The key is the factory's first generic type argument: ShellModule registers each
+            // factory as a Func of its controller's type (a Func<NSWindowController> by
+            // covariance), so each controller type has its own key.
             _controllerFactories = controllerFactories.ToDictionary(f => f.GetType().GenericTypeArguments.First(), f => f);
         }
 

@@ -90,11 +90,12 @@ namespace ManicTime.Client.Tracker.Mac
 
 			try
 			{
-				_containerConfiguration = InitModules(settings);
-
-				// The launch context is captured before the container is built; later posts from
-				// background continuations rely on it to reach the main thread.
+				// The launch context is captured before the modules are registered and the
+				// container is built; later posts from background continuations, and the error
+				// window of a failed start, rely on it to reach the main thread.
 				_mainSynchronizationContext = SynchronizationContext.Current;
+
+				_containerConfiguration = InitModules(settings);
 
 				ServiceLocator = _containerConfiguration.Configure();
 

@@ -166,9 +166,9 @@ namespace ManicTime.Client.Tracker.Mac
                 var errorReport = SharedErrorReportFactory.Create("M" + Oblatix.ManicTime.Shared.SystemInformation.SystemInfo.Current.ApplicationVersion, license, error,
                     "", tbEmail.StringValue, ((NSTextView)tbComment.DocumentView).Value);
 
-                var httpClient = new HttpClient();
+                using var httpClient = new HttpClient();
 
-                var response = await httpClient.PostAsync(url,
+                using var response = await httpClient.PostAsync(url,
                     new StringContent(Serialize(errorReport), Encoding.UTF8, MediaTypes.ApplicationXml));
 
                 // A non-success status throws here, which skips SaveEmail and goes to the catch

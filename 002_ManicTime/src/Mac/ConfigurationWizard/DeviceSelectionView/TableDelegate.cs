@@ -1,3 +1,4 @@
+using System;
 using AppKit;
 using Foundation;
 
@@ -25,6 +26,11 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
         }
 
         public int Count => _values.Length;
+
+        /// <summary>Raised when the selected row changes, by a click or from the keyboard.</summary>
+        public event EventHandler SelectionChanged = delegate { };
+
+        public override void SelectionDidChange(NSNotification notification) => SelectionChanged(this, EventArgs.Empty);
 
         public TableDelegate(TableViewItem[] values)
         {

@@ -33,8 +33,10 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
             _tableView.Delegate = tableDelegate;
             _tableView.DataSource = new TableDataSource(tableDelegate);
 
-            // Activated fires on a click, so each click reports the clicked row as the selection.
+            // Activated fires on a click, so each click reports the clicked row as the selection;
+            // a selection changed from the keyboard is reported when the delegate is told of it.
             _tableView.Activated += TableViewOnActivated;
+            tableDelegate.SelectionChanged += (_, e) => TableViewOnActivated(_tableView, e);
 
             // One row must always be selected, so a selection exists as soon as the table has
             // rows.

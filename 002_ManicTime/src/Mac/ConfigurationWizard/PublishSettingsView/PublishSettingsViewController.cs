@@ -69,9 +69,8 @@ namespace ManicTime.Mac.ConfigurationWizard.PublishSettingsView
                 var publish = _preferences.PublishTimelineTypes.Contains(timeline.SchemaName, StringComparer.OrdinalIgnoreCase);
                 var canUpdate = _preferences.CanUpdateTimelines;
 
-                // Only the Tags timeline gets the wrapper that creates _tagMergeWarning.
-                // RefreshTagMergeWarning dereferences that field, so it depends on this branch
-                // having run for some timeline.
+                // Only the Tags timeline gets the wrapper that creates _tagMergeWarning; without
+                // one, RefreshTagMergeWarning has no warning to show or hide.
                 var button = timeline.SchemaName.EqualsIgnoringCase("ManicTime/Tags")
                     ? CreateButton(timelineName, publish, canUpdate, true, control =>
                     {
@@ -102,6 +101,8 @@ namespace ManicTime.Mac.ConfigurationWizard.PublishSettingsView
             // in the stack.
             _publishScreenshotsButton = CreateButton("Screenshots", _preferences.PublishScreenshots, _preferences.CanUpdatePublishScreenshots, _preferences.ShowPublishScreenshots);
 
+            // The switches of an earlier appearance go, so only this stack is shown.
+            contentViewTimelines.Subviews.Each(subview => subview.RemoveFromSuperview());
             contentViewTimelines.AddSubview(stackPanel);
             // Subscribed on every appearance and removed in ViewWillDisappear; keep the pair
             // balanced or a click fires the handler more than once.
@@ -162,13 +163,12 @@ namespace ManicTime.Mac.ConfigurationWizard.PublishSettingsView
         {
             InvokeOnMainThread(() =>
             {
-                // Single throws unless exactly one timeline has the schema "ManicTime/Tags", and
-                // the comparison is case-sensitive, unlike the OrdinalIgnoreCase match used when
-                // building the list. Each toggle of any switch calls this, so a list without a
-                // Tags entry fails on first click.
-                var isVisible = _showTagMergeWarningIfSendingTags && _timelineList.Single(t => t.Timeline.SchemaName == "ManicTime/Tags").Button.State == NSCellStateValue.On;
+                // The Tags timeline is matched ignoring case, as when the list is built. Without
+                // one there is no switch, so the warning stays hidden, and no warning to hide.
+                var isVisible = _showTagMergeWarningIfSendingTags && _timelineList.SingleOrDefault(t => t.Timeline.SchemaName.EqualsIgnoringCase("ManicTime/Tags")).Button?.State == NSCellStateValue.On;
 
-                _tagMergeWarning.Hidden = !isVisible;
+                if (_tagMergeWarning != null)
+                    _tagMergeWarning.Hidden = !isVisible;
             });
         }
 

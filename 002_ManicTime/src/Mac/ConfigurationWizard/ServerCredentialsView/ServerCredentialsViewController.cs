@@ -145,8 +145,7 @@ namespace ManicTime.Mac.ConfigurationWizard.ServerCredentialsView
             // status.
             labelConnectionStatus.StringValue = "Cancelling...";
             ((NSButton)@as).Hidden = true;
-            // Cancels only a button-started test. The test run by ConfirmAsync uses the wizard's
-            // token, which this does not cancel.
+            // Cancels the running test, button-started or run by ConfirmAsync.
             _cancellationTokenSource?.Cancel();
         }
 
@@ -163,7 +162,11 @@ namespace ManicTime.Mac.ConfigurationWizard.ServerCredentialsView
         {
             // A failed, empty or cancelled test gives null here, since DoTestConnectionAsync
             // catches every exception.
-            var settingsServer = await TestConnectionOnUi(cancellationToken).ConfigureAwait(false);
+            // The page's Cancel button cancels this test too, through the linked source.
+            using var cancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+            _cancellationTokenSource = cancellationTokenSource;
+            var settingsServer = await TestConnectionOnUi(cancellationTokenSource.Token).ConfigureAwait(false);
+            _cancellationTokenSource = null;
             if (settingsServer == null)
             {
                 // Null is turned into a cancellation so the wizard stays on this step and settings
