@@ -78,27 +78,27 @@ namespace Plugins.Script
 							}
 
 							string type;
-							using (var type1 = output.DescriptorAtIndex(1))
+							using (var typeDescriptor = output.DescriptorAtIndex(1))
 							{
-								type = type1.StringValue;
+								type = typeDescriptor.StringValue;
 							}
 
 							string title;
-							using (var title1 = output.DescriptorAtIndex(2))
+							using (var titleDescriptor = output.DescriptorAtIndex(2))
 							{
-								title = title1.StringValue;
+								title = titleDescriptor.StringValue;
 							}
 
 							string documentName;
-							using (var documentName1 = output.DescriptorAtIndex(3))
+							using (var documentNameDescriptor = output.DescriptorAtIndex(3))
 							{
-								documentName = documentName1.StringValue;
+								documentName = documentNameDescriptor.StringValue;
 							}
 
 							bool isPrivate;
-							using (var isPrivate1 = output.DescriptorAtIndex(4))
+							using (var isPrivateDescriptor = output.DescriptorAtIndex(4))
 							{
-								isPrivate = isPrivate1.BooleanValue;
+								isPrivate = isPrivateDescriptor.BooleanValue;
 							}
 
 							// The private flag is kept even when GetDocumentInfo yields null for
