@@ -29,7 +29,7 @@ public class DocumentExtension : WebSocketBehavior
         }
 
         DocumentSocketServer.DocumentCacheById
-            [(int)message.ProcessId] = message;
+            [message.ProcessId] = message;
     }
     protected override void OnOpen()
     {

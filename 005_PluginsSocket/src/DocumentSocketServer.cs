@@ -51,51 +51,45 @@ public class DocumentSocketServer
 
     public static DocumentInfo? GetDocument(string? processName, int? processId)
     {
-        var e = GetMessage(processName, processId);
+        var message = GetMessage(processName, processId);
 
-        return e is null ? null : ProcessSocketMessage(e);
+        return message is null ? null : ProcessSocketMessage(message);
     }
 
-    private static DocumentInfo? ProcessSocketMessage(BrowserMessage e)
+    private static DocumentInfo? ProcessSocketMessage(BrowserMessage message)
     {
-        if (e.DocumentType == null)
-            return ProcessSocketMessageOld(e);
+        if (message.DocumentType == null)
+            return ProcessSocketMessageOld(message);
 
-        var documentType = e.DocumentType;
-        var document = e.Document ?? GetDocument(e.Url, documentType);
+        var documentType = message.DocumentType;
+        var document = message.Document ?? GetDocument(message.Url, documentType);
         if (document == null)
             return null;
 
-        var documentGroup = e.DocumentGroup ?? GetDocumentGroup(document, documentType);
+        var documentGroup = message.DocumentGroup ?? GetDocumentGroup(document, documentType);
         return new DocumentInfo
         {
             DocumentGroupName = documentGroup,
             DocumentName = document,
             DocumentType = documentType,
-            Title = e.DocumentName,
+            Title = message.DocumentName,
         };
     }
 
-    private static DocumentInfo? ProcessSocketMessageOld(BrowserMessage e)
+    private static DocumentInfo? ProcessSocketMessageOld(BrowserMessage message)
     {
-        var document = e;
-        var title = e.Title;
-        document.DocumentName = title;
-        e.DocumentType = "Legacy";
-        return ProcessSocketMessage(e);
+        message.DocumentName = message.Title;
+        message.DocumentType = "Legacy";
+        return ProcessSocketMessage(message);
     }
 
     public static bool IsPrivate(string? processName, int? processId)
     {
-        var document = GetMessage(processName, processId);
+        var message = GetMessage(processName, processId);
 
-        if (document is not null)
+        if (message is not null)
         {
-            var info = document.IsPrivate;
-            if (info.HasValue)
-                return info.Value;
-
-            return false;
+            return message.IsPrivate ?? false;
         }
 
         return false;
@@ -107,37 +101,37 @@ public class DocumentSocketServer
         if (message is not null)
             return message;
 
-        var mapProcessNames = _mapProcessNames.GetValueOrDefault(processName ?? "");
-        if (mapProcessNames is not null)
-            return DocumentCacheByProcessName.GetValueOrDefault(mapProcessNames);
+        var mappedProcessName = _mapProcessNames.GetValueOrDefault(processName ?? "");
+        if (mappedProcessName is not null)
+            return DocumentCacheByProcessName.GetValueOrDefault(mappedProcessName);
 
         return DocumentCacheByProcessName.GetValueOrDefault(processName ?? "");
     }
 
-    static string? GetDocument(string? e, string? documentType)
+    static string? GetDocument(string? url, string? documentType)
     {
         if (documentType != "About:blank")
-            return e;
+            return url;
 
-        if (Uri.TryCreate(e, UriKind.Absolute, out var url))
-            return url.ToString();
+        if (Uri.TryCreate(url, UriKind.Absolute, out var uri))
+            return uri.ToString();
 
         return null;
     }
 
-    static string? GetDocumentGroup(string e, string? documentType)
+    static string? GetDocumentGroup(string document, string? documentType)
     {
         if (documentType == "About:blank")
         {
-            if (Uri.TryCreate(e, UriKind.Absolute, out var url))
-                return url.Host;
+            if (Uri.TryCreate(document, UriKind.Absolute, out var uri))
+                return uri.Host;
             return null;
         }
 
         if (documentType == "About:%")
-            return Uri.UnescapeDataString(e);
+            return Uri.UnescapeDataString(document);
 
-        return e;
+        return document;
     }
 
     private void Start()

@@ -1,6 +1,5 @@
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using Oblatix.ManicTime.Shared.Plugins;
-using System.Diagnostics.CodeAnalysis;
 
 namespace Plugins.Socket
 {

@@ -1,7 +1,6 @@
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 
 namespace Plugins.Socket;
-using static DocumentSocketServer;
 
 [PublicAPI]
 public class SocketDocumentRetreiver : IDocumentRetreiver
