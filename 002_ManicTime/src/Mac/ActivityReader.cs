@@ -45,62 +45,61 @@ namespace ManicTime.Mac
         cancellationToken)
         .ConfigureAwait(false))
         .GetValueOrDefault<string, ActivityReportActivity[]>(timeline.PublishKey);
-      ActivityReportActivity[] activityReportActivityArray = activities;
 
-      if (activityReportActivityArray != null)
+      if (activities != null)
       {
         // Add throws on a duplicate key, so a repeated activity id fails the whole read.
-        activityReportActivityArray.Each<ActivityReportActivity>((Action<ActivityReportActivity>)
-          (activity => result.Activities.Add(activity.ActivityId, activity)));
+        activities.Each<ActivityReportActivity>(
+          activity => result.Activities.Add(activity.ActivityId, activity));
 
       }
 
       cancellationToken.ThrowIfCancellationRequested();
       // Only distinct, non-null group list ids are collected, and the query is skipped when there
       // are none.
-      int[] array = result.Activities.Values.Where<ActivityReportActivity>
-        ((Func<ActivityReportActivity, bool>)(activity => activity.GroupListId.HasValue))
-        .Select<ActivityReportActivity, int>((Func<ActivityReportActivity, int>)(activity => activity.GroupListId.Value))
+      int[] groupListIds = result.Activities.Values.Where<ActivityReportActivity>
+        (activity => activity.GroupListId.HasValue)
+        .Select<ActivityReportActivity, int>(activity => activity.GroupListId.Value)
         .Distinct<int>().ToArray<int>();
-      if (((IEnumerable<int>)array).Any<int>())
+      if (groupListIds.Any<int>())
       {
         (await this._activityReportDatabase.EntityReportDatabase.GetGroupListsAsync(
           timeline.PublishKey,
-          array,
-          cancellationToken).ConfigureAwait(false)).Each<ReportGroupList>((Action<ReportGroupList>)
-            (groupList => result.GroupLists.Add(groupList.GroupListId, groupList)));
+          groupListIds,
+          cancellationToken).ConfigureAwait(false)).Each<ReportGroupList>(
+            groupList => result.GroupLists.Add(groupList.GroupListId, groupList));
       }
 
       cancellationToken.ThrowIfCancellationRequested();
       // Groups are referenced directly by activities and also through group lists. The union of
       // both id sets means groups reached only through a list are loaded too.
-      int[] array1 = result.Activities.Values.Where<ActivityReportActivity>
-        ((Func<ActivityReportActivity, bool>)(activity => activity.GroupId.HasValue))
-        .Select<ActivityReportActivity, int>((Func<ActivityReportActivity, int>)(activity => activity.GroupId.Value))
+      int[] groupIds = result.Activities.Values.Where<ActivityReportActivity>
+        (activity => activity.GroupId.HasValue)
+        .Select<ActivityReportActivity, int>(activity => activity.GroupId.Value)
         .Union<int>(result.GroupLists.Values.SelectMany<ReportGroupList, int>
-          ((Func<ReportGroupList, IEnumerable<int>>)(groupList => (IEnumerable<int>)groupList.GroupIds))).Distinct<int>()
+          (groupList => groupList.GroupIds)).Distinct<int>()
         .ToArray<int>();
-      if (((IEnumerable<int>)array1).Any<int>())
+      if (groupIds.Any<int>())
       {
         (await this._activityReportDatabase.EntityReportDatabase.GetGroupsAsync(
           timeline.PublishKey,
-          array1,
-          cancellationToken).ConfigureAwait(false)).Each<ReportGroup>((Action<ReportGroup>)
-            (group => result.Groups.Add(group.GroupId, group)));
+          groupIds,
+          cancellationToken).ConfigureAwait(false)).Each<ReportGroup>(
+            group => result.Groups.Add(group.GroupId, group));
       }
 
       cancellationToken.ThrowIfCancellationRequested();
       // Folders are loaded only for groups that were fetched and have a folder id.
-      int[] array2 = result.Groups.Values.Where<ReportGroup>
-        ((Func<ReportGroup, bool>)(group => group.FolderId.HasValue))
-        .Select<ReportGroup, int>((Func<ReportGroup, int>)(group => group.FolderId.Value)).Distinct<int>().ToArray<int>();
-      if (((IEnumerable<int>)array2).Any<int>())
+      int[] folderIds = result.Groups.Values.Where<ReportGroup>
+        (group => group.FolderId.HasValue)
+        .Select<ReportGroup, int>(group => group.FolderId.Value).Distinct<int>().ToArray<int>();
+      if (folderIds.Any<int>())
       {
         (await this._activityReportDatabase.EntityReportDatabase.GetFoldersAsync(
           timeline.PublishKey,
-          array2,
-          cancellationToken).ConfigureAwait(false)).Each<ReportFolder>((Action<ReportFolder>)
-            (folder => result.Folders.Add(folder.FolderId, folder)));
+          folderIds,
+          cancellationToken).ConfigureAwait(false)).Each<ReportFolder>(
+            folder => result.Folders.Add(folder.FolderId, folder));
       }
 
       return result;
