@@ -16,9 +16,9 @@ namespace ManicTime.Mac
 
     public IDictionary<int, ReportGroupList> GroupLists { get; } = new Dictionary<int, ReportGroupList>();
 
-    public System.Collections.Generic.IDictionary<int, Oblatix.ManicTime.Shared.Reporting.ReportFolder> Folders
+    public IDictionary<int, ReportFolder> Folders
     {
       get;
-    } = new System.Collections.Generic.Dictionary<int, Oblatix.ManicTime.Shared.Reporting.ReportFolder>();
+    } = new Dictionary<int, ReportFolder>();
   }
 }

@@ -173,11 +173,11 @@ namespace ManicTime.Mac
 							// timelines by their group.
 							if (timelineTypeName == "ManicTime/Tags")
 							{
-								activityGroupName = activities.GroupLists.FirstOrDefault(on => activity.GroupListId == on.Value.GroupListId).Value.Name;
+								activityGroupName = activities.GroupLists.FirstOrDefault(groupList => activity.GroupListId == groupList.Value.GroupListId).Value.Name;
 							}
 							else
 							{
-								activityGroupName = activities.Groups.FirstOrDefault(yr => activity.GroupId == yr.Value.GroupId).Value.Name;
+								activityGroupName = activities.Groups.FirstOrDefault(group => activity.GroupId == group.Value.GroupId).Value.Name;
 							}
 							await dataExport.WriteLineAsync(ActivityReaderResultExport.CreateExportLine(activity, activityGroupName), CancellationToken.None);
 						}

@@ -11,10 +11,9 @@ namespace ManicTime.Mac
 		{
 			// Turns CRLF and lone CR into LF so every line break is a single \n. Null comes back
 			// as null.
-			var str = value?
+			return value?
 					   .Replace("\r\n", "\n")
 					   .Replace("\r", "\n");
-			return str;
 		}
 
 		/// <summary>
@@ -26,8 +25,8 @@ namespace ManicTime.Mac
 		public DateTime FormatAsDateTime(DateTime dateTime)
 			=> dateTime;
 
-		public TimeSpan FormatAsDuration(TimeSpan dateTime)
-			=> dateTime;
+		public TimeSpan FormatAsDuration(TimeSpan duration)
+			=> duration;
 
 		/// <summary>
 		/// Returns only the time of day. 13:30 on any date gives 13:30:00.
