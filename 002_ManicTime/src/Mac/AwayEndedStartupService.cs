@@ -51,7 +51,7 @@ namespace ManicTime.Mac
 
         public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken)
         {
-            _awayEndedSubscription = _awayEndedPublisher.ObserveAwayEnded().Subscribe(async obj =>
+            _awayEndedSubscription = _awayEndedPublisher.ObserveAwayEnded().Subscribe(async awayEnded =>
             {
                 // The setting is read fresh for each event, so toggling it in preferences takes
                 // effect without restarting. The timeline query awaits off the UI thread.
@@ -64,14 +64,14 @@ namespace ManicTime.Mac
                         if (_awayWindowController == null)
                         {
                             _awayWindowController = _awayWindowControllerFunc();
-                            _awayWindowController.Initialize(obj.StartTime, obj.EndTime);
+                            _awayWindowController.Initialize(awayEnded.StartTime, awayEnded.EndTime);
                             _awayWindowController.Window.WillClose += Window_WillClose;
                         }
                         else
                         {
                             // A still-open window is reused and updated to the latest away span
                             // instead of stacking a new one.
-                            _awayWindowController.Update(obj.StartTime, obj.EndTime);
+                            _awayWindowController.Update(awayEnded.StartTime, awayEnded.EndTime);
                         }
 
                         WindowHelper.OpenTopWindow(_awayWindowController);

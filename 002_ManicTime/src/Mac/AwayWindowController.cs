@@ -241,8 +241,7 @@ namespace ManicTime.Mac
 				flowLayout.MinimumLineSpacing = 2;
 				cvRecentTags.CollectionViewLayout = flowLayout;
 
-				var dataSource = new RecentTagsDataSource(_allowedRecentTags);
-				cvRecentTags.DataSource = dataSource;
+				cvRecentTags.DataSource = new RecentTagsDataSource(_allowedRecentTags);
 				cvRecentTags.Delegate = new TagWithNoteCollectionViewDelegate();
 			}
 

@@ -30,7 +30,7 @@ namespace ManicTime.Mac
                 // This runs only when no Tag timeline exists. It replaces the whole timeline list
                 // with Tag on the server and ComputerUsage, Application and Document on the
                 // device, so any other entries are overwritten.
-                if (!server.Timelines.Any(e => e.SchemaName == ChangeLogSchemas.Tag.Type.Name))
+                if (!server.Timelines.Any(timeline => timeline.SchemaName == ChangeLogSchemas.Tag.Type.Name))
                 {
                     server = server.SetTimelines(new SettingsServerTimeline(ChangeLogSchemas.Tag.Type.Name, TimelineHome.Server),
                         new SettingsServerTimeline(ChangeLogSchemas.ComputerUsage.Type.Name, TimelineHome.Device),
