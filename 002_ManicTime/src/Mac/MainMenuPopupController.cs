@@ -187,7 +187,7 @@ internal partial class MainMenuPopupController
     /// Returns true when it has handled the click, which stops the button from opening its menu;
     /// returns false when tracking is on, so the menu opens and offers the off-the-record choices.
     /// </summary>
-    private bool HandleBtnPopUpOffTheRecordClick(NSEvent obj)
+    private bool HandleBtnPopUpOffTheRecordClick(NSEvent mouseDownEvent)
     {
         var isCurrentOnTheRecord = false;
 
@@ -346,10 +346,9 @@ internal partial class MainMenuPopupController
 
     private void OnStatusChanged(ApplicationStatus status)
     {
-        var newStatus = status;
         _synchronizationContext.Send(_ =>
         {
-            var isUnlicensed = newStatus == ApplicationStatus.Unlicensed;
+            var isUnlicensed = status == ApplicationStatus.Unlicensed;
 
             // Unlicensed hides every item except quit, version and the off-the-record controls.
             menuChangeLicense.Hidden = menuAbout.Hidden = isUnlicensed;

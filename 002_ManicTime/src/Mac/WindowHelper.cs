@@ -19,7 +19,7 @@ namespace ManicTime.Mac
             {
                 OpenTopWindow(controller, sender);
 
-                controller.Window.WillClose += (object cc, System.EventArgs ee) =>
+                controller.Window.WillClose += (_, _) =>
                 {
                     if (_lastController == controller)
                         _lastController = null;
@@ -29,10 +29,10 @@ namespace ManicTime.Mac
             {
                 // Hooks onto the last queued controller, so several calls form a chain that opens
                 // one window at a time.
-                _lastController.Window.WillClose += (object cc, System.EventArgs ee) =>
+                _lastController.Window.WillClose += (_, _) =>
                 {
                     OpenTopWindow(controller);
-                    controller.Window.WillClose += (object cd, System.EventArgs ef) =>
+                    controller.Window.WillClose += (_, _) =>
                     {
                         if (_lastController == controller)
                             _lastController = null;
