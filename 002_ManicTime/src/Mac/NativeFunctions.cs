@@ -9,22 +9,22 @@ namespace ManicTime.Mac
 		/// io_object_t and CFTypeRef values, passed as uint and nint.
 		/// </summary>
 		[DllImport("/System/Library/Frameworks/IOKit.framework/IOKit", EntryPoint = "IOServiceGetMatchingService")]
-		internal static extern uint IOServiceGetMatchingService(uint p0, nint p1);
+		internal static extern uint IOServiceGetMatchingService(uint mainPort, nint matching);
 
 		[DllImport("/System/Library/Frameworks/IOKit.framework/IOKit", EntryPoint = "IOServiceMatching")]
-		internal static extern nint IOServiceMatching([MarshalAs(UnmanagedType.LPStr)] string p0);
+		internal static extern nint IOServiceMatching([MarshalAs(UnmanagedType.LPStr)] string name);
 
 		[DllImport("/System/Library/Frameworks/IOKit.framework/IOKit", EntryPoint = "IORegistryEntryCreateCFProperty")]
-		internal static extern nint IORegistryEntryCreateCFProperty(uint p0, nint p1, nint p2, uint p3);
+		internal static extern nint IORegistryEntryCreateCFProperty(uint entry, nint key, nint allocator, uint options);
 
 		[DllImport("/System/Library/Frameworks/IOKit.framework/IOKit", EntryPoint = "IOObjectRelease")]
-		internal static extern int IOObjectRelease(uint p0);
+		internal static extern int IOObjectRelease(uint @object);
 
 		[DllImport("/System/Library/Frameworks/ApplicationServices.framework/ApplicationServices", EntryPoint = "AXAPIEnabled")]
 		internal static extern bool AXAPIEnabled();
 
 		[DllImport("/System/Library/Frameworks/ApplicationServices.framework/ApplicationServices", EntryPoint = "AXIsProcessTrustedWithOptions")]
-		internal static extern bool AXIsProcessTrustedWithOptions(nint p0);
+		internal static extern bool AXIsProcessTrustedWithOptions(nint options);
 
 		/// <summary>
 		/// Passing a null options dictionary only queries accessibility trust and asks for no
@@ -32,8 +32,7 @@ namespace ManicTime.Mac
 		/// </summary>
 		internal static bool IsProcessTrustedWithOptions()
 		{
-			var result = AXIsProcessTrustedWithOptions(nint.Zero);
-			return result;
+			return AXIsProcessTrustedWithOptions(nint.Zero);
 		}
 	}
 }

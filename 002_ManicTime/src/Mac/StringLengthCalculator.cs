@@ -9,13 +9,13 @@ namespace ManicTime.Mac;
 /// </summary>
 public static class StringLengthCalculator
 {
-  public static nfloat GetStringWidth(string str, nfloat maxWidth)
+  public static nfloat GetStringWidth(string text, nfloat maxWidth)
   {
     // Bold system font at size 12, so the measured width matches the tag text rather than the
     // default font.
-    NSAttributedString string1 = new NSAttributedString(str, NSFont.BoldSystemFontOfSize(12), null, null, null, null, null, 0L, 0L, null, 0.0f, null, null, false, null, NSLigatureType.Default, 0.0f, 0.0f, 0.0f, 0.0f, null, null, 0, null, null, false, NSTextLayoutOrientation.Horizontal, null, NSSpellingState.None);
+    NSAttributedString attributedString = new NSAttributedString(text, NSFont.BoldSystemFontOfSize(12), null, null, null, null, null, 0L, 0L, null, 0.0f, null, null, false, null, NSLigatureType.Default, 0.0f, 0.0f, 0.0f, 0.0f, null, null, 0, null, null, false, NSTextLayoutOrientation.Horizontal, null, NSSpellingState.None);
     // The height is capped at 21, one tag line. The 20 added points leave room for the button's
     // padding.
-    return string1.BoundingRectWithSize(new CGSize(maxWidth, 21), NSStringDrawingOptions.UsesLineFragmentOrigin | NSStringDrawingOptions.UsesFontLeading).Width + 20;
+    return attributedString.BoundingRectWithSize(new CGSize(maxWidth, 21), NSStringDrawingOptions.UsesLineFragmentOrigin | NSStringDrawingOptions.UsesFontLeading).Width + 20;
   }
 }
