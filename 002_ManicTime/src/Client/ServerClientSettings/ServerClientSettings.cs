@@ -125,7 +125,7 @@ namespace ManicTime.Client.ServerClientSettings
     public class InitializeServerClientSettingsEtagCacheAndServiceStartupService : IStartupService
     {
         private readonly ServerClientSettingsService _serverClientSettingsService;
-        private IDisposable _timer;
+        private IDisposable _subscription;
 
         public InitializeServerClientSettingsEtagCacheAndServiceStartupService(ServerClientSettingsService serverClientSettingsService)
         {
@@ -134,13 +134,13 @@ namespace ManicTime.Client.ServerClientSettings
 
         public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken)
         {
-            _timer = Observable.Interval(TimeSpan.FromHours(1)).Subscribe(_ => UpdateAsync().Forget());
+            _subscription = Observable.Interval(TimeSpan.FromHours(1)).Subscribe(_ => UpdateAsync().Forget());
             return Task.FromResult(StartupServiceStartResult.Success);
         }
 
         public Task StopAsync(CancellationToken cancellationToken)
         {
-            _timer?.Dispose();
+            _subscription?.Dispose();
             return Task.CompletedTask;
         }
 

@@ -74,7 +74,7 @@ namespace ManicTime.Client.TagCombinations.ServerTagCombinations
     public class ServerTagCombinationListSynchronizationSchedulerStartupService : IStartupService
     {
         private readonly ServerTagCombinationListSynchronizationScheduler _scheduler;
-        private IDisposable _timer;
+        private IDisposable _subscription;
 
         public ServerTagCombinationListSynchronizationSchedulerStartupService(ServerTagCombinationListSynchronizationScheduler scheduler)
         {
@@ -83,13 +83,13 @@ namespace ManicTime.Client.TagCombinations.ServerTagCombinations
 
         public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken)
         {
-            _timer = Observable.Timer(TimeSpan.Zero, TimeSpan.FromMinutes(10)).Subscribe(_ => _scheduler.Schedule(TimeSpan.Zero));
+            _subscription = Observable.Timer(TimeSpan.Zero, TimeSpan.FromMinutes(10)).Subscribe(_ => _scheduler.Schedule(TimeSpan.Zero));
             return Task.FromResult(StartupServiceStartResult.Success);
         }
 
         public Task StopAsync(CancellationToken cancellationToken)
         {
-            _timer?.Dispose();
+            _subscription?.Dispose();
             return Task.CompletedTask;
         }
     }
