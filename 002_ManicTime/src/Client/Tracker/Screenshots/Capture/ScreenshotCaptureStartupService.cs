@@ -47,7 +47,7 @@ namespace ManicTime.Client.Tracker.Screenshots.Capture
 
         public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken)
         {
-            _offTheRecordSubscription = _offTheRecordStateUpdater.Observe().Subscribe(e => _offTheRecord = e.IsOffTheRecord);
+            _offTheRecordSubscription = _offTheRecordStateUpdater.Observe().Subscribe(state => _offTheRecord = state.IsOffTheRecord);
             // A change of the front application arms a capture after the delay; a change before it is due arms it anew.
             _frontProcessSubscription = _frontProcess
                 .Do(process => _front = process)
