@@ -54,20 +54,20 @@ namespace ManicTime.Mac.ServerClientSettings
 		/// </summary>
 		public async Task<bool> InitializeServerClientSettingsAsync(bool serverSettingsForced, CancellationToken cancellationToken)
 		{
-			var task = GetSettingsAndSave(cancellationToken);
+			var settingsTask = GetSettingsAndSave(cancellationToken);
 			// Waits at most 5 seconds. If the server is slower, this returns true and the request
 			// keeps running unobserved.
-			var task2 = await Task.WhenAny(task, Task.Delay(TimeSpan.FromSeconds(5d), cancellationToken));
+			var completedTask = await Task.WhenAny(settingsTask, Task.Delay(TimeSpan.FromSeconds(5d), cancellationToken));
 			// Only the delay task can be cancelled here, because GetSettingsAndSave rethrows
 			// rather than cancelling. So this branch means the token fired.
-			if (task2.IsCanceled)
+			if (completedTask.IsCanceled)
 			{
 				ConsoleWriter.Error("Failed to initialize Client settings from server.");
 				return false;
 			}
-			if (task2 == task && task.Exception != null)
+			if (completedTask == settingsTask && settingsTask.Exception != null)
 			{
-				Exception baseException = task.Exception.GetBaseException();
+				Exception baseException = settingsTask.Exception.GetBaseException();
 				if (baseException is HttpStatusCodeException { StatusCode: HttpStatusCode.Unauthorized } httpStatusCodeException)
 				{
 					// The authentication types from the 401 response are cached first, so the
@@ -84,20 +84,20 @@ namespace ManicTime.Mac.ServerClientSettings
 						_configurationWizardWindowController.ShowWindow(ConfigurationState.ConfigurationMode.Server, ConfigurationState.ConfigurationOpenReason.ServerAuthenticationFailed, ManicTime.Client.Licensing.LicenseStatus.Undefined, null);
 						// Blocks startup until the window closes, with no timeout. Only the token
 						// can end the wait sooner.
-						await closedHandler.WaitOneAsync(System.Threading.Timeout.InfiniteTimeSpan, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
+						await closedHandler.WaitOneAsync(Timeout.InfiniteTimeSpan, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
 					}
 					// Whether the settings now exist decides the result, because the wizard may
 					// have saved them.
-					bool flag = _appSettings.GetSnapshot().Get("serverClientSettings") != null;
-					if (!flag)
+					bool hasServerClientSettings = _appSettings.GetSnapshot().Get("serverClientSettings") != null;
+					if (!hasServerClientSettings)
 					{
 						ConsoleWriter.Error("Failed to initialize Client settings from server.");
 					}
 					// If settings are not forced, this returns true even when the wizard saved
 					// nothing.
-					return !serverSettingsForced || flag;
+					return !serverSettingsForced || hasServerClientSettings;
 				}
-				if (serverSettingsForced && task2.IsFaulted)
+				if (serverSettingsForced && completedTask.IsFaulted)
 				{
 					ConsoleWriter.Error("Failed to initialize Client settings from server.");
 					return false;
