@@ -93,23 +93,23 @@ namespace ManicTime.Client.Tracker.Mac
 			tvOutput.RichText = true;
 			
 			// Replays the entries buffered so far once; entries written later are not appended.
-			foreach (var e in ConsoleWriterOutput.Entries)
+			foreach (var entry in ConsoleWriterOutput.Entries)
 			{
-				((NSMutableAttributedString) tvOutput.TextStorage).Append(EntryToConsoleString(e));
+				tvOutput.TextStorage.Append(EntryToConsoleString(entry));
 			}
 			
 			tvOutput.Editable = false;
 		}
 
-		NSMutableAttributedString EntryToConsoleString(MemoryConsoleWriterEntry e)
+		NSMutableAttributedString EntryToConsoleString(MemoryConsoleWriterEntry entry)
 		{
 			// Entries with a non-default line ending get no newline, so the next entry continues
 			// on the same line.
-			var text = e.Entry + (e.LineEnding == ConsoleLineEnding.Default ? System.Environment.NewLine : "");
+			var text = entry.Entry + (entry.LineEnding == ConsoleLineEnding.Default ? Environment.NewLine : "");
 
 			NSColor color;
 
-			switch (e.EntryType)
+			switch (entry.EntryType)
 			{
 				case ConsoleWriterEntryType.Warning:
 					color = NSColor.Orange;
