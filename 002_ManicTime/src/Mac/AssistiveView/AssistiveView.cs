@@ -11,7 +11,7 @@ namespace ManicTime.Mac.AssistiveView
         public AssistiveView(IntPtr handle) : base(handle) { }
 
         [Export("initWithCoder:")]
-        public AssistiveView(Foundation.NSCoder coder) : base(coder){}
+        public AssistiveView(NSCoder coder) : base(coder){}
 
         public override void AwakeFromNib()
         {

@@ -113,7 +113,7 @@ namespace ManicTime.Mac.AssistiveView
             updater.Update(
                 "tracking.dontShowAccessibilityView",
                 dontShowAgain,
-                Oblatix.ManicTime.Shared.AppSettings.UpdateOptions.CreateIfMissing);
+                UpdateOptions.CreateIfMissing);
 
             await updater.CommitAsync(System.Threading.CancellationToken.None).ConfigureAwait(false);
         }

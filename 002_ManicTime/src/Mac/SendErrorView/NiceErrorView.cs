@@ -16,7 +16,7 @@ namespace ManicTime.Mac.SendErrorView
         }
 
         [Export ("initWithCoder:")]
-        public NiceErrorView (Foundation.NSCoder coder) : base (coder)
+        public NiceErrorView (NSCoder coder) : base (coder)
         {
         }
 

@@ -12,7 +12,7 @@ namespace ManicTime.Mac.SendErrorView
     /// Error dialog that shows an ErrorCodeResource. It can quit the app when closed.
     /// </summary>
     [Register ("NiceErrorViewController")]
-    public class NiceErrorViewController : AppKit.NSWindowController
+    public class NiceErrorViewController : NSWindowController
     {
         private readonly Func<SendErrorViewController> _sendErrorViewController;
         private readonly IApplicationController _applicationController;
@@ -25,7 +25,7 @@ namespace ManicTime.Mac.SendErrorView
         }
 
         [Export ("initWithCoder:")]
-        public NiceErrorViewController (Foundation.NSCoder coder) : base (coder)
+        public NiceErrorViewController (NSCoder coder) : base (coder)
         {
         }
         public NiceErrorViewController(Func<SendErrorViewController> sendErrorViewController, IApplicationController applicationController)

@@ -50,7 +50,7 @@ namespace ManicTime.Client.Tracker.Mac
 
 		private void Init()
 		{
-			Oblatix.ManicTime.Shared.AppSettings.GlobalAppSettings settings;
+			GlobalAppSettings settings;
 
 			try
 			{
@@ -72,7 +72,7 @@ namespace ManicTime.Client.Tracker.Mac
 				{
 					// Any failure to load the deployment file stops startup: the alert blocks
 					// until dismissed, then the exception is rethrown to the outer handler.
-					new AppKit.NSAlert()
+					new NSAlert()
 					{
 						MessageText = "Failed to load deployment file!",
 					}.RunModal();
@@ -225,7 +225,7 @@ namespace ManicTime.Client.Tracker.Mac
 
 					// The log window floats above other windows because the app has no other
 					// window when startup ends this way.
-					consoleViewController.Window.Level = AppKit.NSWindowLevel.Floating;
+					consoleViewController.Window.Level = NSWindowLevel.Floating;
 					consoleViewController.Window.MakeKeyAndOrderFront(FromObject(NSApplication.SharedApplication));
 					consoleViewController.Window.Center();
 				}

@@ -10,7 +10,7 @@ using AppKit;
 
 namespace ManicTime.Client.Tracker.Mac
 {
-	public class ShellModule : Autofac.Module
+	public class ShellModule : Module
 	{
 		protected override void Load(ContainerBuilder builder)
 		{
@@ -23,7 +23,7 @@ namespace ManicTime.Client.Tracker.Mac
             // SendErrorViewController disposes itself when its window closes.
             builder.RegisterType<SendErrorViewController>().ExternallyOwned();
             builder.RegisterType<NiceErrorViewController>().ExternallyOwned();
-            builder.RegisterType<Tracker.Mac.ErrorService>().SingleInstance();
+            builder.RegisterType<ErrorService>().SingleInstance();
 		    builder.RegisterType<AssistiveViewController>().ExternallyOwned();
             builder.RegisterType<ActivityReader>();
 		    builder.RegisterType<ServerSyncService>();
