@@ -23,7 +23,7 @@ namespace ManicTime.Mac.StartupServices
             appSettings.AddReadOnlySource(new ServerClientSettingsSource(serviceLocator.GetInstance<ILR>(), appSettings));
             // The data-folder path is read from a snapshot of the three sources already added.
             // This means DataDir can come from any of them, but not from this file.
-            appSettings.AddReadOnlySource(new FileSettingsSource(Path.Combine(appSettings.GetSnapshot().DataDir(), $"ManicTimeTrackerSettings.json")));
+            appSettings.AddReadOnlySource(new FileSettingsSource(Path.Combine(appSettings.GetSnapshot().DataDir(), "ManicTimeTrackerSettings.json")));
 
             ClientLoggingInitializer.Initialize(serviceLocator.GetInstance<IContainer>());
         }
