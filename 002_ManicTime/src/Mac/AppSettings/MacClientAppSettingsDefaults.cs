@@ -9,12 +9,12 @@ namespace ManicTime.Mac.AppSettings
     {
         public static void SetMacClientDefaults(this GlobalAppSettings appSettings)
         {
-            var documents = Path.Combine(
+            var library = Path.Combine(
                 Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Library");
 
             appSettings.SetClientDefaults();
             appSettings.Defaults = appSettings.Defaults
-                .Update("paths.dataDir", Path.Combine(documents, "Application Support", "ManicTime"))
+                .Update("paths.dataDir", Path.Combine(library, "Application Support", "ManicTime"))
                 .Update("plugins.cacheEnabled", false)
                 .Update("screenshotsStorage.observeFileChanges", false)
                 .Update("tracking.screenshots.assertBounds", false)

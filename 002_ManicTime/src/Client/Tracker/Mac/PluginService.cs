@@ -42,7 +42,7 @@ namespace ManicTime.Client.Tracker.Mac
         public System.Threading.Tasks.Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken)
         {
             // The filter accepts every provider. Only Tracker providers are requested.
-            _serviceProviderService.LoadAndRegisterServiceProviders(pdk => true, ServiceTypes.Tracker);
+            _serviceProviderService.LoadAndRegisterServiceProviders(pluginDescriptor => true, ServiceTypes.Tracker);
             return System.Threading.Tasks.Task.FromResult(StartupServiceStartResult.Success);
         }
 

@@ -71,9 +71,9 @@ internal class VersionCheckService : IStartupService
         }
 
         // The loop runs on the thread pool so the licence notification returns at once.
-        Task.Run(lambda);
+        Task.Run(StartVersionCheckLoop);
         return;
-        void lambda()
+        void StartVersionCheckLoop()
         {
             CheckForNewVersion(_cancellationTokenSource.Token).Forget();
         }

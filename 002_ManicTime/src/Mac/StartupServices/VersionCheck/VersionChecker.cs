@@ -52,8 +52,8 @@ namespace ManicTime.Mac.StartupServices.VersionCheck
             var currentApplicationVersion = SystemInfo.Current.ApplicationVersion;
             // A null response or a version that cannot be parsed counts as "no update". For
             // example, "2024.1.0.5" against 2024.1.0.4 is newer.
-            var newVersion = Version.TryParse(details?.Version, out var newApplicationVersion);
-            return newVersion && newApplicationVersion > currentApplicationVersion;
+            var parsed = Version.TryParse(details?.Version, out var newApplicationVersion);
+            return parsed && newApplicationVersion > currentApplicationVersion;
         }
 
     }
