@@ -75,11 +75,11 @@ namespace ManicTime.Mac.ConfigurationWizard
         CGColor color = new CGColor(NSColor.Gray.CGColor, 0.5f);
         _overlayView.Layer.BackgroundColor = color;
 
-        int side = 20;
-        int size = 20;
+        int spinnerWidth = 20;
+        int spinnerHeight = 20;
         _spinner = new NSProgressIndicator(new CGRect(
-        (_overlayView.Bounds.Width - side) * 0.5,
-        (_overlayView.Bounds.Height - size) * 0.5, side, size));
+        (_overlayView.Bounds.Width - spinnerWidth) * 0.5,
+        (_overlayView.Bounds.Height - spinnerHeight) * 0.5, spinnerWidth, spinnerHeight));
         _spinner.Indeterminate = true;
         _spinner.Style = NSProgressIndicatorStyle.Spinning;
 
@@ -96,10 +96,10 @@ namespace ManicTime.Mac.ConfigurationWizard
 
         // Box size with a 20x20 spinner, a 75x35 button and 10-point top and bottom padding: width
         // 75, height 20+35+10+10 = 75.
-        double width1 = Math.Max(_spinner.Bounds.Width, _btnCancel.Bounds.Width) + pad.Left + pad.Right;
-        nfloat height1 = _spinner.Bounds.Height + _btnCancel.Bounds.Height + pad.Top + pad.Bottom;
+        double boxWidth = Math.Max(_spinner.Bounds.Width, _btnCancel.Bounds.Width) + pad.Left + pad.Right;
+        nfloat boxHeight = _spinner.Bounds.Height + _btnCancel.Bounds.Height + pad.Top + pad.Bottom;
 
-        NSStackView stackView = new NSStackView(new CGRect(((double)_overlayView.Bounds.Width - width1) * 0.5, (_overlayView.Bounds.Height - height1) * 0.5, width1, height1));
+        NSStackView stackView = new NSStackView(new CGRect((_overlayView.Bounds.Width - boxWidth) * 0.5, (_overlayView.Bounds.Height - boxHeight) * 0.5, boxWidth, boxHeight));
         stackView.Orientation = NSUserInterfaceLayoutOrientation.Vertical;
         stackView.AddView(_spinner, NSStackViewGravity.Center);
         stackView.AddView(_btnCancel, NSStackViewGravity.Center);
