@@ -42,7 +42,7 @@ namespace ManicTime.Mac.ConfigurationWizard.ServerCredentialsView
         CancellationTokenSource _cancellationTokenSource;
 
         public ServerCredentialsViewController(nint handle)
-            : base((ObjCRuntime.NativeHandle)handle)
+            : base(handle)
         {
             Initialize();
         }
@@ -114,7 +114,7 @@ namespace ManicTime.Mac.ConfigurationWizard.ServerCredentialsView
             base.ViewWillDisappear();
         }
 
-        void BtnErrorDetailsOnActivated(object @as, EventArgs by)
+        void BtnErrorDetailsOnActivated(object sender, EventArgs e)
         {
             if (_lastException != null)
             {
@@ -122,7 +122,7 @@ namespace ManicTime.Mac.ConfigurationWizard.ServerCredentialsView
             }
         }
 
-        void BtnTestConnectionOnActivated(object @as, EventArgs by)
+        void BtnTestConnectionOnActivated(object sender, EventArgs e)
         {
             // A second click while a test is running is ignored.
             if (_cancellationTokenSource != null)
@@ -132,19 +132,19 @@ namespace ManicTime.Mac.ConfigurationWizard.ServerCredentialsView
 
             _cancellationTokenSource = new CancellationTokenSource();
             TestConnectionOnUi(_cancellationTokenSource.Token)
-                .ContinueWith(cc =>
+                .ContinueWith(_ =>
                 {
                     _cancellationTokenSource = null;
                 })
                 .Forget();
         }
 
-        private void BtnTestConnectionCancelOnActivated(object @as, EventArgs by)
+        private void BtnTestConnectionCancelOnActivated(object sender, EventArgs e)
         {
             // The status label reads "Cancelling..." until the test's finally block sets the final
             // status.
             labelConnectionStatus.StringValue = "Cancelling...";
-            ((NSButton)@as).Hidden = true;
+            ((NSButton)sender).Hidden = true;
             // Cancels the running test, button-started or run by ConfirmAsync.
             _cancellationTokenSource?.Cancel();
         }
@@ -284,11 +284,11 @@ namespace ManicTime.Mac.ConfigurationWizard.ServerCredentialsView
                 labelConnectionStatus.TextColor = NSColor.Red;
 
                 // The Error button is styled as a red underlined link over the full text length.
-                var str = new NSMutableAttributedString("Error");
-                var range = new NSRange(0, str.Length);
-                str.AddAttribute(NSStringAttributeKey.UnderlineStyle, NSNumber.FromInt32((int)NSUnderlineStyle.Single), range);
-                str.AddAttribute(NSStringAttributeKey.ForegroundColor, NSColor.Red, range);
-                btnErrorDetails.AttributedTitle = str;
+                var errorTitle = new NSMutableAttributedString("Error");
+                var range = new NSRange(0, errorTitle.Length);
+                errorTitle.AddAttribute(NSStringAttributeKey.UnderlineStyle, NSNumber.FromInt32((int)NSUnderlineStyle.Single), range);
+                errorTitle.AddAttribute(NSStringAttributeKey.ForegroundColor, NSColor.Red, range);
+                btnErrorDetails.AttributedTitle = errorTitle;
                 btnErrorDetails.Hidden = false;
             }
             else
