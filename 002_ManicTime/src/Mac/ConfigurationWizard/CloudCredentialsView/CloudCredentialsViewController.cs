@@ -95,10 +95,10 @@ namespace ManicTime.Mac.ConfigurationWizard.CloudCredentialsView
             if (data == null)
                 return;
 
-            _invokeNextCommand(n =>
+            _invokeNextCommand(button =>
             {
-                n.Enabled = true;
-                n.PerformClick(this);
+                button.Enabled = true;
+                button.PerformClick(this);
             });
         }
 
@@ -106,15 +106,15 @@ namespace ManicTime.Mac.ConfigurationWizard.CloudCredentialsView
         {
             var cloudLicense = _cloudLicenseService.GetLicense();
 
-            AuthorizeAsync(cloudLicense).ContinueWith(data =>
+            AuthorizeAsync(cloudLicense).ContinueWith(task =>
             {
-                if (data.IsCanceled)
+                if (task.IsCanceled)
                 {
-                    _invokeCancelCommand(b => b.PerformClick(this));
+                    _invokeCancelCommand(button => button.PerformClick(this));
                     return;
                 }
 
-                OnAuthorizationComplete(data.Result);
+                OnAuthorizationComplete(task.Result);
             }).Forget();
         }
 
@@ -183,7 +183,7 @@ namespace ManicTime.Mac.ConfigurationWizard.CloudCredentialsView
                         WindowHelper.ShowConfirmBox(
                             View.Window,
                             "There was an error configuring your cloud subscription. Please login again.",
-                            "Connection failed", v => { if (v == 0) isCancel = true; mre.Set(); }, new[] { "Cancel", "Retry" });
+                            "Connection failed", response => { if (response == 0) isCancel = true; mre.Set(); }, new[] { "Cancel", "Retry" });
                     });
 
                     mre.Wait(cancellationToken);
