@@ -52,12 +52,12 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
             // that turning one on turns the other off.
             rbPublishAsNewDevice.Action = new ObjCRuntime.Selector("rbg");
             rbPublishAsNewDevice.Activated += RbPublishAsNewDeviceOnActivated;
-            rbPublishAsExistingDevice.Action = new ObjCRuntime.Selector("rbg");;
+            rbPublishAsExistingDevice.Action = new ObjCRuntime.Selector("rbg");
             rbPublishAsExistingDevice.Activated += RbPublishAsExistingDeviceOnActivated;
 
             // Each environment from the preferences becomes one table row, with its last update
             // time already formatted for display.
-            TableViewItem[] tableViewItems = _preferences.Environments.Select(@as => new TableViewItem(@as.EnvironmentId, @as.DisplayName, FormatLastUpdateTime(@as.LastUpdateTime))).ToArray();
+            TableViewItem[] tableViewItems = _preferences.Environments.Select(environment => new TableViewItem(environment.EnvironmentId, environment.DisplayName, FormatLastUpdateTime(environment.LastUpdateTime))).ToArray();
 
             CoreGraphics.CGRect frame = deviceListContentView.Bounds;
             _tableSetup = new TableSetup();
@@ -89,10 +89,10 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
             base.ViewWillDisappear();
         }
 
-        private void TableSetupOnItemSelected(object sender, TableViewItem e)
+        private void TableSetupOnItemSelected(object sender, TableViewItem item)
         {
             // A null item gives a null id, which ConfirmAsync then passes as the environment id.
-            _selectedEnvironmentId = e?.EnvironmentId;
+            _selectedEnvironmentId = item?.EnvironmentId;
         }
 
         /// <summary>Constructor</summary>

@@ -10,7 +10,7 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
     internal class TableDelegate : NSTableViewDelegate
     {
         private readonly TableViewItem[] _values;
-        private const string identifer = "myCellIdentifier";
+        private const string cellIdentifier = "myCellIdentifier";
         
         public TableViewItem this[nint index]
         {
@@ -41,12 +41,12 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
         {
             // Cells already made are reused by identifier; a new one is created only when none is
             // free.
-            NSTextField c = (NSTextField)tableView.MakeView(identifer, this);
-            if (c == null)
+            NSTextField cell = (NSTextField)tableView.MakeView(cellIdentifier, this);
+            if (cell == null)
             {
-                c = new NSTextField
+                cell = new NSTextField
                     {
-                        Identifier = identifer,
+                        Identifier = cellIdentifier,
                         Bordered = false,
                         Selectable = true,
                         DrawsBackground = false,
@@ -57,12 +57,12 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
             // The identifiers must match the column ids set in TableSetup, or the cell is left
             // with its old text.
             if (tableColumn.Identifier == "device")
-                c.StringValue = this[(int)row].DeviceDisplay;
+                cell.StringValue = this[row].DeviceDisplay;
             else if (tableColumn.Identifier == "lastUpdated")
-                c.StringValue = this[(int)row].LastUpdateDisplay;
+                cell.StringValue = this[row].LastUpdateDisplay;
 
-            c.Cell.Wraps = false;
-            return c;
+            cell.Cell.Wraps = false;
+            return cell;
         }
     }
 }

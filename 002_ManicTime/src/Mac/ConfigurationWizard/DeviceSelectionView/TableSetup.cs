@@ -14,7 +14,7 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
         {
         }
 
-        internal NSView SetupTableView(CGRect frame, TableViewItem[] arr)
+        internal NSView SetupTableView(CGRect frame, TableViewItem[] items)
         {
             _tableView = new NSTableView { Frame = frame };
 
@@ -22,14 +22,14 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
             nameColumn.HeaderCell.StringValue = "Device";
             nameColumn.Width = 140;
 
-            NSTableColumn fooColumn = new NSTableColumn("lastUpdated");
-            fooColumn.HeaderCell.StringValue = "Last updated";
-            fooColumn.Width = 220;
+            NSTableColumn lastUpdatedColumn = new NSTableColumn("lastUpdated");
+            lastUpdatedColumn.HeaderCell.StringValue = "Last updated";
+            lastUpdatedColumn.Width = 220;
 
             _tableView.AddColumn(nameColumn);
-            _tableView.AddColumn(fooColumn);
+            _tableView.AddColumn(lastUpdatedColumn);
 
-            TableDelegate tableDelegate = new TableDelegate(arr);
+            TableDelegate tableDelegate = new TableDelegate(items);
             _tableView.Delegate = tableDelegate;
             _tableView.DataSource = new TableDataSource(tableDelegate);
 
