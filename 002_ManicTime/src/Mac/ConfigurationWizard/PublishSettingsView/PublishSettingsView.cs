@@ -13,7 +13,7 @@ namespace ManicTime.Mac.ConfigurationWizard.PublishSettingsView
         /// <summary>
         /// Native-handle constructor used when the runtime wraps an existing Objective-C instance.
         /// </summary>
-        public PublishSettingsView(nint handle) : base((ObjCRuntime.NativeHandle)handle)
+        public PublishSettingsView(nint handle) : base(handle)
         {
             Initialize ();
         }

@@ -17,16 +17,16 @@ using ManicTime.Client.Tracker.ConfigurationWizard.Configuration;
 namespace ManicTime.Mac.ConfigurationWizard.PublishSettingsView
 {
     [Register(nameof(PublishSettingsViewController))]
-    public class PublishSettingsViewController : AppKit.NSViewController, IPublishSettingsConfigurationView, IConfigurationView, IConfigurationViewCommandInvoker, IOverrideResponseAction
+    public class PublishSettingsViewController : NSViewController, IPublishSettingsConfigurationView, IConfigurationView, IConfigurationViewCommandInvoker, IOverrideResponseAction
     {
         //--------  fields  --------
 
         private readonly ConfigurationService _configurationService;
         private PublishSettingsViewPreferences _preferences;
-        private List<(SettingsServerTimeline Timeline, AppKit.NSButton Button)> _timelineList;
-        private AppKit.NSButton _publishScreenshotsButton;
-        private Action<Action<AppKit.NSButton>> _invokeCancelCommand;
-        private AppKit.NSTextField _tagMergeWarning;
+        private List<(SettingsServerTimeline Timeline, NSButton Button)> _timelineList;
+        private NSButton _publishScreenshotsButton;
+        private Action<Action<NSButton>> _invokeCancelCommand;
+        private NSTextField _tagMergeWarning;
         private bool _showTagMergeWarningIfSendingTags;
 
         //--------  constructors  --------
@@ -218,7 +218,7 @@ namespace ManicTime.Mac.ConfigurationWizard.PublishSettingsView
                 // timeline is published only if its schema name appears in PublishTimelineTypes,
                 // compared case-insensitively.
                 timelines = _preferences.AvailableTimelines
-                    .Where(at => _preferences.PublishTimelineTypes.Contains(at.SchemaName, StringComparer.OrdinalIgnoreCase))
+                    .Where(timeline => _preferences.PublishTimelineTypes.Contains(timeline.SchemaName, StringComparer.OrdinalIgnoreCase))
                     .ToArray();
                 publishScreenshot = _preferences.PublishScreenshots;
             }
@@ -243,7 +243,7 @@ namespace ManicTime.Mac.ConfigurationWizard.PublishSettingsView
         /// <summary>
         /// Only the cancel invoker is kept; the other arguments are not used by this page.
         /// </summary>
-        public void SetInvokeCommands(Action<bool> setIsRefreshing, ref EventHandler onTaskCancel, Action<Action<AppKit.NSButton>> invokeNextCommand, Action<Action<AppKit.NSButton>> invokeCancelCommand)
+        public void SetInvokeCommands(Action<bool> setIsRefreshing, ref EventHandler onTaskCancel, Action<Action<NSButton>> invokeNextCommand, Action<Action<NSButton>> invokeCancelCommand)
         {
             _invokeCancelCommand = invokeCancelCommand;
         }
@@ -258,10 +258,10 @@ namespace ManicTime.Mac.ConfigurationWizard.PublishSettingsView
         //--------  designer outlets and actions  --------
 
         [Outlet]
-        private AppKit.NSButton btnConfigureConnection { get; set; }
+        private NSButton btnConfigureConnection { get; set; }
 
         [Outlet]
-        private AppKit.NSView contentViewTimelines { get; set; }
+        private NSView contentViewTimelines { get; set; }
 
         private void ReleaseDesignerOutlets()
         {
