@@ -279,15 +279,15 @@ public partial class ConfigurationWizardShellViewController : NSWindowController
     {
         // A zero timeout makes this a non-blocking probe. A null result means a step holds the
         // lock, so Cancel aborts that step instead of queuing a quit behind it.
-        var lockUsingApi = await _moveNextLock.TryLockAsync(TimeSpan.Zero).ConfigureAwait(false);
-        if (lockUsingApi == null)
+        var stepLock = await _moveNextLock.TryLockAsync(TimeSpan.Zero).ConfigureAwait(false);
+        if (stepLock == null)
         {
             OnCancelTask();
             return;
         }
 
         // The lock is released again right away, because DoMoveNextAsync acquires it itself.
-        lockUsingApi.Dispose();
+        stepLock.Dispose();
 
         await DoMoveNextAsync( ConfigurationRequestAction.Quit);
     }
