@@ -1,6 +1,5 @@
 using AppKit;
 using Foundation;
-using static ManicTime.Mac.ConfigurationWizard.ServerCredentialsView.ServerCredentialsView;
 namespace ManicTime.Mac.ConfigurationWizard.ServerCredentialsView
 {
   /// <summary>
