@@ -143,7 +143,7 @@ namespace ManicTime.Mac.ConfigurationWizard.DeviceSelectionView
 
                     case DeviceSelectionDialogPrompt.PublishAsExistingDevice_DeviceAlreadyPublished:
                         errorMessage =
-                            $"This device is already published on the server.\nIf you continue, all data from the device on the server will replace the data on this machine. Would you like to continue?";
+                            "This device is already published on the server.\nIf you continue, all data from the device on the server will replace the data on this machine. Would you like to continue?";
                         // This thread blocks until the user answers on the main thread; the dialog
                         // is queued asynchronously, so a caller already on the main thread would
                         // never see it.
